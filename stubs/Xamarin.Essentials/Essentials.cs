@@ -1,0 +1,50 @@
+// Stands in for the Xamarin.Essentials members the apps call (Connectivity, MainThread, AppInfo,
+// Share). The device is this host: it has a network, its main thread is the Forms main-thread
+// queue, its version is the entry assembly's, and a share is shown on the screen through the
+// printing seam as "~~ share <text>".
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Xamarin.Essentials
+{
+    public enum NetworkAccess
+    {
+        Unknown,
+        None,
+        Local,
+        ConstrainedInternet,
+        Internet
+    }
+
+    public static class Connectivity
+    {
+        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+    }
+
+    public static class MainThread
+    {
+        public static void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
+    }
+
+    public static class AppInfo
+    {
+        public static string VersionString => (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(1, 0)).ToString();
+    }
+
+    public class ShareTextRequest
+    {
+        public string Text { get; set; }
+        public string Title { get; set; }
+    }
+
+    public static class Share
+    {
+        public static Task RequestAsync(ShareTextRequest request)
+        {
+            MessagingCenter.Send<object, string>(new object(), "FormsHost.Print", "~~ share " + request.Text);
+            return Task.CompletedTask;
+        }
+    }
+}
