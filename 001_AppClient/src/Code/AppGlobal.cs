@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using AppClient.Code.Common;
-using AppClient.Code.Entity;
 
 namespace AppClient.Code
 {

@@ -507,7 +507,7 @@ namespace AppClient.Code
                          LogHelper.Log("SynchData-OnSuccess:" + ex1.ToString());
                      }
                  };
-                mTask.BeginInvoke(null, null);
+                Task.Run(mTask);
             }
             catch (Exception E)
             {

@@ -100,7 +100,7 @@ namespace AppClient.Views
             });
             // The download and the write run off the UI thread with no callback. Failures only
             // reach the log.
-            act.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(act);
         }
 
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace AppClient.Code.Models
 {
@@ -55,5 +56,18 @@ namespace AppClient.Code.Models
         /// 摘要
         /// </summary>
         public string summary { get; set; }
+    }
+
+    /// <summary>
+    /// 知识库问题：所属分类和它的回复
+    /// </summary>
+    public class KnowledgeQuestionItem
+    {
+        public long id { get; set; }
+        public long typeid { get; set; }
+        public string question { get; set; }
+        public List<QuestionAnswerItem> answers { get; set; }
+        public long ticks { get; set; }
+        public int isdel { get; set; }
     }
 }

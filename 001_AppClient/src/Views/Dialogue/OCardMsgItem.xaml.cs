@@ -1,6 +1,4 @@
 using AppClient.Code.Common;
-using AppClient.Code.DataEngine;
-using AppClient.Code.Event;
 using AppClient.Code.Models;
 using System;
 

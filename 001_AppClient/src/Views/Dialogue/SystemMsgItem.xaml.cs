@@ -1,7 +1,5 @@
 using AppClient.Code;
 using AppClient.Code.Common;
-using AppClient.Code.Common.Language;
-using AppClient.Code.Common.Page;
 using AppClient.Code.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
