@@ -8,7 +8,6 @@ using AppClient.Models;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using System.Net.Http;
-using Plugin.CurrentActivity;
 using Xamarin.Essentials;
 
 namespace AppClient.Services
@@ -268,12 +267,15 @@ namespace AppClient.Services
 
         static string UrlBase()
         {
-            return "https://us-central1-carwash-backend.example/api/";
+            return Host("https://us-central1-carwash-backend.example/api/");
         }
+
+        // APPCLIENT_WASH_URL (e.g. http://localhost:7802/) takes the place of an address's scheme and host.
+        static string Host(string url) { var h = Environment.GetEnvironmentVariable("APPCLIENT_WASH_URL"); return string.IsNullOrEmpty(h) ? url : h.TrimEnd('/') + url.Substring(url.IndexOf('/', 8)); }
 
         static string directionsServiceBaseUrl()
         {
-            return "https://maps.googleapis.com/maps/api/directions/json";
+            return Host("https://maps.googleapis.com/maps/api/directions/json");
         }
 
         public static string GetPath(double startlat, double startlng, double endlat, double endlng, string apikey)
@@ -418,7 +420,7 @@ namespace AppClient.Services
 
         public static string GetAddressFromPlaceID(string uid)
         {
-            return "https://maps.googleapis.com/maps/api/place/details/json?placeid="+uid+"&key=YOUR_GOOGLE_MAPS_API_KEY";
+            return Host("https://maps.googleapis.com/maps/api/place/details/json?placeid="+uid+"&key=YOUR_GOOGLE_MAPS_API_KEY");
         }
 
 

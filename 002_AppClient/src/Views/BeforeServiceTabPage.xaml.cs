@@ -1,5 +1,4 @@
 using AppClient.Models;
-using AppClient.Utils;
 using AppClient.ViewModels;
 using Rg.Plugins.Popup.Services;
 using System;

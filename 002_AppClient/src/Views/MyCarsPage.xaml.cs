@@ -1,5 +1,4 @@
 using System;
-using AppClient.Customs;
 using AppClient.Helpers;
 using AppClient.Models;
 using AppClient.ViewModels;

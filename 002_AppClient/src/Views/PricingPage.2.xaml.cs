@@ -1,5 +1,4 @@
 using AppClient.Models;
-using AppClient.Views.Cards;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using AppClient.Models.OrderService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
