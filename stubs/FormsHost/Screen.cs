@@ -89,7 +89,11 @@ namespace FormsHost
                 case Picker picker:
                     lines.Add($"picker {name}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "")} [{string.Join("|", picker.Items)}]{off}");
                     break;
-                case ListView list: DrawList(list, name, lines); break;
+                case ListView list:
+                    if (list.Header is View header) DrawView(header, lines);
+                    DrawList(list, name, lines);
+                    if (list.Footer is View footer) DrawView(footer, lines);
+                    break;
                 case TableView table:
                     foreach (var section in table.Root)
                     {
@@ -243,7 +247,11 @@ namespace FormsHost
                 into.Add(d);
                 if (d is Label label) into.AddRange(TapSpans(label));
                 if (d is ListView list)
+                {
+                    if (list.Header is View header) CollectView(header, into);
                     foreach (var row in Rows(list)) { into.Add(row.Cell); if (row.Cell is ViewCell vc) CollectView(vc.View, into); }
+                    if (list.Footer is View footer) CollectView(footer, into);
+                }
                 if (d is TableView table)
                     foreach (var cell in table.Root.SelectMany(s => s)) { into.Add(cell); if (cell is ViewCell vc) CollectView(vc.View, into); }
             }

@@ -1,7 +1,7 @@
 // Stands in for the Xamarin.Essentials members the apps call (Connectivity, MainThread, AppInfo,
-// Share). The device is this host: it has a network, its main thread is the Forms main-thread
-// queue, its version is the entry assembly's, and a share is shown on the screen through the
-// printing seam as "~~ share <text>".
+// Share, DeviceDisplay). The device is this host: it has a network, its main thread is the Forms
+// main-thread queue, its version is the entry assembly's, a share is shown on the screen through
+// the printing seam as "~~ share <text>", and its display is a plain phone's 1080 x 1920 pixels.
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -46,5 +46,22 @@ namespace Xamarin.Essentials
             MessagingCenter.Send<object, string>(new object(), "FormsHost.Print", "~~ share " + request.Text);
             return Task.CompletedTask;
         }
+    }
+
+    public struct DisplayInfo
+    {
+        public DisplayInfo(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public double Width { get; }
+        public double Height { get; }
+    }
+
+    public static class DeviceDisplay
+    {
+        public static DisplayInfo MainDisplayInfo => new DisplayInfo(1080, 1920);
     }
 }

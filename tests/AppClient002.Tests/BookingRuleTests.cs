@@ -1,5 +1,7 @@
+using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using AppClient.Helpers;
 using AppClient.ViewModels;
 using Xunit;
@@ -32,6 +34,43 @@ namespace AppClient002.Tests
 
             Assert.Equal(new[] { "CARD", "CASH" }, vm.PaymentMethods.Select(p => p.Value));
             Assert.Equal(new[] { "Tarjeta", "Efectivo" }, vm.PaymentMethods.Select(p => p.Name));
+        }
+
+        [Fact]
+        public void WashNowIsOfferedFromStartHourUntilFourMinutesPastEndHour()
+        {
+            // The view model adds the device's whole-hour offset to the server's UTC time.
+            int offset = (int)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours;
+            string time = null;
+            using var server = new LocalServer((request, body) => request.Contains("/ServerTime") && time != null
+                ? (200, "{\"success\":true,\"time\":\"" + time + "\"}")
+                : (500, "{\"success\":false}"));
+            bool At(int hour, int minute)
+            {
+                time = DateTime.Today.AddHours(hour - offset).AddMinutes(minute).ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+                return WashNowShown();
+            }
+
+            Assert.False(At(8, 59));
+            Assert.True(At(9, 0));
+            Assert.True(At(19, 59));
+            Assert.True(At(20, 4));
+            Assert.False(At(20, 5));
+
+            // Without the server's time the device's UTC clock stands in, offset once.
+            time = null;
+            var local = DateTime.UtcNow.AddHours(offset);
+            Assert.Equal(local.Hour >= 9 && local.Hour < 20 || local.Hour == 20 && local.Minute < 5, WashNowShown());
+        }
+
+        static bool WashNowShown()
+        {
+            var vm = new WashRequestViewModel();
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!vm.ShowWashNow && !vm.ShowWorkingHours && DateTime.UtcNow < until)
+                Thread.Sleep(20);
+            Assert.NotEqual(vm.ShowWashNow, vm.ShowWorkingHours);
+            return vm.ShowWashNow;
         }
     }
 }

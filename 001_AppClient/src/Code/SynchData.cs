@@ -78,7 +78,7 @@ namespace AppClient.Code
                     LogHelper.Log("SynchData-Start:帐号ID为空值！");
 
                     SynchDataErrorEventArgs e = new SynchDataErrorEventArgs();
-                    e.Error = "parm err";
+                    e.Error = "parm error";
                     OnError(e);
                     return;
                 }
@@ -1300,6 +1300,7 @@ namespace AppClient.Code
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                IsLogining = false;
                                 MessagingCenter.Send<SynchData, string>(this, "syncherror", "autologinfail");
                             });
                             return;
@@ -1310,6 +1311,7 @@ namespace AppClient.Code
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
+                                IsLogining = false;
                                 MessagingCenter.Send<SynchData, string>(this, "syncherror", "autologinfail");
                             });
                             return;
@@ -1321,8 +1323,8 @@ namespace AppClient.Code
                         dsitem.clienthost = CheckData.Check_String(jo["Data"]["clienthost"]);
                         dsitem.updateurl = CheckData.Check_String(jo["Data"]["updateurl"]);
 
-                        Config.WebURL = "http://" + dsitem.host + "/";
-                        Config.ServerURL = "http://" + (string.IsNullOrEmpty(dsitem.clienthost) ? dsitem.host : dsitem.clienthost) + "/";
+                        Config.WebURL = "https://" + dsitem.host + "/";
+                        Config.ServerURL = "https://" + (string.IsNullOrEmpty(dsitem.clienthost) ? dsitem.host : dsitem.clienthost) + "/";
 
                         //登录
                         url = $"{Config.ServerURL}API/Client/login.ashx?act=login&accountid={Config.AccountID}";

@@ -72,7 +72,7 @@ namespace AppClient.Views
             Navigation.PopPopupAsync();
             try
             {
-                Navigation.PushAsync(new TransferPage(Session));
+                Application.Current.MainPage.Navigation.PushAsync(new TransferPage(Session));
             }
             catch(Exception ex)
             {

@@ -26,7 +26,7 @@ namespace AppClient.Views
                 MessageItem msg = new MessageItem();
                 string content = reply.content;
                 msg.contenttype = EnumInstantChatMessageType.TEXT;
-                msg.content = content;
+                msg.content = System.Web.HttpUtility.UrlEncode(content);
                 if (reply.contenttype == (int)EnumInstantChatReplyContentType.IMAGE)
                 {
                     msg.contenttype = EnumInstantChatMessageType.IMAGE;
@@ -41,7 +41,7 @@ namespace AppClient.Views
                     jo.Add("Title", reply.contenttitle);
                     jo.Add("Imgurl", reply.coverimage);
                     jo.Add("Description", reply.summary);
-                    msg.content = Newtonsoft.Json.JsonConvert.SerializeObject(jo, Newtonsoft.Json.Formatting.None);
+                    msg.content = System.Web.HttpUtility.UrlEncode(Newtonsoft.Json.JsonConvert.SerializeObject(jo, Newtonsoft.Json.Formatting.None));
                 }
                 else if (reply.contenttype == (int)EnumInstantChatReplyContentType.CONTENT)
                 {
@@ -161,7 +161,7 @@ namespace AppClient.Views
                 content = Consts.FaceToURL(content);
 
                 MessageItem msg = new MessageItem();
-                msg.content = content;
+                msg.content = System.Web.HttpUtility.UrlEncode(content);
                 msg.sessionid = Session.sessionid;
                 msg.msgtype = 2;//客服
                 msg.contenttype = EnumInstantChatMessageType.TEXT;
@@ -200,9 +200,9 @@ namespace AppClient.Views
                     SessionCacheManager.AddCacheModel<MessageItem>(msg);
                     Dictionary<string, string> dic = new Dictionary<string, string>();
                     dic.Add("clientmsgid", msg.clientmsgid);
-                    // Content is URL-encoded because a link card's JSON and face URLs contain
-                    // characters that are reserved in query data.
-                    dic.Add("content", System.Web.HttpUtility.UrlEncode(msg.content));
+                    // Content is URL-encoded (by the callers, as the bubbles read it) because a link
+                    // card's JSON and face URLs contain characters that are reserved in query data.
+                    dic.Add("content", msg.content);
                     dic.Add("contenttype", msg.contenttype.ToString());
                     dic.Add("sessionid", msg.sessionid.ToString());
                     string op = "oaction.ashx";

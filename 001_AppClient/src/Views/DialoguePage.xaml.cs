@@ -66,6 +66,7 @@ namespace AppClient.Views
 
             ToolBarMenu = new ToolbarItem();
             ToolBarMenu.Icon = "Icons_more.png";
+            ToolBarMenu.Text = "更多";
             ToolBarMenu.Clicked += OnPopMenu;
 
             this.entMessage.Focused += EntMessage_Focused;
@@ -540,11 +541,11 @@ namespace AppClient.Views
                 {
                     if (LastVoice is OVoiceMsgItem)
                     {
-                        ((OVoiceMsgItem)LastVoice).SetState(false);
+                        ((OVoiceMsgItem)LastVoice).SetState(false, true);
                     }
                     else if (LastVoice is VVoiceMsgItem)
                     {
-                        ((VVoiceMsgItem)LastVoice).SetState(false);
+                        ((VVoiceMsgItem)LastVoice).SetState(false, true);
                     }
                 }
             }

@@ -1,7 +1,7 @@
 using AppClient.Code;
 using AppClient.Code.Common;
 using AppClient.Code.Models;
-using AppClient.Code.PlatformInfoService;
+using static AppClient.Code.PlatformInfoService;
 using AppClient.Pages;
 using AppClient.Res;
 using Newtonsoft.Json.Linq;
@@ -256,7 +256,7 @@ namespace AppClient.Views
                                 Config.RobotAvatar = CheckData.Check_String(obj["Data"]["robotavatar"]);
                                 Config.MPHost = CheckData.Check_String(obj["Data"]["mphost"]);
                                 Config.WeChatHost = CheckData.Check_String(obj["Data"]["wechathost"]);
-                                Config.TelsaRenBind = CheckData.Check_Int(obj["Data"]["miyunbind"]) == 1;
+                                Config.MiYunBind = CheckData.Check_Int(obj["Data"]["miyunbind"]) == 1;
                                 // RunState and success are set only after every field is stored,
                                 // so a parse failure above never reports success.
                                 Config.RunState = 1;

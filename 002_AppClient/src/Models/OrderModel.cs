@@ -11,6 +11,7 @@ namespace AppClient.Models
         public GeoPointModel geo { get; set; }
         public DateTime estimated_arrival { get; set; }
         public string vehicleDetail { get; set; }
+        public long time_max { get; set; }
     }
 
     public class GeoPointModel

@@ -423,6 +423,11 @@ namespace AppClient.Services
             return Host("https://maps.googleapis.com/maps/api/place/details/json?placeid="+uid+"&key=YOUR_GOOGLE_MAPS_API_KEY");
         }
 
+        public static string PlacesAutocomplete(string input)
+        {
+            return Host("https://maps.googleapis.com/maps/api/place/autocomplete/json?input=" + Uri.EscapeDataString(input) + "&key=YOUR_GOOGLE_MAPS_API_KEY");
+        }
+
 
         public static string WasherQualification(string orderId)
         {

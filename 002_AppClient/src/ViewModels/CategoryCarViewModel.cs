@@ -236,16 +236,13 @@ namespace AppClient.ViewModels
                 
 
                 ToastDialogsHelper.Loading(false);
-
+                return resp;
             }catch(Exception e)
             {
                 ToastDialogsHelper.Loading(false);
                 Crashes.TrackError(e);
                 return false;
             }
-
-            // True once the call returns without an exception; the content of resp is not checked.
-            return true;
 
         }
 

@@ -101,6 +101,7 @@ namespace AppClient.ViewModels
                                 URL = p.downloadURL,
                             }), System.Collections.Specialized.NotifyCollectionChangedAction.Add
                             );
+                        OnLoadPhotos?.Invoke(this, EventArgs.Empty);
                     }
                     else
                     {

@@ -92,11 +92,10 @@ namespace AppClient.ViewModels
                     {
                         foreach (var ad in addresses.data)
                         {
-                            // The saved address text must contain a comma: the part before the
-                            // first comma is the street and the part after it is the city. Text
-                            // without a comma throws, and the error is logged by the catch below.
+                            // The part before the first comma is the street and the part after
+                            // it is the city (empty when there is no comma).
                             string street = ad.address.Split(",")[0];
-                            string city = ad.address.Split(",")[1];
+                            string city = ad.address.Split(",").ElementAtOrDefault(1) ?? "";
 
                             AddressList.Add(new AddressListModel
                             {

@@ -53,11 +53,12 @@ namespace AppClient.ViewModels
                                 MessagingCenter.Send(new Resend(), "Resend"); 
 
                             }
-                            else if (Settings.Relaunch == 0)
+                            else if (TotalSec == 0 && Settings.Relaunch == 0)
                             {
-                                // With no relaunches left, the order is dropped and the counter is
-                                // restored to 6 for the next order.
+                                // When the last block ends, the order is annulled and the counter
+                                // is restored to 6 for the next order.
                                 TimerStop();
+                                await _washRequestService.AnnulOrderRequest();
                                 Settings.Relaunch = 6;
                                 ToastDialogsHelper.ShowToast($"Orden Cancelada");
                                 Settings.ClearRequestData();

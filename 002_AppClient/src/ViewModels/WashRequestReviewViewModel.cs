@@ -95,6 +95,8 @@ namespace AppClient.ViewModels
 
         public event EventHandler GoToWaitingPage;
 
+        private static WashRequestReviewViewModel waitingReview;
+
         public ICommand CreateOrderCommand { get; set; }
 
         private bool _hasDiscount;
@@ -179,26 +181,24 @@ namespace AppClient.ViewModels
             CreateOrderCommand = new Command(CreateOrder);
             App.Logger.LogEvent("fb_mobile_add_to_cart", Settings.PriceNumber);
             // "Resend" comes from the waiting page when a block expires. It creates the order
-            // again with a shifted wash time.
+            // again with a shifted wash time; an earlier review, whose order is no longer the
+            // waiting one, ignores it.
             MessagingCenter.Subscribe<Resend>(this, "Resend", async (sender) => 
             {
-                await Create(true); 
+                if (waitingReview == this)
+                    await Create(true); 
             }, null);
             HasDiscount = Settings.DiscountRate > 0;
             
             PaymentMethods = new ObservableRangeCollection<PaymentMethodModel>();
-            var iterator = 0;
 
-            // Value is built from a running index, so this relies on the enum values being 0..n-1
-            // in declaration order.
             foreach (PaymentMethodEnum item in Enum.GetValues(typeof(PaymentMethodEnum)))
             {
                 PaymentMethods.Add(new PaymentMethodModel()
                 {
-                    Value = Enum.GetName(typeof(PaymentMethodEnum), iterator),
+                    Value = Enum.GetName(typeof(PaymentMethodEnum), item),
                     Name = item.GetDescription()
                 });
-                iterator++;
             }
             
         }
@@ -224,19 +224,19 @@ namespace AppClient.ViewModels
                         return;
                     }
 
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         // The IsBusy check keeps a double tap from queuing a second order.
                         if (IsBusy) return;
 
                         IsBusy = true;
                         ToastDialogsHelper.Loading(true);
-                        // Create runs in the background. Navigation to the waiting page does not
-                        // wait for the send result.
-                        Task.Run(() => Create());
+                        // The waiting page opens once the order is created, so its id is known.
+                        var order = await Create();
                         IsBusy = false;
                         ToastDialogsHelper.Loading(false);
-                        GoToWaitingPage?.Invoke(this, EventArgs.Empty);
+                        if (order != null)
+                            GoToWaitingPage?.Invoke(this, EventArgs.Empty);
                     });
                 }
                 else
@@ -333,6 +333,11 @@ namespace AppClient.ViewModels
                 }
                 //send request
                 var rs = await washService.SendRequest(OrderToRequest);
+                if (rs == null || !rs.success)
+                    return null;
+                // The reply names the created order; annul, payment and tracking use it.
+                Settings.OrderId = rs.data.items[0]._id;
+                waitingReview = this;
                 return OrderToRequest;
             }
             catch (Exception e)

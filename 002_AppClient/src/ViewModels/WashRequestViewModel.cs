@@ -600,7 +600,7 @@ namespace AppClient.ViewModels
             }
             else
             {
-                ServerDate = DateTime.Now;
+                ServerDate = DateTime.UtcNow;
             }
         }
 
@@ -611,8 +611,7 @@ namespace AppClient.ViewModels
         public async void CheckHours()
         {
             await GetServerTime();
-            // Server time plus local offset; if the call fails, DateTime.Now already local gets
-            // the offset added a second time.
+            // Server time (UTC, or the device's UTC clock if the call fails) plus local offset.
             var hourLocal = ServerDate.AddHours(GetTimezoneOffSet());
             if (hourLocal.Hour >= (int)KeyValues.StartHour
                 && hourLocal.Hour < (int)KeyValues.EndHour)
@@ -662,7 +661,7 @@ namespace AppClient.ViewModels
                                 serviceId = itm.serviceId,
                                 time_max = itm.time_max,
                                 time_min = itm.time_min,
-                                RadioSelected = itm._id == Settings.ServiceId
+                                RadioSelected = itm.serviceId == Settings.ServiceId
                             });
                         }
                         else
@@ -694,7 +693,7 @@ namespace AppClient.ViewModels
                 .ToList());
 
                 // Restores the previous choice only when a stored ServiceId exists; the flagged
-                // row was matched by _id at load time.
+                // row was matched by serviceId at load time.
                 if (!string.IsNullOrWhiteSpace(Settings.ServiceId) && ServiceList.Any())
                 {
                     ServiceSelected = ServiceList.FirstOrDefault(s => s.RadioSelected);
@@ -724,8 +723,6 @@ namespace AppClient.ViewModels
             }
 
             IsSelectedService = true;
-            // Stores serviceId, while rows are flagged by comparing _id with Settings.ServiceId,
-            // so a reload matches only if both hold the same value.
             Settings.ServiceId = ServiceSelected.serviceId;
             Settings.ServiceName = ServiceSelected.ServiceName;
             Settings.PriceNumber = ServiceSelected.price;

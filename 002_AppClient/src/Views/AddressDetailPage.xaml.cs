@@ -5,7 +5,6 @@ namespace AppClient.Views {
     using System;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\AddressDetailPage.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class AddressDetailPage : global::Xamarin.Forms.ContentPage {
         

@@ -245,7 +245,7 @@ namespace AppClient.Views
 
             var range = await service.Get(ServiceUrls.InsideRange(lat, lon));
 
-            return range.inside_range;
+            return range != null && range.inside_range;
         }
         /// <summary>
         /// Shows the coverage verdict in the bottom bar.
@@ -263,6 +263,7 @@ namespace AppClient.Views
             var t = await CheckRange(latd, lond);
             IsBusy = false;
             ToastDialogsHelper.Loading(IsBusy);
+            _viewModel.showno = !t;
             if (t)
             {
                 _viewModel.bottomtext = "¡Si tenemos cobertura!";
@@ -357,8 +358,8 @@ namespace AppClient.Views
             SearchAddress(selectedaddress.Address, selectedaddress.PlaceId);
             // Assigning FullAddress changes the entry text. IsTappedAddress makes OnTextChanged
             // skip that one change instead of searching again.
-            _viewModel.FullAddress = selectedaddress.Address;
             _viewModel.IsTappedAddress = true;
+            _viewModel.FullAddress = selectedaddress.Address;
             ((Xamarin.Forms.ListView)sender).SelectedItem = null;
             
         }

@@ -37,7 +37,7 @@ namespace AppClient.Views
                     Settings.CurrentWashStatus = 0;
                     // Replacing MainPage discards the current navigation stack and starts again
                     // from a new MainPage.
-                    Application.Current.MainPage = new NavigationPage(new MainPage());
+                    Application.Current.MainPage = new MainPage();
                 }
             }
             else

@@ -31,7 +31,7 @@ namespace AppClient.Views
 
         public DirectionMapPage(string title = null)
         {
-            isfirst = true;
+            isfirst = !string.IsNullOrWhiteSpace(Settings.Direction);
             InitializeComponent();
 
             BindingContext = _viewModel = new GoogleMapViewModel();
@@ -172,8 +172,8 @@ namespace AppClient.Views
                 return;
             }
             SearchAddress(selectedaddress.Address, selectedaddress.PlaceId);
-            _viewModel.FullAddress = selectedaddress.Address;
             _viewModel.IsTappedAddress = true;
+            _viewModel.FullAddress = selectedaddress.Address;
             ((ListView)sender).SelectedItem = null;
         }
 

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AppClient.Helpers;
+using AppClient.Models;
 using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -47,11 +49,11 @@ namespace AppClient.Views
 
         /// <summary>
         /// The id is a MenuItemType value cast to int. An id missing from MenuPages gets a fresh
-        /// NavigationPage on every call.
+        /// NavigationPage on every call; an id that builds no screen keeps the current one.
         /// </summary>
         public async Task NavigateFromMenu (int id)
         {
-            Page newPage = new Page();
+            Page newPage = null;
 
             if (!MenuPages.ContainsKey(id))
             {
@@ -118,6 +120,10 @@ namespace AppClient.Views
                         {
                             BarBackgroundColor = Color.FromHex ("#2d2d2d"),
                         };
+                        break;
+                    case (int)MenuItemType.Share:
+                        IsPresented = false;
+                        await Share.RequestAsync(new ShareTextRequest { Text = "¿Quieres tener tu auto limpio? " + Settings.UserName + " quiere que conozcas EvmeTra App, la aplicación para solicitar el lavado ecológico de tu auto a domicilio. Conoce más en https://www.evmetra.example", Title = "Compartir" });
                         break;
                     // RateUs and Settings build no screen here.
                     case (int)MenuItemType.RateUs:

@@ -28,6 +28,15 @@ namespace AppClient.Views
             BindingContext = _viewModel = new MyCarsViewModel();
         }
 
+        bool appeared;
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Back from CategoryCarPage, the list shows the car just added.
+            if (appeared) _viewModel.LoadMyCars();
+            appeared = true;
+        }
+
         void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             // SelectedItem can be null here, since the list's SelectedItem is two-way bound to

@@ -81,7 +81,7 @@ namespace AppClient.Views
                     Settings.CurrentWashStatus = 0;
                     // Replacing MainPage starts a fresh navigation stack at home. The popup is
                     // still popped afterwards.
-                    Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage (new MainPage ());
+                    Xamarin.Forms.Application.Current.MainPage = new MainPage ();
                 }
             }
             await PopupNavigation.Instance.PopAsync ();

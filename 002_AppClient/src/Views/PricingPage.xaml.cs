@@ -5,6 +5,14 @@ using Xamarin.Forms.Internals;
 
 namespace AppClient.Views {
     public partial class PricingPage : ContentPage {
+        private ContentPage rootPage;
+        private ListView AServiceListView, BServiceListView, CServiceListView;
+
+        public PricingPage() {
+            InitializeComponent();
+            BindingContext = new ViewModels.PricePageViewModel();
+        }
+
         /// <summary>
         /// Builds the pricing view tree; the three service lists bind AServiceList, BServiceList,
         /// CServiceList from BindingContext.
@@ -41,7 +49,7 @@ namespace AppClient.Views {
             __resources0.Add(labelStyle);
 
             var frameStyle = new Style(typeof(Frame));
-            frameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(5.0) });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(5.0) });
             frameStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
             __resources0.Add(frameStyle);
 
@@ -185,10 +193,7 @@ namespace AppClient.Views {
             AServiceListView_ref.SetBinding(ListView.ItemsSourceProperty, "AServiceList");
             AServiceListView_ref.SeparatorVisibility = SeparatorVisibility.None;
             AServiceListView_ref.IsRefreshing = false;
-            var aTemplateLoader = new bn();
-            var ServiceListTemplate = new DataTemplate(aTemplateLoader.LoadDataTemplate);
-            aTemplateLoader.parentValues = new object[] { ServiceListTemplate, AServiceListView_ref, Frame5, StackLayout4, scrollView, contentStackView, this };
-            aTemplateLoader.root = this;
+            var ServiceListTemplate = new DataTemplate(LoadDataTemplate);
             AServiceListView_ref.ItemTemplate = ServiceListTemplate;
             Frame5.Content = AServiceListView_ref;
             StackLayout4.Children.Add(Frame5);
@@ -246,10 +251,7 @@ namespace AppClient.Views {
             BServiceListView_ref.SetBinding(ListView.ItemsSourceProperty, "BServiceList");
             BServiceListView_ref.SeparatorVisibility = SeparatorVisibility.None;
             BServiceListView_ref.IsRefreshing = false;
-            var bTemplateLoader = new bo();
-            var DataTemplate = new DataTemplate(bTemplateLoader.LoadDataTemplate);
-            bTemplateLoader.parentValues = new object[] { DataTemplate, BServiceListView_ref, Frame2, StackLayout4, scrollView, contentStackView, this };
-            bTemplateLoader.root = this;
+            var DataTemplate = new DataTemplate(LoadDataTemplate);
             BServiceListView_ref.ItemTemplate = DataTemplate;
             Frame2.Content = BServiceListView_ref;
             StackLayout4.Children.Add(Frame2);
@@ -307,10 +309,7 @@ namespace AppClient.Views {
             CServiceListView_ref.SetBinding(ListView.ItemsSourceProperty, "CServiceList");
             CServiceListView_ref.SeparatorVisibility = SeparatorVisibility.None;
             CServiceListView_ref.IsRefreshing = false;
-            var cTemplateLoader = new bp();
-            var DataTemplate1 = new DataTemplate(cTemplateLoader.LoadDataTemplate);
-            cTemplateLoader.parentValues = new object[] { DataTemplate1, CServiceListView_ref, Frame3, StackLayout4, scrollView, contentStackView, this };
-            cTemplateLoader.root = this;
+            var DataTemplate1 = new DataTemplate(LoadDataTemplate);
             CServiceListView_ref.ItemTemplate = DataTemplate1;
             Frame3.Content = CServiceListView_ref;
             StackLayout4.Children.Add(Frame3);

@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using AppClient.ViewModels;
 using AppClient.Helpers;
 using AppClient.Messages;
+using AppClient.Models;
 
 namespace AppClient.Views
 {
@@ -15,7 +16,7 @@ namespace AppClient.Views
         /// <summary>
         /// Null unless the app's main page is a MainPage.
         /// </summary>
-        MainPage RootPage => Application.Current.MainPage as MainPage;
+        MainPage RootPage => Xamarin.Forms.Application.Current.MainPage as MainPage;
 
         public SuccessfullPaymentPage()
         {
@@ -35,7 +36,7 @@ namespace AppClient.Views
 
             Settings.IsInPaymentProcess = false;
             Settings.IsWaiting = false;
-            (Application.Current.MainPage as MainPage).IsGestureEnabled = true;
+            (Xamarin.Forms.Application.Current.MainPage as MainPage).IsGestureEnabled = true;
             Settings.ClearRequestData();
 
             // Subscribers must listen on this exact message string.

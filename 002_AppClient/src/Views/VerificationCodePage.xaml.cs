@@ -158,17 +158,17 @@ namespace AppClient.Views
         }
 
         /// <summary>
-        /// Both view-model outcomes and the re-enter button close the page with PopModalAsync. This
-        /// assumes the page was pushed modally.
+        /// Cancel and the re-enter button close the page with PopModalAsync. This assumes the page
+        /// was pushed modally. OK leaves it open: a sign-in replaces the main page, and a wrong
+        /// code's error shows here.
         /// </summary>
         async void _viewModel_CancelPressed(object sender, EventArgs e)
         {
             await Navigation.PopModalAsync();
         }
 
-        async void _viewModel_OkPressed(object sender, EventArgs e)
+        void _viewModel_OkPressed(object sender, EventArgs e)
         {
-            await Navigation.PopModalAsync();
         }
 
         /// <summary>

@@ -36,6 +36,8 @@ namespace AppClient.Views
         }
         private async void _viewModel_GoHome(object sender, EventArgs e)
         {
+            // The wait is over: this page's countdown no longer answers ticks of a later one.
+            MessagingCenter.Unsubscribe<TickedMessage>(_viewModel, "TickedMessage");
             // Only queued on the main thread and not awaited, so the stop message may arrive after
             // the lines below have run.
             Device.BeginInvokeOnMainThread(() =>

@@ -8,24 +8,6 @@ namespace AppClient.Views
 {		    
 	public partial class WashRequestPage : ContentPage
 	{
-		private void __InitComponentRuntime ()
-		{
-			// LoadFromXaml must run before the lookups below, or FindByName finds nothing for
-			// these fields.
-			Xamarin.Forms.Xaml.Extensions.LoadFromXaml (this, typeof(WashRequestPage));
-			rootPage = this.FindByName<global::Xamarin.Forms.ContentPage>("rootPage");
-			arrowbtn = this.FindByName<global::Xamarin.Forms.StackLayout>("arrowbtn");
-			downarrow = this.FindByName<global::Xamarin.Forms.ImageButton>("downarrow");
-			DiscountLayout = this.FindByName<global::Xamarin.Forms.StackLayout>("DiscountLayout");
-			remainday = this.FindByName<global::Xamarin.Forms.Label>("remainday");
-			remainhour = this.FindByName<global::Xamarin.Forms.Label>("remainhour");
-			remainmin = this.FindByName<global::Xamarin.Forms.Label>("remainmin");
-			selectcar = this.FindByName<global::Xamarin.Forms.Label>("selectcar");
-			ServiceListView = this.FindByName<global::Xamarin.Forms.ListView>("ServiceListView");
-			rootGrid = this.FindByName<global::Xamarin.Forms.Grid>("rootGrid");
-			ScheduleService = this.FindByName<global::Xamarin.Forms.Frame>("ScheduleService");
-		}
-
 		private ViewCell CreateServiceCell ()
 		{
 			var grid = new Grid { Margin = new Thickness (0, 5) };

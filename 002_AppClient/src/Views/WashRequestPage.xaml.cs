@@ -17,6 +17,14 @@ namespace AppClient.Views
         private double _gridHeight = 110;
         private bool tapped;
         public bool interiorSelected;
+        private DateTime discountEnd;
+
+        // The discount's time left, counted from when it was set.
+        private int remainingSecs
+        {
+            get { return Math.Max(0, (int)(discountEnd - DateTime.Now).TotalSeconds); }
+            set { discountEnd = DateTime.Now.AddSeconds(value); }
+        }
 
         public WashRequestPage()
         {
@@ -25,6 +33,7 @@ namespace AppClient.Views
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
 
             BindingContext = _viewModel = new WashRequestViewModel();
+            ServiceListView.ItemTemplate = new DataTemplate(CreateServiceCell);
 
 
             firstTime = true;
@@ -89,6 +98,22 @@ namespace AppClient.Views
             }
         }
 
+        /// <summary>
+        /// Shows the discount's days, hours and minutes left; once it runs out the layout hides and
+        /// the timer stops.
+        /// </summary>
+        private bool CounterDown()
+        {
+            var left = TimeSpan.FromSeconds(remainingSecs);
+            remainday.Text = left.Days.ToString("00");
+            remainhour.Text = left.Hours.ToString("00");
+            remainmin.Text = left.Minutes.ToString("00");
+            if (left > TimeSpan.Zero)
+                return true;
+            arrowbtn.IsVisible = DiscountLayout.IsVisible = false;
+            return false;
+        }
+
         async void TapGestureRecognizer_RightNow(object sender, EventArgs e)
         {
             // Only the service is required for an immediate request; address and coordinates are
@@ -124,7 +149,7 @@ namespace AppClient.Views
             if (isWasherAvalabile)
                 await PopupNavigation.Instance.PushAsync(new CheckDataPopupPage());
             else
-                await PopupNavigation.Instance.PushAsync(new NoAvailableWashersPopupPage());
+                await PopupNavigation.Instance.PushAsync(new NoWashersFoundPopupPage());
         }
 
         void OnItemSelected(object sender, SelectedItemChangedEventArgs args)

@@ -134,8 +134,6 @@ namespace AppClient.Views
                     var get_order = await response_order.Get(url_ord);
 
                     var order = get_order;
-                    Settings.Latitude = order.geo._latitude;
-                    Settings.Longitude = order.geo._longitude;
 
                     map.Pins.Clear();
 
@@ -175,7 +173,7 @@ namespace AppClient.Views
                     map.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(150.0)), true);
 
 
-                    var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, Settings.Latitude, Settings.Longitude, "YOUR_GOOGLE_MAPS_API_KEY");
+                    var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
 
 
                     var responce = new ServiceContext<PathModel>();
@@ -352,8 +350,6 @@ namespace AppClient.Views
 
 
 
-                        Settings.Latitude = order.geo._latitude;
-                        Settings.Longitude = order.geo._longitude;
                         // Shows only the two-digit minutes field of the span, with seconds
                         // dropped. For example, 25 min 40 s shows "25 Min".
                         _viewModel.remaintime = (order.estimated_arrival - DateTime.Now).ToString("mm") + " Min";
@@ -402,7 +398,7 @@ namespace AppClient.Views
 
 
                         // The route runs from the washer's position to the order's address.
-                        var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, Settings.Latitude, Settings.Longitude, "YOUR_GOOGLE_MAPS_API_KEY");
+                        var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
 
                         var responce = new ServiceContext<PathModel>();
                         var get_path = await responce.Get(urlroute);

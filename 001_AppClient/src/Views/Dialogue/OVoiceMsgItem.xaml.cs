@@ -80,10 +80,11 @@ namespace AppClient.Views.Dialogue
         }
 
         /// <summary>
-        /// Changes only the icon; IsPlaying is toggled by taps alone.
+        /// Changes the icon; the clip's end (ended) also resets IsPlaying, so the next tap plays again.
         /// </summary>
-        public void SetState(bool playing)
+        public void SetState(bool playing, bool ended = false)
         {
+            if (ended) IsPlaying = false;
             if(playing)
             {
                 speakImage.Source = "speakRightG.gif";

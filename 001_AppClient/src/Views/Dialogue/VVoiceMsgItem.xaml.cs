@@ -57,8 +57,9 @@ namespace AppClient.Views.Dialogue
         /// <summary>
         /// Swaps between the animated and still speaker image.
         /// </summary>
-        public void SetState(bool playing)
+        public void SetState(bool playing, bool ended = false)
         {
+            if (ended) IsPlaying = false;
             if (playing)
             {
                 speakImage.Source = "speakLeftG.gif";

@@ -140,7 +140,7 @@ namespace AppClient.Views.FastReply
             };
             // Nothing waits for this result, so any exception in the lambda is caught and logged
             // inside it.
-            asy.BeginInvoke(null, null);
+            System.Threading.Tasks.Task.Run(asy);
 
 
             

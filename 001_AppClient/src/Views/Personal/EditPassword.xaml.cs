@@ -62,6 +62,8 @@ namespace AppClient.Views.Personal
                     DependencyService.Get<Code.IToast>().ShortAlert(tip);
                     return;
                 }
+                // The login page and AutoLogin send ClientPWD as the hashed password: it takes the new one.
+                Code.Config.ClientPWD = Encryption.Encrypt32Bit(newpwd);
 
                 // The page is popped first, so the success toast shows on the previous page.
                 await Navigation.PopAsync();

@@ -1,0 +1,15 @@
+using System;
+
+namespace AppClient.Test
+{
+    /// <summary>
+    /// A row of MasterDetailPage1's menu (missing from the first commit): Id 1 opens Page1, any
+    /// other opens a new TargetType.
+    /// </summary>
+    public class MasterDetailPage1MenuItem
+    {
+        public int Id { get; set; }
+        public string Title { get; set; }
+        public Type TargetType { get; set; }
+    }
+}

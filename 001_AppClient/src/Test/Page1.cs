@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace AppClient.Test
+{
+    /// <summary>
+    /// The page that MasterDetailPage1's first menu row opens (missing from the first commit).
+    /// </summary>
+    public class Page1 : ContentPage
+    {
+        public Page1()
+        {
+            Content = new Label { Text = "Page1" };
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stands in for the phone's soft-keyboard watcher (001's IKeyboardHelper, which DialoguePage
+// subscribes to): there is no soft keyboard here, so KeyboardChanged is never raised.
+using System;
+using AppClient.Code;
+
+[assembly: Xamarin.Forms.Dependency(typeof(Host001.Keyboard))]
+
+namespace Host001
+{
+    public class Keyboard : IKeyboardHelper
+    {
+        public event EventHandler<KeyboardHelperEventArgs> KeyboardChanged { add { } remove { } }
+    }
+}

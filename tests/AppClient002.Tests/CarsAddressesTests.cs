@@ -1,0 +1,158 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using AppClient.Helpers;
+using AppClient.Models;
+using AppClient.ViewModels;
+using FormsHost;
+using Syncfusion.XForms.ComboBox;
+using Xamarin.Forms;
+using Xunit;
+
+namespace AppClient002.Tests
+{
+    /// <summary>Issue 14's jobs on the real App: my cars, my addresses, the coverage map.</summary>
+    public class CarsAddressesTests
+    {
+        static void Open(Host h, int row, int? subRow = null)
+        {
+            h.Menu();
+            h.Row("ListViewMenu", row);
+            if (subRow != null) h.Row("ListViewMenu", subRow.Value);
+        }
+
+        // The host's "type" reaches entries only; a combo box takes the text as a user's typing would.
+        static void Combo(Host h, int index, string text)
+        {
+            var page = ((NavigationPage)((MasterDetailPage)h.App.MainPage).Detail).CurrentPage;
+            page.Descendants().OfType<SfComboBox>().ElementAt(index).Text = text;
+            h.Wait(0.3);
+        }
+
+        [Fact]
+        public void ACarAddedThroughBrandModelColourAndPlateIsStoredAndListed()
+        {
+            using var f = new AppFixture();
+            var uid = f.LogIn();
+            var h = f.Host;
+            Open(h, 2);
+            h.Tap("Agregar");
+            Assert.True(h.WaitFor("[Chevrolet|Hyundai|Kia|Toyota|Nissan]"), h.Screen());
+            Combo(h, 0, "Toyota");
+            Assert.True(h.WaitFor("[Yaris|RAV4|Hilux]"), h.Screen());
+            Combo(h, 1, "Yaris");
+            h.Type("Color (Obligatorio)", "Rojo");
+            h.Type("Patente (Obligatorio)", "AB1234");
+            h.Tap("Siguiente");
+
+            Assert.True(h.WaitFor(s => s.Contains("MyCarsPage") && s.Contains("[0] Toyota | Yaris | Color: | Rojo | Patente: | AB1234")), h.Screen());
+            var car = f.Get($"api/userinfo/{uid}/cars")["data"].Single();
+            Assert.Equal(new[] { "toyota", "toyota-yaris", "Rojo", "AB1234" },
+                new[] { (string)car["brandId"], (string)car["modelId"], (string)car["color"], (string)car["plate"] });
+        }
+
+        [Fact]
+        public void SelectingACarFillsTheSettingsTheBookingReads()
+        {
+            using var f = new AppFixture();
+            var uid = f.LogIn();
+            var id = (string)f.Post($"api/userinfo/{uid}/add_car", new { brandId = "kia", modelId = "kia-sportage", color = "Azul", plate = "CD5678" })["_id"];
+            var h = f.Host;
+            Open(h, 2);
+            Assert.True(h.WaitFor("Kia | Sportage"), h.Screen());
+
+            h.Row("CarList", 0);
+
+            Assert.True(h.WaitFor("== page AppClient.Views.WashRequestPage"), h.Screen());
+            Assert.Equal(new[] { id, id, "fRaiVXe7BlGoS4qB9gd7", "Kia", "Sportage", "Azul", "CD5678" },
+                new[] { Settings.CarId, Settings.VehicleId, Settings.CategoryId, Settings.BrandCar, Settings.ModelCar, Settings.ColorCar, Settings.PlateCar });
+        }
+
+        [Fact]
+        public void AnAddressFoundByItsTextIsStoredAndListed()
+        {
+            using var f = new AppFixture();
+            var uid = f.LogIn();
+            var h = f.Host;
+            Open(h, 3);
+            h.Tap("Agregar");
+            h.Type("entryAddress", "Providencia");
+            Assert.True(h.WaitFor("[0] Av. Providencia 1234, Providencia, Santiago, Chile"), h.Screen());
+            h.Row("-", 0);
+            Assert.True(h.WaitFor("pin Av. ProvidenciaN°1234: -33.4263,-70.617"), h.Screen());
+            h.Tap("Continuar");
+            Assert.True(h.WaitFor("== page AppClient.Views.AddressDetailPage"), h.Screen());
+            h.Type("Nombre", "Casa de Ana");
+            Combo(h, 0, "Departamento");
+            h.Tap("Guardar");
+
+            Assert.True(h.WaitFor(s => s.Contains("MyAddressPage") && s.Contains("[0] Casa de Ana | Av. Providencia 1234 | Providencia")), h.Screen());
+            var a = f.Get($"api/userinfo/{uid}/address")["data"].Single();
+            Assert.Equal(new object[] { "Casa de Ana", "Av. Providencia 1234, Providencia, Santiago, Chile", -33.4263, -70.617, "Departamento" },
+                new object[] { (string)a["name"], (string)a["address"], (double)a["lat"], (double)a["lon"], (string)a["type"] });
+            Assert.Equal("Casa de Ana", Settings.DirectionName);
+        }
+
+        [Fact]
+        public void APositionOutsideTheAreaGetsTheOutOfRangeAnswer()
+        {
+            Environment.SetEnvironmentVariable("APPCLIENT_LAT", "-33.0150");
+            Environment.SetEnvironmentVariable("APPCLIENT_LON", "-71.5500");
+            try
+            {
+                using var f = new AppFixture();
+                f.LogIn();
+                var h = f.Host;
+                Open(h, 6, 0);
+                Assert.True(h.WaitFor(s => s.Contains("polygon: 5 points") && s.Contains("pin Yo: -33.015,-71.55")), h.Screen());
+
+                h.Tap("ic_position");
+
+                Assert.True(h.WaitFor("label: No tenemos cobertura!"), h.Screen());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("APPCLIENT_LAT", null);
+                Environment.SetEnvironmentVariable("APPCLIENT_LON", null);
+            }
+        }
+
+        [Fact]
+        public void AnAddressOutsideTheAreaIsNotTakenToItsDetails()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var h = f.Host;
+            Open(h, 3);
+            h.Tap("Agregar");
+            h.Type("entryAddress", "San Martín");
+            Assert.True(h.WaitFor("Viña del Mar"), h.Screen());
+            h.Row("-", 0);
+            Assert.True(h.WaitFor("pin Av. San MartínN°100"), h.Screen());
+
+            h.Tap("Continuar");
+
+            Assert.True(h.WaitFor("!! alert \"Fuera de cobertura\""), h.Screen());
+            Assert.DoesNotContain("AddressDetailPage", h.Screen());
+        }
+
+        [Fact]
+        public async Task ACarTheServerRefusesIsNotReportedSaved()
+        {
+            using var server = new LocalServer((request, body) => (400, "{\"success\":false}"));
+            Settings.ClientId = "u1";
+            var vm = new CategoryCarViewModel
+            {
+                SelectedBrand = new CarBrandModel { _id = "b1" }, SelectedModel = new CarModelModel { _id = "m1" }, ColorCar = "Rojo", PlateCar = "AB1234"
+            };
+            bool saved = false;
+            vm.OnSavedCar += (s, e) => saved = true;
+
+            Assert.False(await vm.SaveNewCar());
+            vm.SaveCarCommand.Execute(null);
+            await Task.Delay(300);
+            Assert.False(saved);
+            Assert.Contains(server.Requests, r => r.StartsWith("POST /api/userinfo/u1/add_car"));
+        }
+    }
+}
