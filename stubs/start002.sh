@@ -10,7 +10,7 @@ build() { out="$(dotnet build -nologo -v q -clp:ErrorsOnly "$1" 2>&1)" || { echo
 if ! up; then
   log="${TMPDIR:-/tmp}/washserver-7802.log"
   build "$root/stubs/WashServer/WashServer.csproj"
-  (cd "$root/stubs/WashServer" && nohup dotnet bin/Debug/net10.0/WashServer.dll >"$log" 2>&1 &)
+  nohup dotnet "$root/stubs/WashServer/bin/Debug/net10.0/WashServer.dll" </dev/null >"$log" 2>&1 &
   for _ in $(seq 1 120); do up && break; sleep 0.5; done
   up || { echo "WashServer did not start (see $log)" >&2; exit 1; }
 fi

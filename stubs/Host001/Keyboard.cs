@@ -3,8 +3,6 @@
 using System;
 using AppClient.Code;
 
-[assembly: Xamarin.Forms.Dependency(typeof(Host001.Keyboard))]
-
 namespace Host001
 {
     public class Keyboard : IKeyboardHelper

@@ -31,6 +31,7 @@ namespace Host001
             DependencyService.Register<IPlatformInfoService, PlatformInfo>();
             DependencyService.Register<IAudioPlayer, AudioPlayer>();
             DependencyService.Register<IAudioRecorder, AudioRecorder>();
+            DependencyService.Register<IKeyboardHelper, Keyboard>();
         }
 
         /// <summary>Shows a line on the FormsHost screen ("~~ ..."), the printing seam.</summary>

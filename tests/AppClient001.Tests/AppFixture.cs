@@ -100,9 +100,9 @@ namespace AppClient001.Tests
         void EndRun()
         {
             MessagingCenter.Unsubscribe<SynchData, string>(App, "syncherror");
-            AppGlobal.Stop();
-            (typeof(SynchData).GetField("httpHelper", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SynchData.Instance) as HttpHelper)?.WebRequest?.Abort();
-            Host.WaitFor(_ => !Syncing, 10);
+            var http = typeof(SynchData).GetField("httpHelper", BindingFlags.Instance | BindingFlags.NonPublic);
+            // A reply already on its way restarts the loop: stop (and abort) until the worker stays idle.
+            Host.WaitFor(_ => { AppGlobal.Stop(); (http.GetValue(SynchData.Instance) as HttpHelper)?.WebRequest?.Abort(); return !Syncing; }, 10);
         }
 
         public void Dispose()

@@ -71,10 +71,9 @@ namespace AppClient001.Tests
             using var f = new AppFixture();
             f.LogIn();
             long sid = (long)f.Call("state/operator/1")["sid"];
-            int rs = Config.RunState;
             f.Start();
-            Assert.True(f.Host.Screen().StartsWith(MainPage), rs + " " + Config.RunState + string.Join("\n", f.Host.Printed) + System.IO.File.ReadAllText(System.IO.Path.Combine(f.Home, "app.log")));
-            Assert.True(f.Host.WaitFor(_ => AppFixture.Syncing && (long)f.Call("state/operator/1")["sid"] != sid), f.Host.Screen() + string.Join("\n", f.Host.Printed) + AppFixture.Syncing + " " + sid + " " + f.Call("state/operator/1") + System.IO.File.ReadAllText(System.IO.Path.Combine(f.Home, "app.log")));
+            Assert.StartsWith(MainPage, f.Host.Screen());
+            Assert.True(f.Host.WaitFor(_ => AppFixture.Syncing && (long)f.Call("state/operator/1")["sid"] != sid), f.Host.Screen());
         }
 
         [Fact]

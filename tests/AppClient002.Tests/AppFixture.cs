@@ -84,6 +84,13 @@ namespace AppClient002.Tests
             return AppClient.Helpers.Settings.ClientId;
         }
 
+        /// <summary>On MainPage: the menu button; waits for the MenuPage popup (MainPage pushes it from another thread).</summary>
+        public void OpenMenu()
+        {
+            Host.Menu();
+            Assert.True(Host.WaitFor("== popup AppClient.Views.MenuPage"), Host.Screen());
+        }
+
         /// <summary>WashServer's answer to GET <paramref name="path"/> (relative to Url, e.g. "api/userinfo/u1").</summary>
         public JObject Get(string path) => Send(HttpMethod.Get, path, null);
 

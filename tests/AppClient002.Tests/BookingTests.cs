@@ -170,6 +170,10 @@ namespace AppClient002.Tests
             Request(h, 1);
             var first = Settings.OrderId;
             Settings.Relaunch = 1;
+            // Pages of earlier apps in this process (a wash-accepted countdown, say) answer ticks too
+            // until they are collected.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
 
             // The countdown service reaches 0: the order is annulled and sent again.
             MessagingCenter.Send(new TickedMessage { Message = "0" }, "TickedMessage");
@@ -192,6 +196,7 @@ namespace AppClient002.Tests
             Ready(f, out _);
             var h = f.Host;
             h.Menu();
+            Assert.True(h.WaitFor("== popup AppClient.Views.MenuPage"), h.Screen());
             h.Row("ListViewMenu", 5);
             foreach (var list in new[] { "AServiceListView", "BServiceListView", "CServiceListView" })
                 Assert.True(h.WaitFor(s => s.Contains("list " + list + ": 3 rows")), h.Screen());

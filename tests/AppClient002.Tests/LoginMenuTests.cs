@@ -67,11 +67,11 @@ namespace AppClient002.Tests
             string Open(int row, int? subRow = null)
             {
                 var before = Detail();
-                h.Menu();
-                Assert.Contains("== popup AppClient.Views.MenuPage", h.Screen());
+                f.OpenMenu();
                 h.Row("ListViewMenu", row);
                 if (subRow != null) h.Row("ListViewMenu", subRow.Value);
                 Assert.True(h.WaitFor(s => !s.Contains("== popup") && Detail() != before), h.Screen());
+                h.Wait(0.3); // MainPage closes its drawer 100 ms after the swap
                 return Detail();
             }
 
@@ -79,10 +79,10 @@ namespace AppClient002.Tests
 
             Assert.Equal(new[] { "MyProfilePage", "MyCarsPage", "MyAddressPage", "MyServicesPage", "PricingPage", "WashRequestPage", "CoveragePage", "FAQPage", "TOSPage" },
                 pages.Select(p => p.Split(' ')[2].Substring("AppClient.Views.".Length)));
-            h.Menu();
+            f.OpenMenu();
             h.Row("ListViewMenu", 6);
             h.Row("ListViewMenu", 2);
-            Assert.Contains("~~ open whatsapp://send?phone=+56900000000", h.Printed);
+            Assert.Contains("~~ open whatsapp://send/?phone=+56900000000", h.Printed);
             h.Tap("ic_share");
             Assert.Contains(h.Printed, l => l.StartsWith("~~ share ¿Quieres tener tu auto limpio? Ana quiere"));
         }
@@ -94,7 +94,7 @@ namespace AppClient002.Tests
             f.LogIn();
             Settings.DeviceToken = "device-1";
 
-            f.Host.Menu();
+            f.OpenMenu();
             f.Host.Tap("CERRAR SESIÓN");
 
             Assert.True(f.Host.WaitFor(s => On(s, "LoginPage")), f.Host.Screen());

@@ -1181,7 +1181,7 @@ namespace AppClient.Code
             {
                 string txtmsg = item.content;
 
-                txtmsg = Regex.Replace(item.content, @"<img.*?src=.*?/Web/faces/.*?>", Res.Main.String16);
+                txtmsg = Regex.Replace(HttpUtility.UrlDecode(item.content), @"<img.*?src=.*?/Web/faces/.*?>", Res.Main.String16);
 
                 //清除HTML
                 txtmsg = StringHelper.HtmlToTxt(txtmsg);

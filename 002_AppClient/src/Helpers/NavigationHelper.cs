@@ -131,7 +131,9 @@ namespace AppClient.Helpers
                     }
 
                     // Reached even when no order id is stored, showing whatever position the
-                    // settings still hold.
+                    // settings still hold. Checked again: another call may have pushed one meanwhile.
+                    if (MainPage.Detail.Navigation.NavigationStack.LastOrDefault() is WasherMapPage)
+                        return;
                     await MainPage.Detail.Navigation.PushAsync(new WasherMapPage(Settings.Washerlat, Settings.Washerlong), true);
                 }
 
@@ -141,6 +143,8 @@ namespace AppClient.Helpers
 
                 else if (Settings.CurrentWashStatus >= 9 && Settings.CurrentWashStatus < 11)
                 {
+                    if (PopupNavigation.Instance.PopupStack.LastOrDefault() is DetailPopupPage)
+                        return;
                     await PopupNavigation.Instance.PushAsync(new DetailPopupPage(), true);
                 }
 

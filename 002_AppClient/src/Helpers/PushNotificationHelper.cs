@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using AppClient.Messages;
-using AppClient.Models;
 using AppClient.Views;
 using Xamarin.Forms;
 
@@ -19,9 +17,9 @@ namespace AppClient.Helpers
 
         /// <summary>
         /// An order update from the backend (the push's data, on the main thread): keeps the
-        /// order, its washer and its payment address; a washer accepting (status 5) opens
-        /// WashAcceptedPage, a payment result while paying opens its page, and any other update
-        /// goes to the main page's banner ("PushOrderUpdated").
+        /// order, its washer and its payment address; a washer accepting the order (status 5)
+        /// opens WashAcceptedPage, any other update goes to the main page's banner
+        /// ("PushOrderUpdated").
         /// </summary>
         public static async void OnMessageReceived(IDictionary<string, string> data)
         {
@@ -37,26 +35,10 @@ namespace AppClient.Helpers
             Settings.WasherUrlPicture = Get("washerPicture");
             Settings.FirestorePaymentUrl = Get("paymentUrl");
 
-            Page result = null;
-            if (Get("event") == "payment" && Settings.IsInPaymentProcess)
-                result = Get("payment") == "paid" ? new SuccessfullPaymentPage() : Get("payment") == "failed" ? new ErrorPaymentPage() : null;
-            else if (status == 2 && Settings.IsInPaymentProcess)
-                result = new PaymentCancelledPage();
-
-            if (result != null)
-            {
-                await NavigationHelper.PopModals();
-                (Application.Current.MainPage as MainPage).Detail = new NavigationPage(result) { BarBackgroundColor = Color.FromHex("#2d2d2d") };
-            }
-            else if (status == 5 && !(sameOrder && previous == 5))
-            {
-                if (!(Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is WashAcceptedPage))
-                    await Application.Current.MainPage.Navigation.PushModalAsync(new WashAcceptedPage());
-            }
+            if (status == 5 && !(sameOrder && previous == 5))
+                await Application.Current.MainPage.Navigation.PushModalAsync(new WashAcceptedPage());
             else
-            {
                 MessagingCenter.Send(new PushOrderStatusMessage { Status = status }, "PushOrderUpdated");
-            }
         }
     }
 }

@@ -176,6 +176,8 @@ namespace AppClient.ViewModels
                         }
 
                         Helpers.Settings.IsLoggedIn = true;
+                        // Signed in: this page's model must not take the codes of a later login.
+                        MessagingCenter.Unsubscribe<VerificationCodePageViewModel, string>(this, "verificationCode");
 
                         GoToMyProfile?.Invoke(this, EventArgs.Empty);
                     }

@@ -36,8 +36,11 @@ namespace AppClient.Views
             _viewModel.GoToMyProfile += _viewModel_GoToMyProfile;
         }
 
-        private void _viewModel_GoToMyProfile(object sender, EventArgs e)
+        private async void _viewModel_GoToMyProfile(object sender, EventArgs e)
         {
+            // The code page closes once its code is accepted (a wrong code leaves it open).
+            if (Navigation.ModalStack.Count > 0)
+                await Navigation.PopModalAsync(false);
             Application.Current.MainPage = new MainPage();
 
             // The cast succeeds only because a MainPage was assigned on the line above; Detail

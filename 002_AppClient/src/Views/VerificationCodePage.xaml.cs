@@ -159,8 +159,8 @@ namespace AppClient.Views
 
         /// <summary>
         /// Cancel and the re-enter button close the page with PopModalAsync. This assumes the page
-        /// was pushed modally. OK leaves it open: a sign-in replaces the main page, and a wrong
-        /// code's error shows here.
+        /// was pushed modally. OK leaves it open: the login page closes it once the code is
+        /// accepted, and a wrong code's error shows here.
         /// </summary>
         async void _viewModel_CancelPressed(object sender, EventArgs e)
         {

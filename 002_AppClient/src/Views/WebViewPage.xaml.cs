@@ -36,11 +36,19 @@ namespace AppClient.Views
             activityIndicatorLoading.IsVisible = true;
 
         }
-        void webviewNavigated(object sender, WebNavigatedEventArgs e)
+        async void webviewNavigated(object sender, WebNavigatedEventArgs e)
         {
             labelLoading.IsVisible = false;
             activityIndicatorLoading.IsVisible = false;
 
+            // The payment page ends on its success, failure or cancel address; that result's page
+            // takes the place of the payment.
+            var end = e.Url.Substring(e.Url.LastIndexOf('/') + 1);
+            Xamarin.Forms.Page result = end == "success" ? new SuccessfullPaymentPage() : end == "failure" ? new ErrorPaymentPage() : end == "cancel" ? (Xamarin.Forms.Page)new PaymentCancelledPage() : null;
+            if (result == null)
+                return;
+            await Helpers.NavigationHelper.PopModals();
+            (Xamarin.Forms.Application.Current.MainPage as MainPage).Detail = new Xamarin.Forms.NavigationPage(result) { BarBackgroundColor = Color.FromHex("#2d2d2d") };
         }
 
         /// <summary>
