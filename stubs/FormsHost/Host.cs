@@ -240,14 +240,15 @@ namespace FormsHost
             else list.NotifyRowTapped(row.InGroup, row.Cell);
         }
 
-        /// <summary>Types into an Entry, Editor or SearchBar found by name or placeholder (focus, Text, unfocus).</summary>
+        /// <summary>Types into an Entry, Editor, SearchBar or other view with a settable Text (a combo box) found by
+        /// name, placeholder (or watermark), or "-n", the n-th printed as "-" (focus, Text, unfocus).</summary>
         public void Type(string nameOrPlaceholder, string text)
         {
             Begin();
-            var input = Input(nameOrPlaceholder);
+            var input = Typeable(nameOrPlaceholder);
             var focus = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
             ((IElementController)input).SetValueFromRenderer(focus, true);
-            input.Text = text;
+            TypedText(input).SetValue(input, text);
             ((IElementController)input).SetValueFromRenderer(focus, false);
             Settle();
         }
@@ -268,15 +269,23 @@ namespace FormsHost
         InputView Input(string nameOrPlaceholder) =>
             Find<InputView>(nameOrPlaceholder, i => i is Entry || i is Editor || i is SearchBar ? i.Placeholder : null);
 
-        /// <summary>Taps row <paramref name="index"/> (numbered across groups) of a list ("-" or null: the first list): ItemTapped and ItemSelected.</summary>
-        public void Row(string listName, int index)
+        /// <summary>Taps row <paramref name="index"/> (numbered across groups) of a list ("-" or null: the first list): ItemTapped and ItemSelected;
+        /// with <paramref name="nameOrText"/>, taps what is so named or shown in that row instead (a delete button's image, a radio's tap).</summary>
+        public void Row(string listName, int index, string nameOrText = null)
         {
             Begin();
             var list = listName == null || listName == "-" ? Reachable().OfType<ListView>().FirstOrDefault() : Find<ListView>(listName);
             if (list == null) throw new InvalidOperationException("no list on the screen");
             var row = Rows(list).Where(r => r.Index == index).DefaultIfEmpty((-1, 0, 0, null)).First();
             if (row.Cell == null) throw new InvalidOperationException($"list '{listName}' has no row {index}");
-            TapRow(list, row);
+            if (nameOrText == null) TapRow(list, row);
+            else
+            {
+                var inRow = new List<Element>();
+                if (row.Cell is ViewCell vc) CollectView(vc.View, inRow);
+                DoTap(inRow.Where(e => e.StyleId == nameOrText).Concat(inRow.Where(e => TextOf(e) == nameOrText)).FirstOrDefault(CanTap)
+                    ?? throw new InvalidOperationException($"row {index} of list '{listName}' has nothing to tap named or showing '{nameOrText}'"));
+            }
             Settle();
         }
 
@@ -379,12 +388,16 @@ namespace FormsHost
                 case "": case "show": Begin(); break;
                 case "tap": Tap(rest); break;
                 case "type":
-                    var inputs = Reachable().OfType<InputView>().SelectMany(i => new[] { i.StyleId, i.Placeholder }).Where(n => !string.IsNullOrEmpty(n));
+                    var inputs = Reachable().Where(i => TypedText(i) != null).SelectMany(i => new[] { i.StyleId, Hint(i) }).Where(n => !string.IsNullOrEmpty(n));
                     var target = inputs.Where(n => rest == n || rest.StartsWith(n + " ")).OrderByDescending(n => n.Length).FirstOrDefault()
                         ?? (space < 0 ? rest : rest.Split(' ')[0]);
                     Type(target, rest.Length > target.Length ? rest.Substring(target.Length + 1) : ""); break;
                 case "enter": Enter(rest); break;
-                case "row": Row(Head(rest), int.Parse(Last(rest))); break;
+                case "row":
+                    var parts = rest.Split(' ', 3);
+                    if (parts.Length == 3 && int.TryParse(parts[1], out var at)) Row(parts[0], at, parts[2]);
+                    else Row(Head(rest), int.Parse(Last(rest)));
+                    break;
                 case "hold": Hold(rest); break;
                 case "menu": Menu(); break;
                 case "toggle": Toggle(rest); break;

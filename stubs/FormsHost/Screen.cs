@@ -81,7 +81,7 @@ namespace FormsHost
                     else if (Text(label).Length > 0) lines.Add($"label: {Text(label)}");
                     foreach (var span in TapSpans(label)) lines.Add($"tap -: {Flat(span.Text)}");
                     break;
-                case Button button: lines.Add($"button {name}: {Flat(button.Text)}{off}"); break;
+                case Button button: lines.Add($"button {name}: {ButtonText(button)}{off}"); break;
                 case ImageButton ib: lines.Add($"button {name}: {Source(ib.Source)}{off}"); break;
                 case InputView input when input is Entry || input is Editor || input is SearchBar:
                     lines.Add($"entry {name}: \"{Flat(input.Text)}\" ({input.Placeholder}){off}"); break;
@@ -125,8 +125,24 @@ namespace FormsHost
             var rows = Rows(list);
             lines.Add($"list {name}: {rows.Count(r => r.Index >= 0)} rows");
             foreach (var r in rows)
+            {
                 lines.Add(r.Index < 0 ? $"  -- {RowText(r.Cell)}" : $"  [{r.Index}] {RowText(r.Cell)}");
+                if (r.Index >= 0) lines.AddRange(RowTaps(r.Cell).Select(t => "    " + t));
+            }
         }
+
+        /// <summary>A row's buttons and image-only taps (its labels' texts are already on the row's line).</summary>
+        static IEnumerable<string> RowTaps(Cell cell) => !(cell is ViewCell vc) ? Enumerable.Empty<string>()
+            : Descendants(vc.View).Where(d => d is Button || d is ImageButton || (HasTap(d) && !Descendants(d).OfType<Label>().Any()))
+                .Select(d => d switch
+                {
+                    Button b => $"button {Name(b)}: {ButtonText(b)}",
+                    ImageButton ib => $"button {Name(ib)}: {Source(ib.Source)}",
+                    _ => $"tap {Name(d)}: {Describe(d)}",
+                });
+
+        /// <summary>What a button shows: its text, else its image's file.</summary>
+        static string ButtonText(Button b) => string.IsNullOrEmpty(b.Text) ? Source(b.ImageSource) : Flat(b.Text);
 
         /// <summary>A list's cells in order: group headers (Index -1) and rows numbered across groups.</summary>
         static List<(int Index, int Group, int InGroup, Cell Cell)> Rows(ListView list)
@@ -269,7 +285,7 @@ namespace FormsHost
         static string TextOf(Element e) => e switch
         {
             Label l => Text(l),
-            Button b => b.Text,
+            Button b => string.IsNullOrEmpty(b.Text) ? Source(b.ImageSource) : b.Text,
             ImageButton ib => Source(ib.Source),
             MenuItem m => m.Text,
             Page p => p.Title,
@@ -280,5 +296,35 @@ namespace FormsHost
             InputView iv => iv.Placeholder,
             _ => null,
         };
+
+        /// <summary>The Text a user types into: an Entry's, Editor's, SearchBar's, or another view's (not a label's
+        /// or button's) public settable string Text, e.g. a combo box stand-in's.</summary>
+        static PropertyInfo TypedText(Element e) =>
+            e is View && !(e is Label || e is Button)
+                ? e.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .FirstOrDefault(p => p.Name == "Text" && p.PropertyType == typeof(string) && p.SetMethod?.IsPublic == true)
+                : null;
+
+        /// <summary>What a typeable view shows while empty: its placeholder, else a Placeholder or Watermark property.</summary>
+        static string Hint(Element e) => e is InputView iv ? iv.Placeholder
+            : (e.GetType().GetProperty("Placeholder") ?? e.GetType().GetProperty("Watermark"))?.GetValue(e) as string;
+
+        /// <summary>The view to type into: named so, else showing that placeholder, else "-n", the n-th one printed
+        /// with name "-" ("-" alone is "-1"; views inside list rows are not printed, so not counted).</summary>
+        View Typeable(string nameOrHint)
+        {
+            var all = Reachable().OfType<View>().Where(v => TypedText(v) != null).ToList();
+            var unnamed = all.Where(v => string.IsNullOrEmpty(v.StyleId) && !InRow(v)).ToList();
+            int n = nameOrHint == "-" ? 1 : nameOrHint.StartsWith("-") && int.TryParse(nameOrHint.Substring(1), out var k) ? k : 0;
+            return all.FirstOrDefault(v => v.StyleId == nameOrHint) ?? all.FirstOrDefault(v => Hint(v) == nameOrHint)
+                ?? (n >= 1 && n <= unnamed.Count ? unnamed[n - 1] : null)
+                ?? throw new InvalidOperationException($"nothing to type into named or showing '{nameOrHint}'");
+        }
+
+        static bool InRow(Element e)
+        {
+            for (; e != null; e = e.Parent) if (e is Cell c && c.Parent is ListView) return true;
+            return false;
+        }
     }
 }

@@ -5,8 +5,6 @@ using AppClient.Helpers;
 using AppClient.Models;
 using AppClient.ViewModels;
 using FormsHost;
-using Syncfusion.XForms.ComboBox;
-using Xamarin.Forms;
 using Xunit;
 
 namespace AppClient002.Tests
@@ -21,14 +19,6 @@ namespace AppClient002.Tests
             if (subRow != null) h.Row("ListViewMenu", subRow.Value);
         }
 
-        // The host's "type" reaches entries only; a combo box takes the text as a user's typing would.
-        static void Combo(Host h, int index, string text)
-        {
-            var page = ((NavigationPage)((MasterDetailPage)h.App.MainPage).Detail).CurrentPage;
-            page.Descendants().OfType<SfComboBox>().ElementAt(index).Text = text;
-            h.Wait(0.3);
-        }
-
         [Fact]
         public void ACarAddedThroughBrandModelColourAndPlateIsStoredAndListed()
         {
@@ -38,9 +28,9 @@ namespace AppClient002.Tests
             Open(h, 2);
             h.Tap("Agregar");
             Assert.True(h.WaitFor("[Chevrolet|Hyundai|Kia|Toyota|Nissan]"), h.Screen());
-            Combo(h, 0, "Toyota");
+            h.Type("BrandBox", "Toyota");
             Assert.True(h.WaitFor("[Yaris|RAV4|Hilux]"), h.Screen());
-            Combo(h, 1, "Yaris");
+            h.Type("-", "Yaris");
             h.Type("Color (Obligatorio)", "Rojo");
             h.Type("Patente (Obligatorio)", "AB1234");
             h.Tap("Siguiente");
@@ -83,7 +73,7 @@ namespace AppClient002.Tests
             h.Tap("Continuar");
             Assert.True(h.WaitFor("== page AppClient.Views.AddressDetailPage"), h.Screen());
             h.Type("Nombre", "Casa de Ana");
-            Combo(h, 0, "Departamento");
+            h.Type("-2", "Departamento");
             h.Tap("Guardar");
 
             Assert.True(h.WaitFor(s => s.Contains("MyAddressPage") && s.Contains("[0] Casa de Ana | Av. Providencia 1234 | Providencia")), h.Screen());

@@ -40,6 +40,8 @@ namespace AppClient.ViewModels
         private void TimerStop()
         {
             Settings.IsWaiting = false;
+            // This countdown is over: a later countdown's ticks are not this page's.
+            MessagingCenter.Unsubscribe<TickedMessage>(this, "TickedMessage");
             MessagingCenter.Send(new StopLongRunningTaskMessage(), "StopLongRunningTaskMessage");
         }
 
