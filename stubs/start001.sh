@@ -11,7 +11,7 @@ build() { out="$(dotnet build -nologo -v q -clp:ErrorsOnly "$1" 2>&1)" || { echo
 if ! up; then
   log="${TMPDIR:-/tmp}/operatorserver-7801.log"
   build "$root/stubs/OperatorServer/OperatorServer.csproj"
-  (cd "$root/stubs/OperatorServer" && nohup dotnet bin/Debug/net10.0/OperatorServer.dll </dev/null >"$log" 2>&1 &)
+  (cd "$root/stubs/OperatorServer" && exec dotnet bin/Debug/net10.0/OperatorServer.dll) </dev/null >"$log" 2>&1 &
   for _ in $(seq 1 120); do up && break; sleep 0.5; done
   up || { echo "OperatorServer did not start (see $log)" >&2; exit 1; }
 fi

@@ -34,7 +34,7 @@ namespace Host002
             MessagingCenter.Unsubscribe<StopLongRunningTaskMessage>(Service, "StopLongRunningTaskMessage");
             MessagingCenter.Subscribe<StartLongRunningTaskMessage>(Service, "StartLongRunningTaskMessage", m => Count(m.Time));
             MessagingCenter.Subscribe<StopLongRunningTaskMessage>(Service, "StopLongRunningTaskMessage", m => counting?.Cancel());
-            // The push channel (PushChannel.cs, issue 16) starts here: its one call line goes below.
+            // The push channel: WashServer's order updates for this device, handed to the app.
             PushChannel.Start();
         }
 

@@ -101,8 +101,9 @@ namespace AppClient001.Tests
         {
             MessagingCenter.Unsubscribe<SynchData, string>(App, "syncherror");
             var http = typeof(SynchData).GetField("httpHelper", BindingFlags.Instance | BindingFlags.NonPublic);
-            // A reply already on its way restarts the loop: stop (and abort) until the worker stays idle.
-            Host.WaitFor(_ => { AppGlobal.Stop(); (http.GetValue(SynchData.Instance) as HttpHelper)?.WebRequest?.Abort(); return !Syncing; }, 10);
+            // A reply already on its way restarts the loop: stop (and abort) until the worker stays idle;
+            // a held synch ends within the server's hold (25 s). A worker left busy would never start again.
+            Host.WaitFor(_ => { AppGlobal.Stop(); (http.GetValue(SynchData.Instance) as HttpHelper)?.WebRequest?.Abort(); return !Syncing; }, 40);
         }
 
         public void Dispose()

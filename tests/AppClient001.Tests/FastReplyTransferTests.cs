@@ -52,8 +52,9 @@ namespace AppClient001.Tests
             f.Host.Tap("直接发送");
             Assert.StartsWith("== page AppClient.Views.DialoguePage", f.Host.Screen());
             Assert.True(f.Host.WaitFor(_ => Session(f, sid)["messages"].Count(m => (int)m["msgtype"] == 2) == 2), f.Host.Screen());
-            Assert.Equal(new[] { "One moment please, I am checking.", "Hello, how can I help you?" },
-                Session(f, sid)["messages"].Where(m => (int)m["msgtype"] == 2).Select(m => (string)m["text"]));
+            // Each send runs on its own task, so the two may reach the server in either order.
+            Assert.Equal(new[] { "Hello, how can I help you?", "One moment please, I am checking." },
+                Session(f, sid)["messages"].Where(m => (int)m["msgtype"] == 2).Select(m => (string)m["text"]).OrderBy(t => t));
         }
 
         [Fact]

@@ -46,6 +46,9 @@ namespace AppClient002.Tests
         /// <summary>Launches the app (again, as reopening it on the phone): the settings stay.</summary>
         public Host Start()
         {
+            // A new run starts as a new process does: no page of an earlier run still hears messages.
+            var subscriptions = typeof(Xamarin.Forms.MessagingCenter).GetField("_subscriptions", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            ((System.Collections.IDictionary)subscriptions.GetValue(Xamarin.Forms.MessagingCenter.Instance)).Clear();
             Platform.Init();
             Host002.Program.RegisterDevice();
             return Host = new Host(new App());

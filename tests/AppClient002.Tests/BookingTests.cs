@@ -170,11 +170,6 @@ namespace AppClient002.Tests
             Request(h, 1);
             var first = Settings.OrderId;
             Settings.Relaunch = 1;
-            // Pages of earlier apps in this process (a wash-accepted countdown, say) answer ticks too
-            // until they are collected.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-
             // The countdown service reaches 0: the order is annulled and sent again.
             MessagingCenter.Send(new TickedMessage { Message = "0" }, "TickedMessage");
             Assert.True(h.WaitFor(s => Settings.OrderId != first), h.Screen());

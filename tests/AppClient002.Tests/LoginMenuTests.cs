@@ -71,7 +71,7 @@ namespace AppClient002.Tests
                 h.Row("ListViewMenu", row);
                 if (subRow != null) h.Row("ListViewMenu", subRow.Value);
                 Assert.True(h.WaitFor(s => !s.Contains("== popup") && Detail() != before), h.Screen());
-                h.Wait(0.3); // MainPage closes its drawer 100 ms after the swap
+                h.Wait(1); // MainPage closes its drawer 100 ms after the swap, as a user waits for it
                 return Detail();
             }
 
