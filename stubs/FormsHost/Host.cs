@@ -257,7 +257,7 @@ namespace FormsHost
         public void Enter(string nameOrPlaceholder)
         {
             Begin();
-            switch (Input(nameOrPlaceholder))
+            switch (Typeable(nameOrPlaceholder))
             {
                 case Entry entry: entry.SendCompleted(); break;
                 case Editor editor: editor.SendCompleted(); break;
@@ -265,9 +265,6 @@ namespace FormsHost
             }
             Settle();
         }
-
-        InputView Input(string nameOrPlaceholder) =>
-            Find<InputView>(nameOrPlaceholder, i => i is Entry || i is Editor || i is SearchBar ? i.Placeholder : null);
 
         /// <summary>Taps row <paramref name="index"/> (numbered across groups) of a list ("-" or null: the first list): ItemTapped and ItemSelected;
         /// with <paramref name="nameOrText"/>, taps what is so named or shown in that row instead (a delete button's image, a radio's tap).</summary>

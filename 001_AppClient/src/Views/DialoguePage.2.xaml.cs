@@ -26,7 +26,7 @@ namespace AppClient.Views
                 MessageItem msg = new MessageItem();
                 string content = reply.content;
                 msg.contenttype = EnumInstantChatMessageType.TEXT;
-                msg.content = System.Web.HttpUtility.UrlEncode(content);
+                msg.content = content;
                 if (reply.contenttype == (int)EnumInstantChatReplyContentType.IMAGE)
                 {
                     msg.contenttype = EnumInstantChatMessageType.IMAGE;
@@ -41,12 +41,14 @@ namespace AppClient.Views
                     jo.Add("Title", reply.contenttitle);
                     jo.Add("Imgurl", reply.coverimage);
                     jo.Add("Description", reply.summary);
-                    msg.content = System.Web.HttpUtility.UrlEncode(Newtonsoft.Json.JsonConvert.SerializeObject(jo, Newtonsoft.Json.Formatting.None));
+                    msg.content = Newtonsoft.Json.JsonConvert.SerializeObject(jo, Newtonsoft.Json.Formatting.None);
                 }
                 else if (reply.contenttype == (int)EnumInstantChatReplyContentType.CONTENT)
                 {
                     msg.contenttype = EnumInstantChatMessageType.CARD;
                 }
+                // Stored URL-encoded, as the server's messages are and as the bubbles read them.
+                msg.content = System.Web.HttpUtility.UrlEncode(msg.content);
                 msg.sessionid = Session.sessionid;
                 msg.msgtype = 2;//客服
                 msg.sender = Config.OperatorID.ToString();
