@@ -365,6 +365,12 @@ namespace FormsHost
         /// <summary>Lets timers, polling and background work run for this long.</summary>
         public void Wait(double seconds) { Begin(); Pump(seconds); Settle(); }
 
+        /// <summary>The home key: the app goes to the background (OnSleep).</summary>
+        public void Sleep() { Begin(); App.SendSleep(); Settle(); }
+
+        /// <summary>Back to the app from the background (OnResume).</summary>
+        public void Resume() { Begin(); App.SendResume(); Settle(); }
+
         void Begin()
         {
             Enter();
@@ -374,7 +380,7 @@ namespace FormsHost
 
         // ---- text commands ----
 
-        /// <summary>Runs one text command (show, tap, type, enter, row, hold, menu, toggle, pick, answer, back, wait, quit).</summary>
+        /// <summary>Runs one text command (show, tap, type, enter, row, hold, menu, toggle, pick, answer, back, wait, sleep, resume, quit).</summary>
         public void Do(string command)
         {
             var line = command.Trim();
@@ -402,6 +408,8 @@ namespace FormsHost
                 case "answer": Answer(rest); break;
                 case "back": Back(); break;
                 case "wait": Wait(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture)); break;
+                case "sleep": Sleep(); break;
+                case "resume": Resume(); break;
                 case "quit": Quit(); break;
                 default: throw new InvalidOperationException($"unknown command '{verb}'");
             }

@@ -44,6 +44,16 @@ namespace AppClient001.Tests
 
         static JArray Messages(AppFixture f, long sid) => (JArray)f.Call("state/session/" + sid)["messages"];
 
+        /// <summary>Accepts the open chat and leaves its page for the main page.</summary>
+        static void AcceptAndLeave(AppFixture f)
+        {
+            f.Host.Tap("更多");
+            f.Host.Tap("btnAccept");
+            Assert.True(f.Host.WaitFor("alice accepted the chat"), f.Host.Screen());
+            f.Host.Back();
+            Assert.StartsWith("== page AppClient.Pages.MainPage", f.Host.Screen());
+        }
+
         [Fact]
         public void A_waiting_chat_is_opened_accepted_answered_closed_and_rated()
         {
@@ -68,6 +78,42 @@ namespace AppClient001.Tests
             f.Host.Back();
             f.Host.Tap("已离开");
             Assert.True(f.Host.WaitFor("list lvAway: 1 rows\n  [0] Tom"), f.Host.Screen());
+        }
+
+        [Fact]
+        public void An_accepted_chat_stays_listed_on_the_chats_page_and_opens_again_from_there()
+        {
+            using var f = new AppFixture();
+            long sid = OpenChat(f, s => { });
+            AcceptAndLeave(f);
+            f.Host.Menu();
+            f.Host.Tap("对话");
+            Assert.True(f.Host.WaitFor("list lvChat: 1 rows\n  [0] Tom"), f.Host.Screen());
+            Visitor(f, sid + "/text", new { text = "Are you there?" });
+            Assert.True(f.Host.WaitFor("[0] Tom | ") && f.Host.WaitFor("Are you there? | alice"), f.Host.Screen());
+            f.Host.Row("lvChat", 0);
+            Assert.True(f.Host.WaitFor("== page AppClient.Views.DialoguePage \"Tom\""), f.Host.Screen());
+            Assert.True(f.Host.WaitFor("label: Are you there?"), f.Host.Screen());
+        }
+
+        [Fact]
+        public void With_push_off_a_message_in_the_background_gives_a_notification_and_no_sound()
+        {
+            using var f = new AppFixture();
+            long sid = OpenChat(f, s => { });
+            AcceptAndLeave(f);
+            f.Host.Menu();
+            f.Host.Tap("消息提醒");
+            try
+            {
+                f.Host.Toggle("接收后台推送通知");
+                f.Host.Sleep();
+                int before = f.Host.Printed.Count;
+                Visitor(f, sid + "/text", new { text = "Hello?" });
+                Assert.True(f.Host.WaitFor(_ => f.Host.Printed.Contains("~~ notification ChatDesk: " + string.Format(AppClient.Res.Main.String19, 1))), f.Host.Screen());
+                Assert.DoesNotContain(f.Host.Printed.Skip(before), l => l.StartsWith("~~ play"));
+            }
+            finally { f.Host.Resume(); Config.ReceivePush = 1; }
         }
 
         [Theory]

@@ -83,18 +83,26 @@ namespace AppClient001.Tests
         {
             using var f = new AppFixture();
             f.LogIn();
+            f.Host.Menu();
+            f.Host.Tap("转接请求");
+            Assert.True(f.Host.WaitFor("label: 暂无转接请求"), f.Host.Screen());
             long sid = (long)f.Call("visitor/open", "name=Ann")["Data"]["sessionid"];
             Assert.False((bool)Bob(f, "acceptchat", "sessionid=" + sid)["IsError"]);
             Assert.False((bool)Bob(f, "transferchat", $"sessionid={sid}&targetoperatorid=1&remark=please+take")["IsError"]);
-            Assert.True(f.Host.WaitFor(_ => SessionCacheManager.GetCacheCount<TransferItem>() == 1), f.Host.Screen());
-            f.Host.Menu();
-            f.Host.Tap("转接请求");
+            // The request comes onto the open page by itself.
             Assert.True(f.Host.WaitFor("list transferList: 1 rows\n  [0] bob | (请求转接 | Ann | 的对话) | please take"), f.Host.Screen());
             f.Host.Row("transferList", 0);
             f.Host.Tap(answer);
             Assert.True(f.Host.WaitFor("label: 暂无转接请求"), f.Host.Screen());
             Assert.Equal(owner, (long)Session(f, sid)["currentoperatorid"]);
             Assert.Equal(answer == "忽略" ? 1 : 0, (long)Session(f, sid)["transferto"]);
+            if (owner != 1) return;
+            // An accepted transfer is one of alice's chats.
+            f.Host.Menu();
+            f.Host.Tap("对话");
+            Assert.True(f.Host.WaitFor("list lvChat: 1 rows\n  [0] Ann"), f.Host.Screen());
+            f.Host.Row("lvChat", 0);
+            Assert.True(f.Host.WaitFor("== page AppClient.Views.DialoguePage \"Ann\""), f.Host.Screen());
         }
     }
 }

@@ -24,6 +24,7 @@ namespace AppClient.ViewModels
         public MainPageMasterViewModel()
         {
             Add("访客", "visitor.png", typeof(VisitorsPage));
+            Add("对话", "chat.png", typeof(ChatsPage));
             Add("转接请求", "transfer.png", typeof(TransferRequestPage));
             Add("个人信息", "personal.png", typeof(PersonalPage));
             Add("消息提醒", "remind.png", typeof(RemindPage));

@@ -9,7 +9,7 @@ namespace AppClient.ViewModels
 {
     /// <summary>
     /// VisitorsPage's view model (missing from the first commit): the cached sessions as visitors
-    /// waiting (status 2), browsing (1) and gone (0), newest first.
+    /// waiting (status 2), browsing (1) and gone (0), newest first; ChatsPage's chats (3 and 4).
     /// </summary>
     public class VisitorListViewModel
     {
@@ -18,6 +18,7 @@ namespace AppClient.ViewModels
         public ObservableCollection<VisitorItem> WaitItems { get; } = new ObservableCollection<VisitorItem>();
         public ObservableCollection<VisitorItem> VisitItems { get; } = new ObservableCollection<VisitorItem>();
         public ObservableCollection<VisitorItem> AwayItems { get; } = new ObservableCollection<VisitorItem>();
+        public ObservableCollection<VisitorItem> ChatItems { get; } = new ObservableCollection<VisitorItem>();
 
         public void LoadItems()
         {
@@ -27,11 +28,13 @@ namespace AppClient.ViewModels
                 WaitItems.Clear();
                 VisitItems.Clear();
                 AwayItems.Clear();
+                ChatItems.Clear();
                 foreach (var session in SessionCacheManager.GetSessionList().OrderBy(s => s.lastaccesstime))
                 {
                     if (session.status == 2) AddTopToWaitList(session);
                     else if (session.status == 1) AddTopToVisitList(session);
                     else if (session.status == 0) AddTopToAwayList(session);
+                    else if (session.status == 3 || session.status == 4) AddTopToChatList(session);
                 }
             }
             finally
@@ -42,19 +45,20 @@ namespace AppClient.ViewModels
 
         public void RemoveFromList(long sessionid)
         {
-            foreach (var list in new[] { WaitItems, VisitItems, AwayItems })
+            foreach (var list in new[] { WaitItems, VisitItems, AwayItems, ChatItems })
                 foreach (var item in list.Where(i => i.Sessionid == sessionid).ToList()) list.Remove(item);
         }
 
         public void AddTopToWaitList(DummySessionItem session) => WaitItems.Insert(0, ToItem(session));
         public void AddTopToVisitList(DummySessionItem session) => VisitItems.Insert(0, ToItem(session));
         public void AddTopToAwayList(DummySessionItem session) => AwayItems.Insert(0, ToItem(session));
+        public void AddTopToChatList(DummySessionItem session) => ChatItems.Insert(0, ToItem(session));
 
         /// <summary>Adds the new unread messages to the counts and shows each session's last message.</summary>
         public void UpdateUnreadMsg(List<UnreadMessage> msgs)
         {
             foreach (var msg in msgs)
-                foreach (var item in WaitItems.Concat(VisitItems).Concat(AwayItems).Where(i => i.Sessionid == msg.sessionid))
+                foreach (var item in WaitItems.Concat(VisitItems).Concat(AwayItems).Concat(ChatItems).Where(i => i.Sessionid == msg.sessionid))
                 {
                     item.Unread += msg.unread;
                     item.LastMsg = msg.lastmsg;

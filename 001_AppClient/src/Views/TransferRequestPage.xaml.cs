@@ -89,6 +89,19 @@ namespace AppClient.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // A transfer arriving while the page shows is listed at once.
+            MessagingCenter.Subscribe<SynchData>(this, "sessiontransfer", s => Device.BeginInvokeOnMainThread(LoadItems));
+            LoadItems();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<SynchData>(this, "sessiontransfer");
+        }
+
+        private void LoadItems()
+        {
             if (ViewModel != null && !ViewModel.IsBusy)
             {
                 ViewModel.LoadItems();

@@ -25,7 +25,7 @@ namespace AppClient.Views
         }
         /// <summary>
         /// Code-behind for the three visitor tabs. All three lists share one tap handler, and the
-        /// lists and empty-state hints are refreshed only by OnAppearing and the two pushed
+        /// lists and empty-state hints are refreshed only by OnAppearing and the three pushed
         /// messages.
         /// </summary>
         public VisitorsPage()
@@ -66,12 +66,14 @@ namespace AppClient.Views
         {
             MessagingCenter.Subscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate", MsgCallBack);
             MessagingCenter.Subscribe<SynchData, string[]>(this, "sessionremove", RemoveCallBack);
+            MessagingCenter.Subscribe<SynchData>(this, Consts.Message_ChatList_Reload, ReloadCallBack);
         }
 
         private void UnsubscribeToMessages()
         {
             MessagingCenter.Unsubscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate");
             MessagingCenter.Unsubscribe<SynchData, string[]>(this, "sessionremove");
+            MessagingCenter.Unsubscribe<SynchData>(this, Consts.Message_ChatList_Reload);
         }
 
         protected override void OnAppearing()
@@ -113,6 +115,18 @@ namespace AppClient.Views
         {
             base.OnDisappearing();
             UnsubscribeToMessages();
+        }
+
+        /// <summary>
+        /// After an automatic log-in the cache holds the server's sessions anew: the lists are rebuilt.
+        /// </summary>
+        private void ReloadCallBack(SynchData sender)
+        {
+            Device.BeginInvokeOnMainThread(new Action(() =>
+            {
+                ViewModel.LoadItems();
+                UpdateListVisiable();
+            }));
         }
 
         private void RemoveCallBack(SynchData sender, string[] data)
