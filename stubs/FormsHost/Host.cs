@@ -46,6 +46,7 @@ namespace FormsHost
             MessagingCenter.Subscribe<object, string>(this, PrintMessage, (s, line) => Print(line));
             PopupNavigation.Instance.Pushed += OnPopupPushed;
             PopupNavigation.Instance.PopAllAsync(false);
+            app.PropertyChanged += OnAppPropertyChanged;
             app.SendStart();
             Settle();
         }
@@ -60,6 +61,15 @@ namespace FormsHost
         }
 
         void OnPopupPushed(object sender, PopupNavigationEventArgs e) => e.Page.IsPlatformEnabled = true;
+
+        // On the phone a new MainPage replaces the window's content, modals included; with no platform,
+        // Forms keeps the modal stack on the Application, under the new page.
+        void OnAppPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != nameof(Application.MainPage)) return;
+            var modals = typeof(NavigationProxy).GetField("_modalStack", BindingFlags.Instance | BindingFlags.NonPublic);
+            ((Lazy<List<Page>>)modals.GetValue(((Application)sender).NavigationProxy)).Value.Clear();
+        }
 
         // ---- screen and printed lines ----
 

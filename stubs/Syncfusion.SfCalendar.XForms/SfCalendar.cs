@@ -2,7 +2,8 @@
 // calendar really holds its dates: a selection outside MinDate..MaxDate (by day) is refused, and
 // a new selection runs SelectionChangedCommand with the date. There is no drawn month grid:
 // ScreenLines() gives FormsHost "calendar <name>: <Month yyyy>, selected <yyyy-MM-dd|none>" and
-// the selectable days. HeaderView is shown as the calendar's content. Unlicensed (see
+// the selectable days, and a day typed as yyyy-MM-dd (Text, FormsHost's "type") is selected as a
+// tap on it would be. HeaderView is shown as the calendar's content. Unlicensed (see
 // Syncfusion.Licensing): the first control put on a page prints the trial notice.
 using System;
 using System.Collections.Generic;
@@ -60,6 +61,17 @@ namespace Syncfusion.SfCalendar.XForms
         {
             get { return (ICommand)GetValue(SelectionChangedCommandProperty); }
             set { SetValue(SelectionChangedCommandProperty, value); }
+        }
+
+        /// <summary>The text screen's tap on a day: "yyyy-MM-dd" selects it (within MinDate..MaxDate).</summary>
+        public string Text
+        {
+            get { return SelectedDate.HasValue ? Day(SelectedDate.Value) : ""; }
+            set
+            {
+                if (DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var day))
+                    SelectedDate = day;
+            }
         }
 
         public int NumberOfWeeksInView { get; set; } = 6;

@@ -428,7 +428,7 @@ namespace WashServer
                 if (fail != null) return fail;
                 if (!Geo.TryGeo(c.Body, out var lat, out var lon)) return Reply.Fail(400, "latitude y longitude");
                 w["geo"] = new JObject { ["Latitude"] = lat, ["Longitude"] = lon };
-                var pushes = s.Orders.Values.Where(o => (string)o["washerId"] == c.R("wid") && (int)o["status"] >= Status.Accepted && (int)o["status"] < Status.Finished)
+                var pushes = s.Orders.Values.Where(o => (string)o["washerId"] == c.R("wid") && (int)o["status"] >= Status.Incoming && (int)o["status"] < Status.Finished)
                     .ToList().Select(o => s.Push(o, "position", c.Base)).ToList();
                 return new { success = true, geo = w["geo"], pushes };
             });

@@ -106,9 +106,11 @@ namespace WashServer
             return o;
         }
 
+        /// <summary>The order's wash time; one written without an offset is the order's local time (its timezoneOffset in hours).</summary>
         public static DateTimeOffset WashTime(JObject o)
         {
-            return DateTimeOffset.TryParse((string)o["wash_time"], Inv, DateTimeStyles.AssumeUniversal, out var t) ? t : DateTimeOffset.MinValue;
+            if (!DateTime.TryParse((string)o["wash_time"], Inv, DateTimeStyles.RoundtripKind, out var t)) return DateTimeOffset.MinValue;
+            return t.Kind == DateTimeKind.Unspecified ? new DateTimeOffset(t, TimeSpan.FromHours((double?)o["timezoneOffset"] ?? 0)) : new DateTimeOffset(t);
         }
 
         public static string Money(long amount)
@@ -118,12 +120,22 @@ namespace WashServer
 
         public string EstimatedArrival(JObject o)
         {
-            int minutes = 0;
+            return DateTimeOffset.Now.AddMinutes(MinutesAway(o)).ToString("yyyy-MM-dd'T'HH:mm:sszzz", Inv);
+        }
+
+        /// <summary>The washer's drive to the order, until arrived (status 7); 0 without a washer.</summary>
+        int MinutesAway(JObject o)
+        {
             var w = Washer((string)o["washerId"]);
-            if (w != null && (int)o["status"] < 7)
-                minutes = Geo.Minutes(Geo.Km((double)w["geo"]["Latitude"], (double)w["geo"]["Longitude"],
-                    (double)o["geo"]["_latitude"], (double)o["geo"]["_longitude"]));
-            return DateTimeOffset.Now.AddMinutes(minutes).ToString("yyyy-MM-dd'T'HH:mm:sszzz", Inv);
+            return w == null || (int)o["status"] >= 7 ? 0 : Geo.Minutes(Geo.Km((double)w["geo"]["Latitude"], (double)w["geo"]["Longitude"],
+                (double)o["geo"]["_latitude"], (double)o["geo"]["_longitude"]));
+        }
+
+        /// <summary>When the washer will be at the order: the drive, up to ten minutes more for the traffic.</summary>
+        public string ArrivalWindow(JObject o)
+        {
+            int minutes = MinutesAway(o);
+            return minutes + " - " + (minutes + 10) + " Min";
         }
 
         public JObject Washer(string id)
@@ -187,7 +199,7 @@ namespace WashServer
                 ["washerId"] = o["washerId"], ["washerName"] = w == null ? null : w["name"] + " " + w["lastname"],
                 ["washerPicture"] = w?["picture"], ["washerLat"] = w?["geo"]["Latitude"], ["washerLon"] = w?["geo"]["Longitude"],
                 ["paymentUrl"] = baseUrl + "/webpay/" + o["_id"], ["payMethod"] = o["payMethod"], ["payment"] = o["payment"],
-                ["amount"] = o["amount"], ["currency"] = o["currency"], ["at"] = DateTimeOffset.Now.ToString("o", Inv)
+                ["amount"] = o["amount"], ["currency"] = o["currency"], ["arrivalWindow"] = ArrivalWindow(o), ["at"] = DateTimeOffset.Now.ToString("o", Inv)
             };
             var uid = (string)o["clientId"];
             var targets = Tokens.TryGetValue(uid, out var t) && t.Count > 0 ? t : new List<string> { uid };

@@ -51,6 +51,7 @@ namespace AppClient002.Tests
             Accepted(f, true);
             var screen = f.Host.Screen();
             Assert.Contains("Pedro Soto", screen);
+            Assert.Matches(@"label: Estará en el lugar: \nlabel: \d+ - \d+ Min", screen);
             Assert.Contains("Pagar", screen);
             Assert.True(f.Host.WaitFor("09:5"), f.Host.Screen());
         }
@@ -105,7 +106,7 @@ namespace AppClient002.Tests
             f.Host.Row("ListViewMenu", 4);
             Assert.True(f.Host.WaitFor("tab Anteriores"), f.Host.Screen());
             f.Host.Tap("Anteriores");
-            Assert.True(f.Host.WaitFor(s => s.Contains("Av. Providencia 1234") && s.Contains("Pedro")), f.Host.Screen());
+            Assert.True(f.Host.WaitFor(s => s.Contains("Av. Providencia 1234") && s.Contains("Pedro Soto")), f.Host.Screen());
             f.Host.Row("ServicesListView", 0);
             Assert.True(f.Host.WaitFor("~~ photos 1: http://photos.example/1.jpg"), f.Host.Screen());
         }

@@ -43,15 +43,15 @@ namespace AppClient002.Tests
             return h;
         }
 
-        // The phone's time zone, set so that its clock reads about midday, inside the wash-now hours;
-        // disposing sets the machine's back.
-        sealed class MiddayZone : IDisposable
+        // The phone's time zone, set so that its clock reads about the hour given (12: inside the
+        // wash-now hours); disposing sets the machine's back.
+        sealed class ClockZone : IDisposable
         {
             readonly string old = Environment.GetEnvironmentVariable("TZ");
 
-            public MiddayZone()
+            public ClockZone(int hour)
             {
-                int offset = 12 - DateTime.UtcNow.Hour;
+                int offset = (hour - DateTime.UtcNow.Hour + 36) % 24 - 12;
                 Set("Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
             }
 
@@ -102,7 +102,7 @@ namespace AppClient002.Tests
         [Fact]
         public void AWashForNowWithAnExtraReachesTheServerAsAnOrderThatCancelAnnuls()
         {
-            using var zone = new MiddayZone();
+            using var zone = new ClockZone(12);
             using var f = new AppFixture();
             var h = Ready(f, out var uid);
             ToReview(h, "Lavar Ahora", true);
@@ -124,17 +124,16 @@ namespace AppClient002.Tests
         }
 
         [Fact]
-        public void AScheduledWashCarriesTheChosenDayAndBlock()
+        public void AScheduledWashCarriesTheChosenDayAndBlockAndCancellingItWhenAcceptedGoesHome()
         {
-            using var zone = new MiddayZone();
+            using var zone = new ClockZone(12);
             using var f = new AppFixture();
             var h = Ready(f, out var uid);
             var day = DateTime.Today.AddDays(2);
             ToReview(h, "Agendar", false, () =>
             {
                 Assert.True(h.WaitFor("|18:30 a 19:00]"), h.Screen());
-                var page = ((NavigationPage)((MasterDetailPage)h.App.MainPage).Detail).CurrentPage;
-                page.FindByName<Syncfusion.SfCalendar.XForms.SfCalendar>("calendar").SelectedDate = day;
+                h.Type("calendar", day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                 h.Pick("blocks", 3);
                 Assert.Contains("picker blocks: 10:30 a 11:00 [09:00 a 09:30|", h.Screen());
                 h.Tap("Confirmar");
@@ -142,10 +141,39 @@ namespace AppClient002.Tests
             Assert.Contains(", de 10:30 a 11:00", h.Screen());
             Request(h, 0);
 
-            var order = f.Get($"api/order/{OnlyOrder(f, uid)["_id"]}/detail");
+            var oid = (string)OnlyOrder(f, uid)["_id"];
+            var order = f.Get($"api/order/{oid}/detail");
             Assert.Equal(day.AddHours(10.5), (DateTime)order["wash_time"]);
             Assert.Equal(new[] { "a-full" }, order["servicesIds"].Select(t => (string)t));
             Assert.Equal(new[] { "CARD", "False" }, new[] { (string)order["payMethod"], (string)order["sendNow"] });
+            // MyServices lists it at that hour: the app asks with its whole-hour offset.
+            var listed = f.Get($"api/userinfo/{uid}/orders/nextCloser?page=1&timezoneOffset={TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).Hours}");
+            Assert.Equal(day.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + " 10:30", (string)listed["data"]["items"][0]["time_string"]);
+
+            // The washer accepts; "Cancelar Lavado" ends on the main page, the waiting page gone with its modal.
+            f.Post($"washer/washer1/orders/{oid}/accept");
+            Assert.True(h.WaitFor("== page AppClient.Views.WashAcceptedPage"), h.Screen());
+            h.Tap("Cancelar Lavado");
+            Assert.True(h.WaitFor(s => s.StartsWith("== page AppClient.Views.MainPage") && !s.Contains("WaitingPage")), h.Screen());
+            Assert.True(h.WaitFor(_ => (int)f.Get($"api/order/{oid}/detail")["status"] == 2), h.Screen());
+        }
+
+        [Fact]
+        public void AfterHoursTheScheduleOffersTomorrowOnly()
+        {
+            using var zone = new ClockZone(21);
+            using var f = new AppFixture();
+            var h = Ready(f, out var uid);
+            var tomorrow = DateTime.Today.AddDays(1);
+            ToReview(h, "Agendar", false, () =>
+            {
+                Assert.True(h.WaitFor("  days " + tomorrow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)), h.Screen());
+                Assert.Contains("selected " + tomorrow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), h.Screen());
+                h.Pick("blocks", 0);
+                h.Tap("Confirmar");
+            });
+            Request(h, 0);
+            Assert.Equal(tomorrow.AddHours(9), (DateTime)f.Get($"api/order/{OnlyOrder(f, uid)["_id"]}/detail")["wash_time"]);
             Cancel(h);
         }
 
@@ -163,7 +191,7 @@ namespace AppClient002.Tests
         [Fact]
         public void TheLastRelaunchAnnulsTheOrderAndShowsTheNoWashersPopup()
         {
-            using var zone = new MiddayZone();
+            using var zone = new ClockZone(12);
             using var f = new AppFixture();
             var h = Ready(f, out var uid);
             ToReview(h, "Lavar Ahora", false);

@@ -17,9 +17,9 @@ namespace AppClient.Helpers
 
         /// <summary>
         /// An order update from the backend (the push's data, on the main thread): keeps the
-        /// order, its washer and its payment address; a washer accepting the order (status 5)
-        /// opens WashAcceptedPage, any other update goes to the main page's banner
-        /// ("PushOrderUpdated").
+        /// order, its washer, when the washer arrives and its payment address; a washer
+        /// accepting the order (status 5) opens WashAcceptedPage, any other update goes to the
+        /// main page's banner ("PushOrderUpdated").
         /// </summary>
         public static async void OnMessageReceived(IDictionary<string, string> data)
         {
@@ -34,6 +34,7 @@ namespace AppClient.Helpers
             Settings.WasherFullName = Get("washerName");
             Settings.WasherUrlPicture = Get("washerPicture");
             Settings.FirestorePaymentUrl = Get("paymentUrl");
+            Settings.RangeTotal = Get("arrivalWindow");
 
             if (status == 5 && !(sameOrder && previous == 5))
                 await Application.Current.MainPage.Navigation.PushModalAsync(new WashAcceptedPage());

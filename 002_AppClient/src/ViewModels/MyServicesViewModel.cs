@@ -81,9 +81,8 @@ namespace AppClient.ViewModels
                         // One profile request per wash, made one after another, so load time grows
                         // with the number of washes.
                         var user = await _userService.UserInfo(service.washerId);
-                        // Name and last name are joined without a space; a washer with no name
-                        // shows "Sin nombre".
-                        service.washername = !string.IsNullOrEmpty(user.name) ? user.name + user.lastname : "Sin nombre";
+                        // A washer with no name shows "Sin nombre".
+                        service.washername = !string.IsNullOrEmpty(user.name) ? user.name + " " + user.lastname : "Sin nombre";
                         service.washerpicture = !string.IsNullOrEmpty(user.picture) ? user.picture : "lavador.png";
 
                         // For past washes status 11 marks a finished wash; in the upcoming list it
@@ -107,7 +106,7 @@ namespace AppClient.ViewModels
                     {
                         var service = add;
                         var user = await _userService.UserInfo(service.washerId);
-                        service.washername = !string.IsNullOrEmpty(user.name) ? user.name + user.lastname : "Sin nombre";
+                        service.washername = !string.IsNullOrEmpty(user.name) ? user.name + " " + user.lastname : "Sin nombre";
                         service.washerpicture = !string.IsNullOrEmpty(user.picture) ? user.picture : "lavador.png";
 
                         if (service.status == 11)

@@ -228,6 +228,8 @@ namespace AppClient.ViewModels
                  else
                  {
                      MinDate = DateTime.Now.AddDays(1);
+                     // Today, selected when the page opened, is no longer offered.
+                     CalendarSelectedDate = MinDate;
                      ItemList.AddRange(Blocks);
                  }
 
