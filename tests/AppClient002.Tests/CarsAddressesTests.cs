@@ -15,6 +15,8 @@ namespace AppClient002.Tests
         static void Open(Host h, int row, int? subRow = null)
         {
             h.Menu();
+            // MainPage pushes the menu popup from another thread.
+            Assert.True(h.WaitFor("== popup AppClient.Views.MenuPage"), h.Screen());
             h.Row("ListViewMenu", row);
             if (subRow != null) h.Row("ListViewMenu", subRow.Value);
         }
