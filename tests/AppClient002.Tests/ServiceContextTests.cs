@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppClient.Helpers;
@@ -44,6 +45,16 @@ namespace AppClient002.Tests
             Assert.Equal(10.5, found.data.discountRate);
             Assert.False(missing.success);
             Assert.Equal("GET /api/userinfo/u1 ", server.Requests[0]);
+        }
+
+        [Fact]
+        public async Task ContextsOfOneTypeMadeWhileAnotherSendsEachGetTheirAnswer()
+        {
+            using var server = new LocalServer((request, body) => (200, "{\"success\":true,\"data\":{\"_id\":\"" + request.Substring(request.LastIndexOf('/') + 1) + "\"}}"));
+
+            var users = await Task.WhenAll(Enumerable.Range(0, 3000).Select(i => Task.Run(() => new UserService().UserInfo("u" + i))));
+
+            Assert.Equal(Enumerable.Range(0, 3000).Select(i => "u" + i), users.Select(u => u._id));
         }
 
         [Fact]

@@ -27,12 +27,14 @@ namespace AppClient.Services
         public ServiceContext()
         {
             // Every construction replaces the shared client, so settings changed by an earlier
-            // instance, such as the Put timeout, do not survive a new instance.
-            client = new HttpClient();
-            client.DefaultRequestHeaders.Accept.Clear();
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            // instance, such as the Put timeout, do not survive a new instance. It is set up before
+            // it is shared: another instance may already send through the shared one.
+            var shared = new HttpClient();
+            shared.DefaultRequestHeaders.Accept.Clear();
+            shared.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             // A one-minute timeout; Put later shortens it to 30 seconds on the shared client.
-            client.Timeout = new TimeSpan(0, 1, 0);
+            shared.Timeout = new TimeSpan(0, 1, 0);
+            client = shared;
         }
 
         public async Task<T> Get(string serviceUrl)
