@@ -95,12 +95,15 @@ namespace AppClient001.Tests
         public static bool Syncing =>
             ((BackgroundWorker)typeof(SynchData).GetField("bgw", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SynchData.Instance)).IsBusy;
 
-        /// <summary>Ends the app's run as the end of its process would: the sync stops (its held request
-        /// too) and its worker is waited for, so that the next run's login can start it again.</summary>
+        /// <summary>Ends the app's run as the end of its process would: a running log-in ends, the sync stops (its
+        /// held request too) and its worker is waited for, so that the next run's login can start it again.</summary>
         void EndRun()
         {
             MessagingCenter.Unsubscribe<SynchData, string>(App, "syncherror");
             var http = typeof(SynchData).GetField("httpHelper", BindingFlags.Instance | BindingFlags.NonPublic);
+            // A log-in under way (MainPage's AutoLogin) stores its RunState in the settings: let it end (on the main thread) first.
+            var logining = typeof(SynchData).GetField("IsLogining", BindingFlags.Static | BindingFlags.NonPublic);
+            Host.WaitFor(_ => !(bool)logining.GetValue(null), 40);
             // A reply already on its way restarts the loop: stop (and abort) until the worker stays idle;
             // a held synch ends within the server's hold (25 s). A worker left busy would never start again.
             Host.WaitFor(_ => { AppGlobal.Stop(); (http.GetValue(SynchData.Instance) as HttpHelper)?.WebRequest?.Abort(); return !Syncing; }, 40);
