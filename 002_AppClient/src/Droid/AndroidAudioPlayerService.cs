@@ -23,23 +23,22 @@ namespace AppClient.Droid
         public AndroidAudioPlayerService()
         {
             Player = new MediaPlayer();
-        }
-
-        public void PlayAudio()
-        {
             // Reset after completion returns the player to the idle state, so the next
             // SetDataSource call is accepted.
             Player.Completion += (sender, e) => {
                 Player.Reset();
             };
+        }
 
+        public void PlayAudio()
+        {
             // SetDataSource is only accepted in the idle state, so a clip that is still playing is
-            // stopped and reset first.
+            // stopped, and the player (also stopped or paused) is reset first.
             if (Player.IsPlaying)
             {
                 Player.Stop();
-                Player.Reset();
             }
+            Player.Reset();
 
             Player.SetDataSource(AudioFilePath + "/" + AudioFileName);
             // Prepare runs synchronously and blocks the caller until the file is ready.

@@ -37,7 +37,7 @@ namespace AppClient.Droid
         {
             base.OnSizeChanged(w, h, oldw, oldh);
 
-            if (w != oldw && h != oldh) {
+            if (w != oldw || h != oldh) {
                 _bounds = new RectF(0.0f, 0.0f, (float)w, (float)h);
             }
 

@@ -72,8 +72,9 @@ namespace AppClient.Droid
             //获取屏幕的高度
             int statusBarHeight = screenHeight - rect.Bottom;
 
-            //如果statusBarHeight>0，则说明软键盘是弹出状态
-            if (statusBarHeight != 0)
+            // A gap of more than a quarter of the screen is the soft keyboard; a smaller one is an
+            // on-screen navigation bar.
+            if (statusBarHeight > screenHeight / 4)
                 return true;
             else
                 return false;

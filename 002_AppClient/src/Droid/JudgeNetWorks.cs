@@ -55,8 +55,8 @@ namespace AppClient.Droid
         /// </summary>
         public  bool IsWifiConnected()
         {
-            // Same check as the mobile case, but for Wi-Fi. It returns false when the device
-            // reports no Wi-Fi network info.
+            // Reports whether Wi-Fi is connected (not only switched on). It returns false when the
+            // device reports no Wi-Fi network info.
             ConnectivityManager connectivityManager = (ConnectivityManager)Application.Context.GetSystemService(
                 Context.ConnectivityService);
 
@@ -64,7 +64,7 @@ namespace AppClient.Droid
 
             if (wifiNetInfo != null)
             {
-                return wifiNetInfo.IsAvailable;
+                return wifiNetInfo.IsConnected;
             }
 
             return false;

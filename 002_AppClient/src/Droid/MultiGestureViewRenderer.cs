@@ -36,7 +36,8 @@ namespace AppClient.Droid
         {
             base.OnElementChanged(e);
 
-            if (Control == null)
+            var newControl = Control == null;
+            if (newControl)
             {
                 // A plain native View gives an empty surface that only receives the click and
                 // long-click events.
@@ -49,6 +50,11 @@ namespace AppClient.Droid
                 // non-null element.
                 _view = e.NewElement;
             }
+
+            // The handlers go on the control once, when it is made; a later element change only
+            // sets _view, which they read.
+            if (!newControl)
+                return;
 
             Control.SoundEffectsEnabled = true;
 

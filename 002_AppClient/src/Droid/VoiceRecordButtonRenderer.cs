@@ -24,6 +24,7 @@ namespace AppClient.Droid
                     this.view?.StartCommand?.Execute("");
                     break;
                 case MotionEventActions.Up:
+                case MotionEventActions.Cancel:
                     this.view?.EndCommand?.Execute("");
                     break;
             }
