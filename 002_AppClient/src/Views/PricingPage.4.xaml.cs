@@ -10,8 +10,7 @@ namespace AppClient.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PricingPage : ContentPage
     {
-        private static readonly Color SecondaryTextColor = Color.FromHex("#78849E");
-        private static readonly Color PriceColor = Color.FromHex("#95D600");
+        // SecondaryTextColor and PriceColor are declared once, in PricingPage.3.xaml.cs.
         private static readonly Color DividerColor = Color.FromHex("#E8E8E8");
 
         /// <summary>

@@ -610,6 +610,10 @@ namespace AppClient.Views
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
             rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            // PanelServiceProgressing resizes rows 0, 2 and 3.
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             rootGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             rootGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
             ScheduleService = new Frame
@@ -669,7 +673,7 @@ namespace AppClient.Views
             WashRequestViewModel washModel = BindingContext as WashRequestViewModel;
 
             washModel.IsBusy = true;
-            WashRequestModel washModel2 = BindingContext as WashRequestModel;
+            WashRequestModel washModel2 = new WashRequestModel();
             // Every early exit sets IsBusy back to false so the activity indicator does not stay
             // on.
             if (String.IsNullOrEmpty(washModel.SelectedAddressName))
@@ -790,6 +794,7 @@ namespace AppClient.Views
                     {
                         washModel.IsBusy = false;
                     }
+                    return;
                 }
                 // Code 100 means the weekly wash limit was reached and code 200 means a wash is in
                 // progress. Any other error falls through to the generic message below.
