@@ -36,8 +36,8 @@ namespace AppClient.Services
         {
             var ctx = new ServiceContext<RequestResponseModel>();
             var response = await ctx.Post(ServiceUrls.UserInfo(Settings.ClientId), user);
-            // Reports true whatever the response, even offline or on error.
-            return true;
+            // Post gives null offline, on an error status or on an exception.
+            return response != null && response.success;
         }
 
         public async Task<UserModel> RegisterNewUser(UserModel user)

@@ -81,8 +81,7 @@ namespace AppClient.ViewModels
         }
 
         /// <summary>
-        /// async void: callers cannot await it, and failures end in the empty catch, which also
-        /// leaves IsBusy set to true.
+        /// async void: callers cannot await it; a failure clears IsBusy and says so in a toast.
         /// </summary>
         public async void Login()
         {
@@ -98,8 +97,11 @@ namespace AppClient.ViewModels
                 if (verified.Credential != null)
                 {
                     var signInResult = await CrossFirebaseAuth.Current.Instance.SignInWithCredentialAsync(verified.Credential);
+                    Helpers.Settings.ClientId = signInResult.User.Uid;
+                    Helpers.Settings.AccessToken = await signInResult.User.GetIdTokenAsync(false);
                     Helpers.Settings.IsLoggedIn = true;
                     var user = await userService.UserInfo(Helpers.Settings.ClientId);
+                    IsBusy = false;
 
                     GoToMyProfile?.Invoke(this, EventArgs.Empty);
                 }
@@ -111,6 +113,8 @@ namespace AppClient.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
+                ToastDialogsHelper.ShowToast("Error al enviar el código, revisa tu número y vuelve a intentarlo.");
             }
         }
 

@@ -50,9 +50,8 @@ namespace AppClient.ViewModels
             _userService = new UserService();
             DeleteAddressCommand = new Command<object>(OnDeleteAddressCommand);
             StateChangedCommand = new Command<object>(OnAddressSelectedCommand);
-            // Loading starts off the UI thread, so the collection is filled from a background
-            // thread.
-            Task.Run(() =>
+            // Loading runs on the main thread, so the bound collection changes on the UI thread.
+            Device.BeginInvokeOnMainThread(() =>
             {
                 LoadMyAddress();
             });

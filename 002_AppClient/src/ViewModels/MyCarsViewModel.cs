@@ -49,7 +49,7 @@ namespace AppClient.ViewModels
             CarStateChangedCommand = new Command<object>(OnCarSelectedCommand);
             CarList = new ObservableRangeCollection<CarModel>();
 
-            Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 LoadMyCars();
             });
@@ -115,8 +115,8 @@ namespace AppClient.ViewModels
             }
             catch (Exception e)
             {
-                // IsBusy stays true after a failure, since only the success path clears it.
                 Crashes.TrackError(e);
+                IsBusy = false;
             }
 
         }
@@ -152,6 +152,11 @@ namespace AppClient.ViewModels
                 if (result)
                 {
                     ToastDialogsHelper.ShowToast("Auto eliminado con éxito");
+                    // The deleted car must not stay chosen, on this page or for the booking.
+                    if (SelectedCar != null && SelectedCar._id == car._id)
+                        SelectedCar = null;
+                    if (AppClient.Helpers.Settings.CarId == car._id)
+                        AppClient.Helpers.Settings.CarId = AppClient.Helpers.Settings.VehicleId = string.Empty;
 
                     LoadMyCars();
                 }

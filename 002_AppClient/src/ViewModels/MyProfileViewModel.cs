@@ -89,7 +89,7 @@ namespace AppClient.ViewModels
         public async void OnSaveCommand()
         {
             // Only saves in edit mode; every tap ends by flipping the mode, even when the user
-            // cancels.
+            // cancels, except a save that fails.
             if (ItemTextEnable)
             {
                 var res = await ToastDialogsHelper.ShowConfirmDialog("Datos", "¿Está seguro de guardar los cambios?");
@@ -113,6 +113,14 @@ namespace AppClient.ViewModels
                     };
 
                     var user = await userService.UpdateUser(userModel);
+                    if (!user)
+                    {
+                        // Not saved: the page stays in edit mode, so the user can try again.
+                        IsBusy = false;
+                        ToastDialogsHelper.Loading(IsBusy);
+                        ToastDialogsHelper.ShowToast("Datos no guardados");
+                        return;
+                    }
 
                     App.Logger.LogEvent("fb_mobile_complete_registration");
 

@@ -57,15 +57,15 @@ namespace AppClient.ViewModels
             NextServiceList = new ObservableRangeCollection<MyServicesModel>();
             OnPhotosClickedCommand = new Command(() => OnLoadImagesClicked());
 
-            Task.Run(LoadMyServices);
+            Device.BeginInvokeOnMainThread(() => LoadMyServices());
         }
 
         public async Task LoadMyServices()
         {
+            // Guards against overlapping loads; a load that started clears the flag in finally.
+            if (IsBusy) return;
             try
             {
-                // Guards against overlapping loads; the finally block always clears the flag.
-                if (IsBusy) return;
                 IsBusy = true;
 
                 var ress = await _userService.MyServices<MyServicesModel>(Settings.ClientId, PAGE, GetTimezoneOffSet());

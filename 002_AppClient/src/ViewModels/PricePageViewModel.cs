@@ -70,9 +70,10 @@ namespace AppClient.ViewModels
             AServiceList = new ObservableRangeCollection<CategoryServicePrice>();
             BServiceList = new ObservableRangeCollection<CategoryServicePrice>();
             CServiceList = new ObservableRangeCollection<CategoryServicePrice>();
-            // Loading runs off the constructor so the page can show before the three requests
-            // finish; the lists already exist, so bindings never see null.
-            Task.Run(LoadServices);
+            // Loading runs after the constructor, on the main thread where the bound lists change,
+            // so the page can show before the three requests finish; the lists already exist, so
+            // bindings never see null.
+            Device.BeginInvokeOnMainThread(LoadServices);
         }
         #endregion
 

@@ -56,8 +56,11 @@ namespace AppClient.ViewModels
             {
                 _calendarSelectedDate = value;
                 // The slot list is rebuilt for the new day before the date is applied, so
-                // RefreshBlock combines the new date with the slot still selected.
+                // RefreshBlock combines the new date with the slot still selected, unless the new
+                // day no longer offers that slot.
                 ResetBlockList(_calendarSelectedDate);
+                if (BlockSelected != null && !ItemList.Any(b => b.Id == BlockSelected.Id))
+                    BlockSelected = null;
                 OnPropertyChanged(nameof(CalendarSelectedDate));
                 OnDateSelectedCommand(_calendarSelectedDate);
             }
@@ -329,7 +332,7 @@ namespace AppClient.ViewModels
                 Offset = currentOffset.TotalHours;
 
                 var service = await _userService.GetTime<UserModel>();
-                if (service.success)
+                if (service != null && service.success)
                 {
                     var date = service.time;
                     ServerDate = date;
@@ -337,9 +340,9 @@ namespace AppClient.ViewModels
                 }
                 else
                 {
-                    // Without a server time the slot list is not filled here; it is built later,
-                    // when a calendar date is chosen.
+                    // Without a server time the device's UTC clock fills the list and the first day.
                     ServerDate = DateTime.UtcNow;
+                    FillList(ServerDate);
                 }
             }
             catch (Exception)

@@ -70,7 +70,7 @@ namespace AppClient.ViewModels
             // starting with a comma.
             TitleText = Settings.UserName + ", ésta es tu dirección actual";
 
-            System.Threading.Tasks.Task.Run(() => { LoadMyAddress(); });
+            Device.BeginInvokeOnMainThread(() => { LoadMyAddress(); });
         }
 
         #region methods
@@ -121,6 +121,7 @@ namespace AppClient.ViewModels
             catch (Exception e)
             {
                 Crashes.TrackError(e);
+                IsBusy = false;
             }
         }
 

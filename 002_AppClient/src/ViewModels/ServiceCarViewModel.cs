@@ -68,9 +68,9 @@ namespace AppClient.ViewModels
 
             _washService = new WashServices();
 
-            // Loading starts on a thread-pool thread; LoadServices is async void, so its
-            // exceptions are caught inside it and the constructor never waits for it.
-            Task.Run(() =>
+            // Loading runs on the main thread, where the bound list changes; LoadServices is async
+            // void, so its exceptions are caught inside it and the constructor never waits for it.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 LoadServices();
             });

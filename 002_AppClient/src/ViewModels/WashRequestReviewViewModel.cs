@@ -205,6 +205,8 @@ namespace AppClient.ViewModels
         
         public void CreateOrder()
         {
+            // A tap while an order is being sent returns here, before the finally below.
+            if (IsBusy) return;
             try
             {
                 if (UserDataHelper.IsUserDataCompleted())

@@ -432,7 +432,8 @@ namespace AppClient.ViewModels
         public void CheckOrderStatus(int status)
         {
             IsIncoming = false;
-            // IsIncoming is reset first so only the WasherIncoming case leaves it true.
+            IsFinished = false;
+            // IsIncoming and IsFinished are reset first so only their own case leaves them true.
             if (status >= 6)
             {
                 IsInWashingProcess = true;
@@ -463,8 +464,7 @@ namespace AppClient.ViewModels
                         break;
                     case (int)WashStatusEnum.WasherFinished:
                         WashingProcess = "ha terminado";
-                        // Only the finished state switches the button to rating; IsFinished is
-                        // never set back to false here.
+                        // Only the finished state switches the button to rating.
                         IsFinished = true; btn_text = "Calificar";
                         break;
                     default:
