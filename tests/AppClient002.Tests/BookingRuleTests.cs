@@ -63,6 +63,40 @@ namespace AppClient002.Tests
             Assert.Equal(local.Hour >= 9 && local.Hour < 20 || local.Hour == 20 && local.Minute < 5, WashNowShown());
         }
 
+        [Fact]
+        public void ASlotThatTodayNoLongerOffersIsDroppedWhenTodayIsChosen()
+        {
+            using var zone = new BookingTests.ClockZone(12);
+            using var server = new LocalServer((request, body) => (500, "{\"success\":false}"));
+            var vm = new ScheduleWashPageViewModel();
+            // The view model reads the phone's offset before it asks for the server's time.
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (server.Requests.Count == 0 && DateTime.UtcNow < until)
+                Thread.Sleep(20);
+            vm.CalendarSelectedDate = DateTime.Today.AddDays(1);
+            vm.BlockSelected = vm.ItemList.First(b => b.Hour == 9);
+            Assert.True(vm.IsDateComplete);
+
+            vm.CalendarSelectedDate = DateTime.Today;
+
+            Assert.Null(vm.BlockSelected);
+            Assert.False(vm.IsDateComplete);
+        }
+
+        [Fact]
+        public void TheFinishedStateEndsWithTheNextOrdersStates()
+        {
+            using var server = new LocalServer((request, body) => (500, "{\"success\":false}"));
+            var vm = new WashRequestViewModel();
+            vm.CheckOrderStatus(11);
+            Assert.True(vm.IsFinished);
+
+            vm.CheckOrderStatus(6);
+
+            Assert.False(vm.IsFinished);
+            Assert.True(vm.IsIncoming);
+        }
+
         static bool WashNowShown()
         {
             var vm = new WashRequestViewModel();

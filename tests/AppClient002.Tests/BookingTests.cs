@@ -45,7 +45,7 @@ namespace AppClient002.Tests
 
         // The phone's time zone, set so that its clock reads about the hour given (12: inside the
         // wash-now hours); disposing sets the machine's back.
-        sealed class ClockZone : IDisposable
+        internal sealed class ClockZone : IDisposable
         {
             readonly string old = Environment.GetEnvironmentVariable("TZ");
 
@@ -210,6 +210,44 @@ namespace AppClient002.Tests
             Assert.DoesNotContain("WaitingPage", h.Screen());
             Assert.Equal(2, (int)f.Get($"api/order/{Settings.OrderId}/detail")["status"]);
             Assert.Empty(f.Get($"api/userinfo/{uid}/orders/nextCloser")["data"]["items"]);
+        }
+
+        [Fact]
+        public void ASecondTapWhileTheOrderIsSentMakesNoSecondOrder()
+        {
+            using var f = new AppFixture();
+            using var server = new LocalServer((request, body) =>
+            {
+                if (request.Contains("create_order")) System.Threading.Thread.Sleep(800);
+                return (200, "{\"success\":true,\"data\":{\"items\":[{\"_id\":\"o1\"}]}}");
+            });
+            Settings.UserName = "Ana";
+            Settings.UserLastName = "Rojas";
+            Settings.UserEmail = "ana@example.com";
+            Settings.Latitude = -33.4263;
+            Settings.Longitude = -70.617;
+            var vm = new AppClient.ViewModels.WashRequestReviewViewModel();
+            vm.SelectedPaymentMethod = vm.PaymentMethods[1];
+
+            vm.CreateOrder();
+            f.Host.Pump(0.3);
+            vm.CreateOrder();
+            f.Host.Pump(2);
+
+            Assert.Single(server.Requests, r => r.Contains("create_order"));
+            Assert.Equal("o1", Settings.OrderId);
+        }
+
+        [Fact]
+        public void WithoutTheServersTimeTheScheduleStillOffersItsDays()
+        {
+            using var f = new AppFixture();
+            using var server = new LocalServer((request, body) => (500, "{\"success\":false}"));
+
+            var vm = new AppClient.ViewModels.ScheduleWashPageViewModel();
+
+            Assert.True(f.Host.WaitFor(_ => vm.ItemList.Any()), f.Host.Screen());
+            Assert.True(vm.MinDate >= DateTime.Today, vm.MinDate.ToString("o"));
         }
 
         [Fact]

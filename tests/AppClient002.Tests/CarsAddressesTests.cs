@@ -129,6 +129,55 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void DeletingTheChosenCarLeavesNoCarChosen()
+        {
+            using var f = new AppFixture();
+            var uid = f.LogIn();
+            Settings.CarId = Settings.VehicleId = (string)f.Post($"api/userinfo/{uid}/add_car", new { brandId = "kia", modelId = "kia-sportage", color = "Azul", plate = "CD5678" })["_id"];
+            var h = f.Host;
+            Open(h, 2);
+            Assert.True(h.WaitFor("Kia | Sportage"), h.Screen());
+
+            h.Row("CarList", 0, "eliminar");
+            h.Answer("Ok");
+
+            Assert.True(h.WaitFor("list CarList: 0 rows"), h.Screen());
+            Assert.Equal(new[] { "", "" }, new[] { Settings.CarId, Settings.VehicleId });
+        }
+
+        [Fact]
+        public void TheListsOfThePagesChangeOnTheMainThread()
+        {
+            using var f = new AppFixture();
+            var uid = "u" + Guid.NewGuid().ToString("N");
+            f.Post($"api/userinfo/{uid}/add_car", new { brandId = "kia", modelId = "kia-sportage", color = "Azul", plate = "CD5678" });
+            f.Post($"api/userinfo/{uid}/add_address", new { name = "Casa", address = "Av. Providencia 1234, Providencia", lat = -33.4263, lon = -70.617, type = "Casa" });
+            Settings.ClientId = uid;
+            Settings.CategoryId = "fRaiVXe7BlGoS4qB9gd7";
+            var main = Environment.CurrentManagedThreadId;
+            var threads = new System.Collections.Concurrent.ConcurrentDictionary<string, int>();
+            void Watch(string name, System.Collections.Specialized.INotifyCollectionChanged list) =>
+                list.CollectionChanged += (s, e) => threads.AddOrUpdate(name, Environment.CurrentManagedThreadId, (k, t) => t == main ? Environment.CurrentManagedThreadId : t);
+
+            var cars = new MyCarsViewModel();
+            var addresses = new MyAddressViewModel();
+            var popup = new SelectAddressPopupViewModel();
+            var services = new ServiceCarViewModel();
+            var history = new MyServicesViewModel();
+            var prices = new PricePageViewModel();
+            Watch("cars", cars.CarList);
+            Watch("addresses", addresses.AddressList);
+            Watch("popup", popup.AddressList);
+            Watch("services", services.ServiceList);
+            Watch("history", history.NextServiceList);
+            Watch("prices", prices.CServiceList);
+
+            Assert.True(f.Host.WaitFor(_ => threads.Count == 6 && cars.CarList.Any() && addresses.AddressList.Any() && popup.AddressList.Any()
+                && services.ServiceList.Any() && prices.CServiceList.Any() && !history.IsBusy), string.Join(", ", threads.Keys));
+            Assert.All(threads, t => Assert.Equal(main, t.Value));
+        }
+
+        [Fact]
         public async Task ACarTheServerRefusesIsNotReportedSaved()
         {
             using var server = new LocalServer((request, body) => (400, "{\"success\":false}"));

@@ -57,6 +57,37 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void ANumberTheSmsCannotBeSentToSaysSoAndEndsTheWait()
+        {
+            using var f = new AppFixture();
+            f.Host.Type("912345678", "912");
+            f.Host.Toggle("switchTOS");
+
+            f.Host.Tap("Enviar código de confirmación");
+
+            Assert.True(f.Host.WaitFor("~~ toast Error al enviar el código"), f.Host.Screen());
+            Assert.False(((AppClient.ViewModels.BaseViewModel)f.Host.App.MainPage.BindingContext).IsBusy);
+        }
+
+        [Fact]
+        public void AProfileTheServerDoesNotSaveIsNotReportedSaved()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            f.OpenMenu();
+            f.Host.Row("ListViewMenu", 1);
+            Assert.True(f.Host.WaitFor(s => On(s, "MyProfilePage")), f.Host.Screen());
+            using var server = new LocalServer((request, body) => (500, "{\"success\":false}"));
+
+            f.Host.Tap("Guardar y continuar");
+            f.Host.Answer("Ok");
+
+            Assert.True(f.Host.WaitFor("~~ toast Datos no guardados"), f.Host.Screen());
+            Assert.True(On(f.Host.Screen(), "MyProfilePage"), f.Host.Screen());
+            Assert.DoesNotContain("Datos guardados exitosamente", f.Host.Screen());
+        }
+
+        [Fact]
         public void EveryMenuItemOpensAPageOfItsOwn()
         {
             using var f = new AppFixture();
