@@ -88,6 +88,10 @@ namespace AppClient002.Tests
         {
             using var server = new LocalServer((request, body) => (500, "{\"success\":false}"));
             var vm = new WashRequestViewModel();
+            // Its start asks for the server's time; the answer comes before the server goes.
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!vm.ShowWashNow && !vm.ShowWorkingHours && DateTime.UtcNow < until)
+                Thread.Sleep(20);
             vm.CheckOrderStatus(11);
             Assert.True(vm.IsFinished);
 

@@ -213,7 +213,7 @@ namespace AppClient002.Tests
         }
 
         [Fact]
-        public void ASecondTapWhileTheOrderIsSentMakesNoSecondOrder()
+        public void TheOrderButtonSendsOneOrderAndARefusedOrderOpensNoWaitingPage()
         {
             using var f = new AppFixture();
             using var server = new LocalServer((request, body) =>
@@ -236,6 +236,15 @@ namespace AppClient002.Tests
 
             Assert.Single(server.Requests, r => r.Contains("create_order"));
             Assert.Equal("o1", Settings.OrderId);
+
+            // An order the server refuses opens no waiting page.
+            using var refusing = new LocalServer((request, body) => (500, "{\"success\":false}"));
+            bool waiting = false;
+            vm.GoToWaitingPage += (s, e) => waiting = true;
+            vm.CreateOrder();
+            f.Host.Pump(1);
+            Assert.Contains(refusing.Requests, r => r.Contains("create_order"));
+            Assert.False(waiting);
         }
 
         [Fact]

@@ -178,6 +178,21 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void ListsWhoseServerCannotBeReachedStopLoading()
+        {
+            using var f = new AppFixture();
+            Settings.ClientId = "u1";
+            Environment.SetEnvironmentVariable("APPCLIENT_WASH_URL", "http://127.0.0.1:9/");
+
+            var cars = new MyCarsViewModel();
+            var popup = new SelectAddressPopupViewModel();
+            f.Host.Pump(2);
+
+            Assert.False(cars.IsBusy);
+            Assert.False(popup.IsBusy);
+        }
+
+        [Fact]
         public async Task ACarTheServerRefusesIsNotReportedSaved()
         {
             using var server = new LocalServer((request, body) => (400, "{\"success\":false}"));

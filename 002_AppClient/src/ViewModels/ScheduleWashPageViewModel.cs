@@ -347,6 +347,8 @@ namespace AppClient.ViewModels
             }
             catch (Exception)
             {
+                // An unreachable server throws; the device's UTC clock fills the list as above.
+                FillList(ServerDate);
             }
         }
     }
