@@ -61,6 +61,11 @@ namespace AppClient002.Tests
             time = null;
             var local = DateTime.UtcNow.AddHours(offset);
             Assert.Equal(local.Hour >= 9 && local.Hour < 20 || local.Hour == 20 && local.Minute < 5, WashNowShown());
+
+            // So it does when the server cannot be reached.
+            Environment.SetEnvironmentVariable("APPCLIENT_WASH_URL", "http://127.0.0.1:9/");
+            local = DateTime.UtcNow.AddHours(offset);
+            Assert.Equal(local.Hour >= 9 && local.Hour < 20 || local.Hour == 20 && local.Minute < 5, WashNowShown());
         }
 
         [Fact]

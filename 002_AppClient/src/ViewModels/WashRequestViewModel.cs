@@ -592,7 +592,9 @@ namespace AppClient.ViewModels
 
         async Task GetServerTime()
         {
-            var response = await _userService.GetTime<UserModel>();
+            MyServiceRequest<UserModel> response = null;
+            // A server out of reach counts as no answer, as a failed one does.
+            try { response = await _userService.GetTime<UserModel>(); } catch (Exception) { }
             if (response != null && response.success)
             {
                 var dateServer = response.time;
