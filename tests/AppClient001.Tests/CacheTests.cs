@@ -145,5 +145,22 @@ namespace AppClient001.Tests
 
             Assert.Equal(new long[] { 7, 5 }, OperatorCacheManager.GetOperators().Select(o => o.operatorid).ToArray());
         }
+
+        [Fact]
+        public void A_cached_operator_is_read_by_id_as_the_sync_reads_it()
+        {
+            OperatorCacheManager.AddCacheModel(new DummyOperatorItem() { operatorid = 5, operatorname = "a", status = 2 });
+            var view = OperatorCacheManager.GetCacheModel<OperatorItem>(5);
+            Assert.Equal("a", view?.operatorname);
+            Assert.Equal(2, view.status);
+        }
+
+        [Fact]
+        public void A_refused_action_resets_the_cached_session_to_status_0()
+        {
+            SessionCacheManager.AddCacheModel(new DummySessionItem() { sessionid = 4, status = 3 });
+            SessionCacheManager.ResetSession(4, "sessionid error");
+            Assert.Equal(0, SessionCacheManager.GetCacheModel<DummySessionItem>(4L).status);
+        }
     }
 }

@@ -77,6 +77,18 @@ namespace AppClient001.Tests
         }
 
         [Fact]
+        public void The_login_at_a_later_start_stores_the_robot_avatar_the_server_sends()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            long sid = (long)f.Call("state/operator/1")["sid"];
+            Config.RobotAvatar = "robot-from-an-earlier-login.png";
+            f.Start();
+            Assert.True(f.Host.WaitFor(_ => AppFixture.Syncing && (long)f.Call("state/operator/1")["sid"] != sid), f.Host.Screen());
+            Assert.Equal("", Config.RobotAvatar);
+        }
+
+        [Fact]
         public void A_lost_login_on_the_server_is_made_again_by_itself()
         {
             using var f = new AppFixture();

@@ -10,10 +10,9 @@ namespace AppClient.Code
         private readonly Action _callback;
 
         /// <summary>
-        /// This field is static, so every instance shares it: constructing or stopping any timer
-        /// replaces it.
+        /// Each timer has its own source, so stopping one timer cancels only that timer.
         /// </summary>
-        private static CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
 
         public CustomTimer(TimeSpan timeSpan, Action callback)
         {

@@ -288,8 +288,12 @@ namespace AppClient.Code
                         break;
                     case "OperatorBaseInfo":
                         if (OperatorCache == null || !OperatorCache.ContainsKey(id)) return result;
-                        // OperatorBaseInfo and SimpleOperatorItem are built from the stored
-                        // operator record rather than kept in their own dictionary.
+                        // OperatorBaseInfo, OperatorItem and SimpleOperatorItem are built from the
+                        // stored operator record rather than kept in their own dictionary.
+                        result = OperatorCache[id].ChangeType<DummyOperatorItem>().ConvertToModel<T>();
+                        break;
+                    case "OperatorItem":
+                        if (OperatorCache == null || !OperatorCache.ContainsKey(id)) return result;
                         result = OperatorCache[id].ChangeType<DummyOperatorItem>().ConvertToModel<T>();
                         break;
                     case "SimpleOperatorItem":

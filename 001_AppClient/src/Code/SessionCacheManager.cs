@@ -954,10 +954,10 @@ namespace AppClient.Code
                 {
 
                     // When the session cannot be re-read, or for any other error, status is set to
-                    // 0 on the cached entry if its key resolves.
+                    // 0 on the cached entry.
                     dicData = new Dictionary<string, object>();
                     dicData.Add("status", 0);
-                    UpdateCacheModel<DummySessionItem>(dicData, "sessionid=" + sessionid);
+                    UpdateCacheModel<DummySessionItem>(dicData, sessionid);
                 }
                 else
                 {
@@ -968,7 +968,7 @@ namespace AppClient.Code
             {
                 dicData = new Dictionary<string, object>();
                 dicData.Add("status", 0);
-                UpdateCacheModel<DummySessionItem>(dicData, "sessionid=" + sessionid);
+                UpdateCacheModel<DummySessionItem>(dicData, sessionid);
             }
         }
     }

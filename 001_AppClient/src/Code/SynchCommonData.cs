@@ -203,8 +203,8 @@ namespace AppClient.Code
                         maxtypeticks = 0;
                         maxticks = 0;
                         // The second request asks for the current operator's own replies. On
-                        // success its Data replaces the shared result, so the method returns only
-                        // the last successful response.
+                        // success its lists are added to the shared ones, so the method returns
+                        // both.
                         ps.Add("ownerid", Config.OperatorID.ToString());
                         ps.Add("maxtypeticks", maxtypeticks.ToString());
                         ps.Add("maxticks", maxticks.ToString());
@@ -219,7 +219,9 @@ namespace AppClient.Code
                             }
                             else
                             {
-                                list = JsonConvert.DeserializeObject<ReplyContent>(json["Data"].ToString());
+                                ReplyContent own = JsonConvert.DeserializeObject<ReplyContent>(json["Data"].ToString());
+                                list.ReplyTypeList.AddRange(own.ReplyTypeList);
+                                list.ReplyItemList.AddRange(own.ReplyItemList);
                             }
                         }
                     }
@@ -486,8 +488,8 @@ namespace AppClient.Code
                 ps.Add("openid", openid);
                 ps.Add("apptype", apptype.ToString());
                 ps.Add("kind", kind.ToString());
-                // This request goes to Config.MPHost over plain http, not to Config.ServerURL.
-                string url = "http://" + Config.MPHost + "/API/Client/common.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
+                // This request goes to Config.MPHost over https, not to Config.ServerURL.
+                string url = "https://" + Config.MPHost + "/API/Client/common.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
                 string ret = RequestCommon.HttpGetData(url, "getcloudtask", ps);
                 if (string.Compare("connect err", ret) != 0)
                 {

@@ -1454,7 +1454,7 @@ namespace AppClient.Code
                                     Config.RobotID = CheckData.Check_String(jo["Data"]["robotid"]);
                                     Config.RobotName = CheckData.Check_String(jo["Data"]["robotname"]);
                                     Config.RobotSignature = CheckData.Check_String(jo["Data"]["robotsignature"]);
-                                    Config.RobotSignature = CheckData.Check_String(jo["Data"]["robotavatar"]);
+                                    Config.RobotAvatar = CheckData.Check_String(jo["Data"]["robotavatar"]);
                                     
                                     //第三方接入
                                     Config.MPHost = CheckData.Check_String(jo["Data"]["mphost"]);
