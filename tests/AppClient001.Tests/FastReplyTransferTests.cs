@@ -58,6 +58,28 @@ namespace AppClient001.Tests
         }
 
         [Fact]
+        public void A_cleared_search_shows_every_company_reply_again()
+        {
+            using var f = new AppFixture();
+            OpenChat(f);
+            f.Host.Tap("btnFastReply");
+            f.Host.Tap("企业回复");
+            f.Host.Type("searchBar", "Bye");
+            Assert.True(f.Host.WaitFor("list replyList: 1 rows"), f.Host.Screen());
+            f.Host.Type("searchBar", null);             // the search bar's clear button leaves no text
+            Assert.True(f.Host.WaitFor("list replyList: 3 rows"), f.Host.Screen());
+        }
+
+        [Fact]
+        public void The_reply_sync_returns_the_shared_and_the_own_replies()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var replies = AppClient.Code.SynchCommonData.SynchReplyData();
+            Assert.Equal(new[] { "Bye", "Hello", "One moment", "Price list" }, replies.ReplyItemList.Select(r => r.title).OrderBy(t => t));
+        }
+
+        [Fact]
         public void A_chat_transferred_to_bob_becomes_his_when_he_accepts()
         {
             using var f = new AppFixture();

@@ -1257,9 +1257,6 @@ namespace AppClient.Code
                     // A response without "IsError" or with a false value counts as success.
                     if (!CheckData.Check_Bool(json["IsError"]))
                     {
-                        // Set before "Data" is parsed. If parsing throws after this, the lists
-                        // stay as they were and no retry happens.
-                        LoadSuccess = true;
                         ReplyContent rct = JsonConvert.DeserializeObject<ReplyContent>(json["Data"].ToString());
                         if (rct != null)
                         {
@@ -1276,6 +1273,9 @@ namespace AppClient.Code
                                 ReplyItemList.AddRange(rct.ReplyItemList);
                             }
                         }
+                        // Set once "Data" is parsed and the lists are filled. If parsing throws,
+                        // LoadSuccess stays false, so the next call tries again.
+                        LoadSuccess = true;
                     }
                 }
             }

@@ -63,9 +63,9 @@ namespace AppClient.Views.FastReply
         {
             try
             {
-                // Trim makes a search of only spaces behave like an empty search; a null Text
-                // throws and is logged below.
-                var info = searchBar.Text.Trim();
+                // Trim makes a search of only spaces behave like an empty search; a cleared (null)
+                // Text searches for everything.
+                var info = (searchBar.Text ?? "").Trim();
                 ViewModel.LoadItems(info);
             }
             catch (Exception ex)

@@ -70,7 +70,7 @@ namespace AppClient.Views.FastReply
         {
             try
             {
-                string key = searchBar.Text.Trim();
+                string key = (searchBar.Text ?? "").Trim();
                 ViewModel.LoadItems(key,Config.OperatorID);
             }
             catch(Exception ex)
