@@ -100,9 +100,9 @@ namespace AppClient.Pages
                 if (string.Compare("connect err", res) != 0)
                 {
                     JObject jo = JsonConvert.DeserializeObject(res) as JObject;
-                    if (Code.Common.CheckData.Check_Bool(jo["IsError"]))
+                    if (jo == null || Code.Common.CheckData.Check_Bool(jo["IsError"]))
                     {
-                        Code.Common.LogHelper.Log("frmMain-ChangeStatus:Msg=" + Code.Common.CheckData.Check_String(jo["Msg"]));
+                        Code.Common.LogHelper.Log("frmMain-ChangeStatus:Msg=" + Code.Common.CheckData.Check_String(jo?["Msg"]));
                     }
                     else
                     {

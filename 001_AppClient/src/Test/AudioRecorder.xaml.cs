@@ -145,6 +145,9 @@ namespace AppClient.Test
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // Removed first, so a page shown again keeps one handler for each button.
+            btnRecord.Clicked -= BtnRecord_Clicked;
+            btnPlay.Clicked -= BtnPlay_Clicked;
             btnRecord.Clicked += BtnRecord_Clicked;
             btnPlay.Clicked += BtnPlay_Clicked;
 

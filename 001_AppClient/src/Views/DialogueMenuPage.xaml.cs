@@ -33,8 +33,8 @@ namespace AppClient.Views
             try
             {
                 // All actions and their separators start hidden; only those valid for the
-                // session's status are switched back on, so a status outside 2, 3 and 4 leaves
-                // just the cancel button.
+                // session's status are switched back on, so a status outside 2 to 5 leaves just
+                // the cancel button.
                 btnShut.IsVisible = bv1.IsVisible = btnAccept.IsVisible = bv2.IsVisible = btnReject.IsVisible = bv3.IsVisible = btnTransfer.IsVisible = false;
                 if (Session.status == 3 || Session.status == 4)
                 {
@@ -44,10 +44,11 @@ namespace AppClient.Views
                     {
                         btnTransfer.IsVisible = true;
                     }
-                    if (Session.status == 5)
-                    {
-                        btnAccept.IsVisible = bv2.IsVisible = true;
-                    }
+                }
+                else if (Session.status == 5)
+                {
+                    // Status 5 offers accept.
+                    btnAccept.IsVisible = bv2.IsVisible = true;
                 }
                 else if (Session.status == 2)
                 {

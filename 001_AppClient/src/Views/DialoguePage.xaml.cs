@@ -72,8 +72,8 @@ namespace AppClient.Views
             this.entMessage.Focused += EntMessage_Focused;
             this.entMessage.TextChanged += EntMessage_TextChanged;
 
-            // This is a static event, so the page stays referenced by KeyboardHelper after it is
-            // closed.
+            // This is a static event: OnDisappearing lets go of it, so a closed page is not kept
+            // by KeyboardHelper, and OnAppearing takes it again.
             KeyboardHelper.KeyboardChanged += KeyboardHelper_KeyboardChanged;
 
             //还原推送通知消息回话
@@ -128,6 +128,8 @@ namespace AppClient.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            KeyboardHelper.KeyboardChanged -= KeyboardHelper_KeyboardChanged;
+            KeyboardHelper.KeyboardChanged += KeyboardHelper_KeyboardChanged;
         }
 
         /// <summary>
@@ -136,6 +138,7 @@ namespace AppClient.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            KeyboardHelper.KeyboardChanged -= KeyboardHelper_KeyboardChanged;
 
             try
             {
@@ -501,8 +504,9 @@ namespace AppClient.Views
                         Device.BeginInvokeOnMainThread(new Action(() =>
                         {
                             // A failed download (null data) plays nothing, but the bubble keeps
-                            // its playing state until another clip starts or stops.
-                            if (data != null)
+                            // its playing state until another clip starts or stops. A clip whose
+                            // bubble is no longer the last one tapped does not play either.
+                            if (data != null && LastVoice == layout)
                             {
                                 // The player is created lazily, once per page, so PlaybackEnded is
                                 // attached only once.
@@ -782,13 +786,13 @@ namespace AppClient.Views
                 {
                     obj = JsonConvert.DeserializeObject(result) as JObject;
 
-                    if (CheckData.Check_Bool(obj["IsError"]) == false)
+                    if (obj != null && CheckData.Check_Bool(obj["IsError"]) == false)
                     {
                         success = true;
                     }
                     else
                     {
-                        msg = CheckData.Check_String(obj["Msg"]);
+                        msg = CheckData.Check_String(obj?["Msg"]);
                     }
                 }
 

@@ -80,7 +80,7 @@ namespace AppClient.Views
                     string fp = Path.Combine(path, fileName);
                     MemoryStream stream = new MemoryStream(datas);
                     // FileMode.Create overwrites any existing file with the same name.
-                    FileStream fs = new FileStream(fp, FileMode.Create);
+                    using FileStream fs = new FileStream(fp, FileMode.Create);
                     stream.WriteTo(fs);
                     stream.Close();
                     fs.Close();

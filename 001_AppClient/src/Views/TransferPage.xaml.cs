@@ -103,7 +103,7 @@ namespace AppClient.Views
                             jo = JsonConvert.DeserializeObject(txtResult) as JObject;
                             // The transfer counts as done only when IsError reads as false; any
                             // other reply leaves success false and shows the notice.
-                            if (!CheckData.Check_Bool((jo)["IsError"]))
+                            if (jo != null && !CheckData.Check_Bool((jo)["IsError"]))
                             {
                                 success = true;
                             }               

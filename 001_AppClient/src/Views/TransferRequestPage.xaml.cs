@@ -133,12 +133,12 @@ namespace AppClient.Views
                         JObject jobj = null;
                         string msg = string.Empty;
                         // A "connect err" reply counts as failure without parsing; any other reply
-                        // must be a JSON object with IsError, otherwise the parse or lookup throws
-                        // and the request stays listed with no toast.
+                        // must be a JSON object, else it counts as failure too, and text that is
+                        // not JSON throws in the parse and the request stays listed with no toast.
                         if (string.Compare("connect err", status) != 0)
                         {
                             jobj = JsonConvert.DeserializeObject(status) as JObject;
-                            if (!CheckData.Check_Bool(jobj["IsError"]))
+                            if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;
                             }
@@ -193,7 +193,7 @@ namespace AppClient.Views
                         if (string.Compare("connect err", status) != 0)
                         {
                             jobj = JsonConvert.DeserializeObject(status) as JObject;
-                            if (!CheckData.Check_Bool(jobj["IsError"]))
+                            if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;
                             }

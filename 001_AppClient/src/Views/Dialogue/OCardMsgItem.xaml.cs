@@ -65,9 +65,10 @@ namespace AppClient.Views.Dialogue
             catch (System.Exception ex)
             {
 
-                // Any decode or parse failure is logged and swallowed, so the card keeps whatever
-                // was set before the failure.
+                // Any decode or parse failure is logged and swallowed, and the card hides itself
+                // as it does for content that is not a JSON object.
                 LogHelper.Log("OCardMsgItem-Init:" + ex.ToString());
+                this.IsVisible = false;
             }
         }
     }

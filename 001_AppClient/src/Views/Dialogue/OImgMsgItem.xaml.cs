@@ -36,7 +36,7 @@ namespace AppClient.Views.Dialogue
                 if (this.message == null)
                     return;
 
-                this.labName.Text = this.autoreply ? "系统" : this.message.sendername + " " + this.message.createtime.ToString("HH:mm");
+                this.labName.Text = (this.autoreply ? "系统" : this.message.sendername) + " " + this.message.createtime.ToString("HH:mm");
                 string content = System.Web.HttpUtility.UrlDecode(this.message.content);
 
                 // Stored content may be a full http(s) address, used as is, or a path relative to

@@ -135,9 +135,8 @@ namespace AppClient.Views.Dialogue
                             LineBreakMode = LineBreakMode.TailTruncation,
                             VerticalTextAlignment= TextAlignment.Center
                         });
-                        // This thumbnail is added straight to slImgTxt, not to slLine, so it sits
-                        // above its row instead of beside the title.
-                        slImgTxt.Children.Add(new Image()
+                        // This thumbnail is added to slLine, so it sits beside the title in its row.
+                        slLine.Children.Add(new Image()
                         {
                             Source = fileURL + CheckData.Check_String(jObj["appid"]) + "/image/" + CheckData.Check_String(jObj["filename"]),
                             BackgroundColor = Color.FromHex("#fff"),

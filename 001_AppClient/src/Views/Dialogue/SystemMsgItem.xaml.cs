@@ -42,7 +42,7 @@ namespace AppClient.Views.Dialogue
                 // If the content is not a JSON object, the decoded text is shown as it is.
                 if(message.msgtype==36 || message.msgtype == 38)
                 {
-                    jObj = JsonConvert.DeserializeObject(cont) as JObject;
+                    jObj = cont.TrimStart().StartsWith("{") ? JsonConvert.DeserializeObject(cont) as JObject : null;
                     if (jObj != null)
                     {
                         string qrcode = CheckData.Check_String(jObj["qrcode"]);
@@ -75,7 +75,7 @@ namespace AppClient.Views.Dialogue
                     cont = "客人取消关注公众号[" + cont + "]";
                 }else if(message.msgtype == 39)
                 {
-                    jObj = JsonConvert.DeserializeObject(cont) as JObject;
+                    jObj = cont.TrimStart().StartsWith("{") ? JsonConvert.DeserializeObject(cont) as JObject : null;
                     if (jObj != null)
                     {
                         string menu = CheckData.Check_String(jObj["menu"]);

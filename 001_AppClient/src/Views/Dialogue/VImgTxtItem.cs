@@ -84,7 +84,7 @@ namespace AppClient.Views.Dialogue
                         sp.Orientation = StackOrientation.Horizontal;
                         sp.Padding = new Thickness(5, 0, 5, 5);
                         sp.Children.Add(new Label { Text = AppClient.Code.Common.CheckData.Check_String(jj["title"]), TextColor = Color.FromHex("#333"), LineBreakMode = LineBreakMode.TailTruncation ,VerticalTextAlignment=TextAlignment.Center});
-                        var stack = slImgTxt.Children;
+                        var stack = sp.Children;
                         var img = new Image()
                         {
                             Source = image_path + AppClient.Code.Common.CheckData.Check_String(jj["appid"]) + "/image/" + AppClient.Code.Common.CheckData.Check_String(jj["filename"])

@@ -152,15 +152,15 @@ namespace AppClient.Views.Personal
                 if (string.Compare("connect err", result) != 0)
                 {
                     json = JsonConvert.DeserializeObject(result) as JObject;
-                    // Success means Check_Bool reads IsError as false. Otherwise the server's Msg
-                    // is passed back in the tuple.
-                    if (CheckData.Check_Bool(json["IsError"]) == false)
+                    // Success means a JSON object whose IsError Check_Bool reads as false. Otherwise
+                    // the server's Msg, if any, is passed back in the tuple.
+                    if (json != null && CheckData.Check_Bool(json["IsError"]) == false)
                     {
                         isok = true;
                     }
                     else
                     {
-                        msg = CheckData.Check_String(json["Msg"]);
+                        msg = CheckData.Check_String(json?["Msg"]);
                     }
                 }
                 if (isok)
@@ -189,13 +189,13 @@ namespace AppClient.Views.Personal
                 if (string.Compare("connect err", result) != 0)
                 {
                     json = JsonConvert.DeserializeObject(result) as JObject;
-                    if (CheckData.Check_Bool(json["IsError"]) == false)
+                    if (json != null && CheckData.Check_Bool(json["IsError"]) == false)
                     {
                         isok = true;
                     }
                     else
                     {
-                        msg = CheckData.Check_String(json["Msg"]);
+                        msg = CheckData.Check_String(json?["Msg"]);
                     }
                 }
                 if (isok)
