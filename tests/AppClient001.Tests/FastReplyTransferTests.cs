@@ -68,6 +68,7 @@ namespace AppClient001.Tests
             Assert.True(f.Host.WaitFor("list replyList: 1 rows"), f.Host.Screen());
             f.Host.Type("searchBar", null);             // the search bar's clear button leaves no text
             Assert.True(f.Host.WaitFor("list replyList: 3 rows"), f.Host.Screen());
+            f.Host.Back();                                // a fast reply page left open would also take the next test's sends
         }
 
         [Fact]
