@@ -133,11 +133,11 @@ namespace AppClient.Views
                         JObject jobj = null;
                         string msg = string.Empty;
                         // A "connect err" reply counts as failure without parsing; any other reply
-                        // must be a JSON object, else it counts as failure too, and text that is
-                        // not JSON throws in the parse and the request stays listed with no toast.
+                        // must be a JSON object, else (text that is not JSON too) it counts as
+                        // failure as well.
                         if (string.Compare("connect err", status) != 0)
                         {
-                            jobj = JsonConvert.DeserializeObject(status) as JObject;
+                            try { jobj = JsonConvert.DeserializeObject(status) as JObject; } catch (JsonException) { }
                             if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;
@@ -192,7 +192,7 @@ namespace AppClient.Views
                         string msg = string.Empty;
                         if (string.Compare("connect err", status) != 0)
                         {
-                            jobj = JsonConvert.DeserializeObject(status) as JObject;
+                            try { jobj = JsonConvert.DeserializeObject(status) as JObject; } catch (JsonException) { }
                             if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;

@@ -151,7 +151,7 @@ namespace AppClient.Views.Personal
                 // compared with it. On that path the message stays empty and the result is false.
                 if (string.Compare("connect err", result) != 0)
                 {
-                    json = JsonConvert.DeserializeObject(result) as JObject;
+                    try { json = JsonConvert.DeserializeObject(result) as JObject; } catch (JsonException) { }
                     // Success means a JSON object whose IsError Check_Bool reads as false. Otherwise
                     // the server's Msg, if any, is passed back in the tuple.
                     if (json != null && CheckData.Check_Bool(json["IsError"]) == false)
@@ -188,7 +188,7 @@ namespace AppClient.Views.Personal
                 string msg = string.Empty;
                 if (string.Compare("connect err", result) != 0)
                 {
-                    json = JsonConvert.DeserializeObject(result) as JObject;
+                    try { json = JsonConvert.DeserializeObject(result) as JObject; } catch (JsonException) { }
                     if (json != null && CheckData.Check_Bool(json["IsError"]) == false)
                     {
                         isok = true;
