@@ -95,6 +95,23 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void TheMapPagesPositionButtonWithTheServiceUnreachableSaysSo()
+        {
+            using var f = new AppFixture();
+            var oid = Paid(f);
+            f.Post($"washer/washer1/orders/{oid}/status/6");
+            Assert.True(f.Host.WaitFor("en camino"), f.Host.Screen());
+            f.Host.Tap("Ver");
+            Assert.True(f.Host.WaitFor(s => On(s, "WasherMapPage") && s.Contains("route: 2 points")), f.Host.Screen());
+            Environment.SetEnvironmentVariable("APPCLIENT_WASH_URL", "http://127.0.0.1:9/");
+
+            f.Host.Tap("ic_position");
+
+            Assert.True(f.Host.WaitFor(s => f.Host.Printed.Any(l => l.StartsWith("~~ toast "))), f.Host.Screen());
+            Assert.DoesNotContain(f.Host.Printed, l => l.StartsWith("?? crash"));
+        }
+
+        [Fact]
         public void AFinishedOrderIsListedUnderHistoryWithItsPhotos()
         {
             using var f = new AppFixture();

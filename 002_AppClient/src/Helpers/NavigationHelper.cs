@@ -154,9 +154,10 @@ namespace AppClient.Helpers
             }
             catch (Exception ex)
             {
-                // Any failure, including a null response, only clears the loading indicator; no
-                // message is shown.
+                // Any failure, including a null response, clears the loading indicator and says
+                // that no answer came.
                 ToastDialogsHelper.Loading(false);
+                ToastDialogsHelper.ShowToast("No obtuvimos respuesta");
             }
         }
 
@@ -209,6 +210,7 @@ namespace AppClient.Helpers
             catch (Exception ex)
             {
                 ToastDialogsHelper.Loading(false);
+                ToastDialogsHelper.ShowToast("No obtuvimos respuesta");
             }
         }
     }

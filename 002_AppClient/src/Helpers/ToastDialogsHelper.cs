@@ -50,18 +50,21 @@ namespace AppClient.Helpers
             return result;
         }
 
+        static IProgressDialog loading;
+
         /// <summary>
-        /// Pass true to show the "Cargando" indicator and false to hide it.
+        /// Pass true to show the "Cargando" indicator and false to hide it; both act on the one
+        /// indicator kept here.
         /// </summary>
         public static void Loading(bool show)
         {
             if (show)
             {
-                UserDialogs.Instance.Loading("Cargando").Show();
+                (loading = loading ?? UserDialogs.Instance.Loading("Cargando")).Show();
             }
             else
             {
-                UserDialogs.Instance.Loading("Cargando").Hide();
+                loading?.Hide();
             }
         }
 

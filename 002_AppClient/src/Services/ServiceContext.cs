@@ -26,13 +26,12 @@ namespace AppClient.Services
 
         public ServiceContext()
         {
-            // Every construction replaces the shared client, so settings changed by an earlier
-            // instance, such as the Put timeout, do not survive a new instance. It is set up before
-            // it is shared: another instance may already send through the shared one.
+            // Every construction replaces the shared client. It is set up before it is shared:
+            // another instance may already send through the shared one.
             var shared = new HttpClient();
             shared.DefaultRequestHeaders.Accept.Clear();
             shared.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            // A one-minute timeout; Put later shortens it to 30 seconds on the shared client.
+            // A one-minute timeout; Put bounds its own request to 30 seconds.
             shared.Timeout = new TimeSpan(0, 1, 0);
             client = shared;
         }
@@ -173,14 +172,15 @@ namespace AppClient.Services
                 return default(T);
             }
 
-            // These changes land on the shared static client and so also affect later Get and Post
-            // calls for this T.
+            // The header changes land on the shared static client and so also affect later Get and
+            // Post calls for this T. Its timeout cannot change once it has sent, so the 30 seconds
+            // bound this request alone.
             client.DefaultRequestHeaders.Accept.Clear();
-            client.Timeout = new TimeSpan(0, 0, 30);
+            var cts = new CancellationTokenSource(new TimeSpan(0, 0, 30));
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             string ser = JsonConvert.SerializeObject(obj);
 
-            HttpResponseMessage response = await client.PutAsync(serviceUrl, new StringContent(ser, Encoding.UTF8, "application/json"));
+            HttpResponseMessage response = await client.PutAsync(serviceUrl, new StringContent(ser, Encoding.UTF8, "application/json"), cts.Token);
 
             if (response.IsSuccessStatusCode)
             {

@@ -11,8 +11,8 @@ namespace AppClient.Triggers
         string _prevValue = string.Empty;
         protected override void Invoke(Entry entry)
         {
-            // TryParse also accepts a leading sign, so "-5" passes the digit check.
-            bool isNumericBsn = int.TryParse(entry.Text, out int n);
+            // Digits only: the integer style takes no sign, so "-5" does not pass.
+            bool isNumericBsn = int.TryParse(entry.Text, System.Globalization.NumberStyles.None, null, out int n);
 
             if (!string.IsNullOrWhiteSpace(entry.Text))
             {

@@ -116,7 +116,7 @@ namespace AppClient.Views
                     for (int i = 0; i < mypolygon.data.Count; i++)
                     {
                         // Each entry is one area, written as comma-space separated numbers that
-                        // alternate longitude then latitude.
+                        // alternate longitude then latitude, with a dot as decimal separator.
                         string[] input = mypolygon.data[i].Split(", ", StringSplitOptions.None);
 
                         var polygon = new Xamarin.Forms.GoogleMaps.Polygon
@@ -129,7 +129,7 @@ namespace AppClient.Views
                         // With 10 numbers this runs j = 0..3 and adds four points.
                         for (var j = 0; j < (input.Length/2) - 1; j++)
                         {
-                            Position position = new Position(Convert.ToDouble(input[j * 2 + 1]), Convert.ToDouble(input[j * 2]));
+                            Position position = new Position(Convert.ToDouble(input[j * 2 + 1], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(input[j * 2], System.Globalization.CultureInfo.InvariantCulture));
                             polygon.Positions.Add(position);
                         }
                         map.Polygons.Add(polygon);
@@ -163,7 +163,13 @@ namespace AppClient.Views
 
                         if (locator.IsGeolocationEnabled)
                         {
-                            Plugin.Geolocator.Abstractions.Position location = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
+                            // A fix that fails counts as none found.
+                            Plugin.Geolocator.Abstractions.Position location = null;
+                            try
+                            {
+                                location = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
+                            }
+                            catch (Exception) { }
                             if (!(location is null))
                             {
                                 
@@ -176,7 +182,13 @@ namespace AppClient.Views
                                 // Not awaited: the coverage check runs while the address is
                                 // reverse-geocoded.
                                 OnSubmitAddress(position.Latitude, position.Longitude);
-                                var adresses = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null)).ToList();
+                                // A lookup that fails finds no address.
+                                List<Plugin.Geolocator.Abstractions.Address> adresses = null;
+                                try
+                                {
+                                    adresses = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null))?.ToList();
+                                }
+                                catch (Exception) { }
 
                                 if (!(adresses is null) && adresses.Any())
                                 {
@@ -405,14 +417,26 @@ namespace AppClient.Views
                     {
                         if (locator.IsGeolocationEnabled)
                         {
-                            // Waits at most 10 seconds for a fix.
-                            var location = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
+                            // Waits at most 10 seconds for a fix; one that fails counts as none
+                            // found.
+                            Plugin.Geolocator.Abstractions.Position location = null;
+                            try
+                            {
+                                location = await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
+                            }
+                            catch (Exception) { }
                             if (!(location is null))
                             {
                                 _viewModel.ResetAddresses();
                                 var position = new Position(location.Latitude, location.Longitude);
 
-                                var adresses = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null)).ToList();
+                                // A lookup that fails finds no address.
+                                List<Plugin.Geolocator.Abstractions.Address> adresses = null;
+                                try
+                                {
+                                    adresses = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null))?.ToList();
+                                }
+                                catch (Exception) { }
 
                                 // Not awaited. The coverage areas load while the address is
                                 // processed.

@@ -199,11 +199,17 @@ namespace AppClient.Views
                         if (locator.IsGeolocationEnabled)
                         {
 
-                            // Gives up after 10 seconds and does not request heading.
-                            var location = await locator.GetPositionAsync(
-                                TimeSpan.FromSeconds(10),
-                                default(System.Threading.CancellationToken),
-                                false);
+                            // Gives up after 10 seconds and does not request heading. A fix that
+                            // fails counts as none found.
+                            Plugin.Geolocator.Abstractions.Position location = null;
+                            try
+                            {
+                                location = await locator.GetPositionAsync(
+                                    TimeSpan.FromSeconds(10),
+                                    default(System.Threading.CancellationToken),
+                                    false);
+                            }
+                            catch (Exception) { }
                             if (location != null)
                             {
                                 // Must be set before FullAddress changes below, so the
@@ -212,9 +218,15 @@ namespace AppClient.Views
                                 _viewModel.ResetAddresses();
                                 var pos = new Position(location.Latitude, location.Longitude);
                                 // A pin is placed and the coordinates are saved only if reverse
-                                // geocoding returns an address. Otherwise the camera still moves
-                                // to the raw position, and Settings keep the previous spot.
-                                var addresslist = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null)).ToList();
+                                // geocoding returns an address. Otherwise (also when it fails) the
+                                // camera still moves to the raw position, and Settings keep the
+                                // previous spot.
+                                List<Plugin.Geolocator.Abstractions.Address> addresslist = null;
+                                try
+                                {
+                                    addresslist = (await locator.GetAddressesForPositionAsync(new Plugin.Geolocator.Abstractions.Position(location.Latitude, location.Longitude), null))?.ToList();
+                                }
+                                catch (Exception) { }
                                 if (addresslist != null && addresslist.Any())
                                 {
 

@@ -88,9 +88,9 @@ namespace AppClient.Views
         {
             base.OnBackButtonPressed();
             
-            // The close runs without being awaited; returning true tells the platform the back
-            // press is handled, so the app does not leave the page.
-            Task.Run(async () => { await ClosePopup(); });
+            // The close runs on the main thread without being awaited; returning true tells the
+            // platform the back press is handled, so the app does not leave the page.
+            Device.BeginInvokeOnMainThread(async () => { await ClosePopup(); });
             
             return true;
         }

@@ -55,7 +55,8 @@ namespace AppClient.Views
         /// <param name="e">E.</param>
         void Handle_ItemSelected (object sender, SelectedItemChangedEventArgs e)
         {
-            if (e == null)
+            // A cleared selection raises this again with no item.
+            if (e?.SelectedItem == null)
             {
                 return;
             }
@@ -107,8 +108,10 @@ namespace AppClient.Views
                 fullScreenImage.EnableGrid = true;
                 fullScreenImage.Show ();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+            }
         }
     }
 }

@@ -59,7 +59,7 @@ namespace AppClient.Views {
             __resources0.Add("MediumFont", MediumFont);
 
             var NormalFont = new OnPlatform<string>();
-            NormalFont.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "Roboto-Medium.ttf#Roboto-Regular" });
+            NormalFont.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "Roboto-Regular.ttf#Roboto-Regular" });
             NormalFont.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = "Roboto-Regular" });
             __resources0.Add("NormalFont", NormalFont);
 

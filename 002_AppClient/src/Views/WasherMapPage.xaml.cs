@@ -104,105 +104,115 @@ namespace AppClient.Views
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var answer = await CheckPermissions();
-                if (answer)
+                try
                 {
-                    _viewModel.ResetAddresses();
-                    var washerid = Settings.WasherId;
-                    // Both comparisons are evaluated. Comparing a null string with "" is false and
-                    // does not throw.
-                    if (washerid != null & washerid != "")
+                    var answer = await CheckPermissions();
+                    if (answer)
                     {
-                        var url_wa = ServiceUrls.GetWashergeo(washerid);
-
-                        var response_wa = new ServiceContext<AppClient.Models.WasherModel>();
-                        var get_agw = await response_wa.Get(url_wa);
-
-                        var agw = get_agw;
-                            Settings.Washerlat = agw.data.geo.Latitude;
-                            Settings.Washerlong = agw.data.geo.Longitude;
-                            Settings.WasherFullName = agw.data.name + " " + agw.data.lastname;
-                    }
-                    var position = new Position(Settings.Washerlat, Settings.Washerlong);
-
-
-
-
-                    var url_ord = ServiceUrls.GetOrderinfo(Settings.OrderId);
-
-                    var response_order = new ServiceContext<AppClient.Models.OrderModel>();
-                    var get_order = await response_order.Get(url_ord);
-
-                    var order = get_order;
-
-                    map.Pins.Clear();
-
-
-                    mark1 = new Pin
-                    {
-
-
-                        IsVisible = true,
-                        Label = "My Car",
-
-                        Position = new Position(order.geo._latitude, order.geo._longitude),
-                        Icon = myicon1,
-                        Type = PinType.Place
-                    };
-
-
-                   
-
-                    map.Pins.Add(mark1);
-
-                    mark2 = new Pin
-                    {
-
-
-                        IsVisible = true,
-                        Label = "Washer",
-
-                        Position = new Position(Settings.Washerlat, Settings.Washerlong),
-                        Icon = myicon2,
-                        Type = PinType.Place
-                    };
-                   
-                    map.Pins.Add(mark2);
-
-
-                    map.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(150.0)), true);
-
-
-                    var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
-
-
-                    var responce = new ServiceContext<PathModel>();
-                    var get_path = await responce.Get(urlroute);
-
-                    var path = get_path;
-
-
-                    map.Polylines.Clear();
-
-                    if (path != null && path.routes != null && path.routes.Count > 0)
-                    {
-                        var lista = decodePoly(path.routes[0].overview_polyline.points);
-                        // Draws one two-point polyline per consecutive pair, so n points give n-1
-                        // segments. A single point draws nothing.
-                        for (int i = 0; i < lista.Count - 1; i++)
+                        _viewModel.ResetAddresses();
+                        var washerid = Settings.WasherId;
+                        // Both comparisons are evaluated. Comparing a null string with "" is false and
+                        // does not throw.
+                        if (washerid != null & washerid != "")
                         {
-                            Polyline polyline = new Polyline
-                            {
-                                StrokeColor = Color.Blue,
-                                StrokeWidth = 5
-                            };
-                            polyline.Positions.Add(new Position(lista[i].Latitude, lista[i].Longitude));
-                            polyline.Positions.Add(new Position(lista[i + 1].Latitude, lista[i + 1].Longitude));
+                            var url_wa = ServiceUrls.GetWashergeo(washerid);
 
-                            map.Polylines.Add(polyline);
+                            var response_wa = new ServiceContext<AppClient.Models.WasherModel>();
+                            var get_agw = await response_wa.Get(url_wa);
+
+                            var agw = get_agw;
+                                Settings.Washerlat = agw.data.geo.Latitude;
+                                Settings.Washerlong = agw.data.geo.Longitude;
+                                Settings.WasherFullName = agw.data.name + " " + agw.data.lastname;
                         }
-                    }
+                        var position = new Position(Settings.Washerlat, Settings.Washerlong);
 
+
+
+
+                        var url_ord = ServiceUrls.GetOrderinfo(Settings.OrderId);
+
+                        var response_order = new ServiceContext<AppClient.Models.OrderModel>();
+                        var get_order = await response_order.Get(url_ord);
+
+                        var order = get_order;
+
+                        map.Pins.Clear();
+
+
+                        mark1 = new Pin
+                        {
+
+
+                            IsVisible = true,
+                            Label = "My Car",
+
+                            Position = new Position(order.geo._latitude, order.geo._longitude),
+                            Icon = myicon1,
+                            Type = PinType.Place
+                        };
+
+
+                   
+
+                        map.Pins.Add(mark1);
+
+                        mark2 = new Pin
+                        {
+
+
+                            IsVisible = true,
+                            Label = "Washer",
+
+                            Position = new Position(Settings.Washerlat, Settings.Washerlong),
+                            Icon = myicon2,
+                            Type = PinType.Place
+                        };
+                   
+                        map.Pins.Add(mark2);
+
+
+                        map.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(150.0)), true);
+
+
+                        var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
+
+
+                        var responce = new ServiceContext<PathModel>();
+                        var get_path = await responce.Get(urlroute);
+
+                        var path = get_path;
+
+
+                        map.Polylines.Clear();
+
+                        if (path != null && path.routes != null && path.routes.Count > 0)
+                        {
+                            var lista = decodePoly(path.routes[0].overview_polyline.points);
+                            // Draws one two-point polyline per consecutive pair, so n points give n-1
+                            // segments. A single point draws nothing.
+                            for (int i = 0; i < lista.Count - 1; i++)
+                            {
+                                Polyline polyline = new Polyline
+                                {
+                                    StrokeColor = Color.Blue,
+                                    StrokeWidth = 5
+                                };
+                                polyline.Positions.Add(new Position(lista[i].Latitude, lista[i].Longitude));
+                                polyline.Positions.Add(new Position(lista[i + 1].Latitude, lista[i + 1].Longitude));
+
+                                map.Polylines.Add(polyline);
+                            }
+                        }
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // As a refresh does: an unreachable service or an empty answer shows its
+                    // message instead of ending the app.
+                    ToastDialogsHelper.ShowToast(ex.Message);
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
                 }
 
 
@@ -350,9 +360,9 @@ namespace AppClient.Views
 
 
 
-                        // Shows only the two-digit minutes field of the span, with seconds
-                        // dropped. For example, 25 min 40 s shows "25 Min".
-                        _viewModel.remaintime = (order.estimated_arrival - DateTime.Now).ToString("mm") + " Min";
+                        // Shows the whole minutes left, hours included and seconds dropped, and 0
+                        // once the time is past. For example, 1 h 25 min 40 s shows "85 Min".
+                        _viewModel.remaintime = (int)Math.Max(0, (order.estimated_arrival - DateTime.Now).TotalMinutes) + " Min";
                         // 24-hour clock, so 14:05 shows "14:05 hrs".
                         _viewModel.estimatetime = order.estimated_arrival.ToString("HH:mm") + " hrs";
                         // Pins are cleared before re-adding, so each refresh replaces the car and
