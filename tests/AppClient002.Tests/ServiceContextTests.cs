@@ -77,6 +77,19 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public async Task PutSendsAfterAGetOfTheSameContext()
+        {
+            using var server = new LocalServer((request, body) => (200, "{\"success\":true,\"data\":{\"_id\":\"u1\",\"name\":\"Ana\"}}"));
+            var context = new ServiceContext<UserRequestResponseModel>();
+            await context.Get(ServiceUrls.UserInfo("u1"));
+
+            var updated = await context.Put(ServiceUrls.UserInfo("u1"), new { name = "Ana" });
+
+            Assert.True(updated.success);
+            Assert.Equal("PUT /api/userinfo/u1 {\"name\":\"Ana\"}", server.Requests[1]);
+        }
+
+        [Fact]
         public async Task A401LogsOffAndShowsTheLoginPage()
         {
             var context = SynchronizationContext.Current;
