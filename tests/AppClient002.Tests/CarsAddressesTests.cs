@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using AppClient.Helpers;
@@ -83,6 +84,30 @@ namespace AppClient002.Tests
             Assert.Equal(new object[] { "Casa de Ana", "Av. Providencia 1234, Providencia, Santiago, Chile", -33.4263, -70.617, "Departamento" },
                 new object[] { (string)a["name"], (string)a["address"], (double)a["lat"], (double)a["lon"], (string)a["type"] });
             Assert.Equal("Casa de Ana", Settings.DirectionName);
+        }
+
+        [Fact]
+        public void TheCoverageAreaKeepsItsPlaceOnAPhoneThatWritesDecimalsWithAComma()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var h = f.Host;
+            var (culture, threads) = (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-CL");
+            try
+            {
+                Open(h, 6, 0);
+                Assert.True(h.WaitFor("polygon: 5 points"), h.Screen());
+            }
+            finally
+            {
+                (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture) = (culture, threads);
+            }
+
+            var page = (Xamarin.Forms.Page)((Xamarin.Forms.NavigationPage)((AppClient.Views.MainPage)h.App.MainPage).Detail).CurrentPage;
+            var area = ((Xamarin.Forms.GoogleMaps.Map)page.FindByName("map")).Polygons.Single().Positions;
+            Assert.Equal("-33.38,-70.7", area[0].ToString());
+            Assert.Equal("-33.52,-70.55", area[3].ToString());
         }
 
         [Fact]
