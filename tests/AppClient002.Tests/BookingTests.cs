@@ -124,6 +124,24 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void AnExtraTakenAgainAfterGoingBackToTheExtrasCountsOnce()
+        {
+            using var zone = new ClockZone(12);
+            using var f = new AppFixture();
+            var h = Ready(f, out _);
+            ToReview(h, "Lavar Ahora", true);
+            h.Back();
+            h.Back();
+            Assert.True(h.WaitFor("== page AppClient.Views.ExtraServicePage"), h.Screen());
+
+            h.Tap("Siguiente");
+            h.Tap("Siguiente");
+
+            Assert.True(h.WaitFor("ServiceReviewPage"), h.Screen());
+            Assert.Contains("label: $20.980", h.Screen());
+        }
+
+        [Fact]
         public void AScheduledWashCarriesTheChosenDayAndBlockAndCancellingItWhenAcceptedGoesHome()
         {
             using var zone = new ClockZone(12);

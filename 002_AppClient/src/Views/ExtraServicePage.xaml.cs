@@ -47,8 +47,8 @@ namespace AppClient.Views
             {
                 this.extraservice1.IsVisible = false;
             }
-            // These totals are cleared only here. GoToNext adds to them, so they start empty for
-            // each new page.
+            // These totals start empty for each new page. GoToNext clears them again before it adds
+            // to them, so coming back to this page and going on counts each extra once.
             Settings.ExtraPrice = 0;
             Settings.ExtraPriceStr = "";
             Settings.ExtraServiceId = "";
@@ -59,6 +59,10 @@ namespace AppClient.Views
 
         async void GoToNext(object sender, EventArgs e)
         {
+            Settings.Extra = false;
+            Settings.ExtraPrice = 0;
+            Settings.ExtraPriceStr = "";
+            Settings.ExtraServiceId = "";
            if(extraSwitch1.IsToggled==true)
             {
                 Settings.Extra = true;

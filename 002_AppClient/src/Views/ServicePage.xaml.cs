@@ -118,6 +118,8 @@ namespace AppClient.Views
                 if (viewModel.ServiceSelected.ServiceName == "Interior")
                 {
                     interiorSelected = true;
+                    // As above: the review follows directly, so no earlier extras flag stays.
+                    AppClient.Helpers.Settings.Extra = false;
                 }
                 else
                 {
