@@ -1,6 +1,8 @@
 // Stands in for Acr.UserDialogs: alerts, confirms and action sheets go through
 // Application.Current.MainPage's DisplayAlert/DisplayActionSheet (which FormsHost shows and answers);
-// toasts and the loading indicator are printed through FormsHost's printing seam ("~~ ...").
+// toasts and the loading indicator are printed through FormsHost's printing seam ("~~ ..."): an
+// indicator prints "~~ loading <title>" when shown and "~~ loading end <title>" when that shown one
+// is hidden.
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -46,9 +48,10 @@ namespace Acr.UserDialogs
         sealed class Progress : IProgressDialog
         {
             readonly string _title;
+            bool _shown;
             public Progress(string title) { _title = title; }
-            public void Show() => Print("~~ loading " + _title);
-            public void Hide() { }
+            public void Show() { _shown = true; Print("~~ loading " + _title); }
+            public void Hide() { if (_shown) Print("~~ loading end " + _title); _shown = false; }
         }
     }
 }

@@ -126,6 +126,8 @@ namespace AppClient002.Tests
                 h.Tap("ic_position");
 
                 Assert.True(h.WaitFor("label: No tenemos cobertura!"), h.Screen());
+                // The indicator shown while the coverage is asked goes away with the answer.
+                Assert.True(h.WaitFor(_ => h.Printed.Contains("~~ loading end Cargando")), string.Join("\n", h.Printed));
             }
             finally
             {
