@@ -87,6 +87,25 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void ATappedSuggestionIsCheckedAndTheNextTypedTextIsLookedUp()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var h = f.Host;
+            Open(h, 6, 0);
+            Assert.True(h.WaitFor("polygon: 5 points"), h.Screen());
+            h.Type("entryAddress", "Av. Provi");
+            Assert.True(h.WaitFor("[0] Av. Providencia 1234, Providencia, Santiago, Chile"), h.Screen());
+
+            h.Row("-", 0);
+            Assert.True(h.WaitFor(s => s.Contains("label: ¡Si tenemos cobertura!") && !s.Contains("list -:")), h.Screen());
+            h.Wait(1);
+            h.Type("entryAddress", "Av. Apo");
+
+            Assert.True(h.WaitFor("[0] Av. Apoquindo 4500, Las Condes, Santiago, Chile"), h.Screen());
+        }
+
+        [Fact]
         public void TheCoverageAreaKeepsItsPlaceOnAPhoneThatWritesDecimalsWithAComma()
         {
             using var f = new AppFixture();
