@@ -85,6 +85,8 @@ namespace AppClient002.Tests
             Assert.Contains("~~ open whatsapp://send/?phone=+56900000000", h.Printed);
             h.Tap("ic_share");
             Assert.Contains(h.Printed, l => l.StartsWith("~~ share ¿Quieres tener tu auto limpio? Ana quiere"));
+            // Sharing builds no screen: the page shown stays.
+            Assert.True(h.WaitFor(s => !s.Contains("== popup") && Detail().Contains("TOSPage")), h.Screen());
         }
 
         [Fact]
