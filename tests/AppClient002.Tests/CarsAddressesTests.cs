@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using AppClient.Helpers;
@@ -86,6 +87,49 @@ namespace AppClient002.Tests
         }
 
         [Fact]
+        public void ATappedSuggestionIsCheckedAndTheNextTypedTextIsLookedUp()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var h = f.Host;
+            Open(h, 6, 0);
+            Assert.True(h.WaitFor("polygon: 5 points"), h.Screen());
+            h.Type("entryAddress", "Av. Provi");
+            Assert.True(h.WaitFor("[0] Av. Providencia 1234, Providencia, Santiago, Chile"), h.Screen());
+
+            h.Row("-", 0);
+            Assert.True(h.WaitFor(s => s.Contains("label: ¡Si tenemos cobertura!") && !s.Contains("list -:")), h.Screen());
+            h.Wait(1);
+            h.Type("entryAddress", "Av. Apo");
+
+            Assert.True(h.WaitFor("[0] Av. Apoquindo 4500, Las Condes, Santiago, Chile"), h.Screen());
+        }
+
+        [Fact]
+        public void TheCoverageAreaKeepsItsPlaceOnAPhoneThatWritesDecimalsWithAComma()
+        {
+            using var f = new AppFixture();
+            f.LogIn();
+            var h = f.Host;
+            var (culture, threads) = (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-CL");
+            try
+            {
+                Open(h, 6, 0);
+                Assert.True(h.WaitFor("polygon: 5 points"), h.Screen());
+            }
+            finally
+            {
+                (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture) = (culture, threads);
+            }
+
+            var page = (Xamarin.Forms.Page)((Xamarin.Forms.NavigationPage)((AppClient.Views.MainPage)h.App.MainPage).Detail).CurrentPage;
+            var area = ((Xamarin.Forms.GoogleMaps.Map)page.FindByName("map")).Polygons.Single().Positions;
+            Assert.Equal("-33.38,-70.7", area[0].ToString());
+            Assert.Equal("-33.52,-70.55", area[3].ToString());
+        }
+
+        [Fact]
         public void APositionOutsideTheAreaGetsTheOutOfRangeAnswer()
         {
             Environment.SetEnvironmentVariable("APPCLIENT_LAT", "-33.0150");
@@ -101,6 +145,8 @@ namespace AppClient002.Tests
                 h.Tap("ic_position");
 
                 Assert.True(h.WaitFor("label: No tenemos cobertura!"), h.Screen());
+                // The indicator shown while the coverage is asked goes away with the answer.
+                Assert.True(h.WaitFor(_ => h.Printed.Contains("~~ loading end Cargando")), string.Join("\n", h.Printed));
             }
             finally
             {
