@@ -1,7 +1,8 @@
 // Stands in for the Xamarin.Essentials members the apps call (Connectivity, MainThread, AppInfo,
 // Share, DeviceDisplay). The device is this host: it has a network, its main thread is the Forms
-// main-thread queue, its version is the entry assembly's, a share is shown on the screen through
-// the printing seam as "~~ share <text>", and its display is a plain phone's 1080 x 1920 pixels.
+// main-thread queue (an action given on the main thread runs at once, as the library's does), its
+// version is the entry assembly's, a share is shown on the screen through the printing seam as
+// "~~ share <text>", and its display is a plain phone's 1080 x 1920 pixels.
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -25,7 +26,11 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (Device.IsInvokeRequired) Device.BeginInvokeOnMainThread(action);
+            else action();
+        }
     }
 
     public static class AppInfo

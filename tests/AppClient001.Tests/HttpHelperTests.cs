@@ -14,7 +14,7 @@ namespace AppClient001.Tests
         /// <summary>
         /// A loopback listener that answers each POST with "ok" and keeps its content type and body.
         /// </summary>
-        private sealed class Listener : System.IDisposable
+        internal sealed class Listener : System.IDisposable
         {
             private readonly HttpListener _http = new HttpListener();
             public readonly string Url;

@@ -52,6 +52,18 @@ namespace AppClient001.Tests
             f.Host.Answer("忙碌");
             Assert.True(f.Host.WaitFor("tap -: 忙碌"), f.Host.Screen());
             Assert.Equal((int)EnumOperatorStatus.busy, (int)f.Call("state/operator/1")["status"]);
+
+            // A reply that is no JSON at all (this listener answers "ok") is a failure: its toast shows.
+            using (var other = new HttpHelperTests.Listener())
+            {
+                string url = Config.ServerURL;
+                Config.ServerURL = other.Url;
+                f.Host.Tap("labstate");
+                f.Host.Answer("离开");
+                Assert.True(f.Host.WaitFor("~~ toast " + Main.String59), f.Host.Screen());
+                Config.ServerURL = url;
+            }
+            Assert.Contains("tap -: 忙碌", f.Host.Screen());
         }
 
         [Fact]

@@ -99,7 +99,8 @@ namespace AppClient.Pages
                 // A connection failure comes back as this text; it skips parsing and yields -1.
                 if (string.Compare("connect err", res) != 0)
                 {
-                    JObject jo = JsonConvert.DeserializeObject(res) as JObject;
+                    JObject jo = null;
+                    try { jo = JsonConvert.DeserializeObject(res) as JObject; } catch (JsonException) { }
                     if (jo == null || Code.Common.CheckData.Check_Bool(jo["IsError"]))
                     {
                         Code.Common.LogHelper.Log("frmMain-ChangeStatus:Msg=" + Code.Common.CheckData.Check_String(jo?["Msg"]));

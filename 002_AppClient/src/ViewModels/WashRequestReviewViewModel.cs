@@ -207,6 +207,9 @@ namespace AppClient.ViewModels
         {
             // A tap while an order is being sent returns here, before the finally below.
             if (IsBusy) return;
+            // Set once the send is handed to the main thread: from then on the send clears IsBusy
+            // and the indicator itself, since on the main thread it runs at once, up to its await.
+            bool sending = false;
             try
             {
                 if (UserDataHelper.IsUserDataCompleted())
@@ -226,6 +229,7 @@ namespace AppClient.ViewModels
                         return;
                     }
 
+                    sending = true;
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         // The IsBusy check keeps a double tap from queuing a second order.
@@ -252,8 +256,11 @@ namespace AppClient.ViewModels
             }
             finally
             {
-                IsBusy = false;
-                ToastDialogsHelper.Loading(IsBusy);
+                if (!sending)
+                {
+                    IsBusy = false;
+                    ToastDialogsHelper.Loading(IsBusy);
+                }
             }
         }
 
