@@ -42,6 +42,16 @@ namespace AppClient002.Tests
             return oid;
         }
 
+        // Paid, the washer on the way, and "Ver" opens the map page with its route.
+        static void OnTheMap(AppFixture f)
+        {
+            var oid = Paid(f);
+            f.Post($"washer/washer1/orders/{oid}/status/6");
+            Assert.True(f.Host.WaitFor("en camino"), f.Host.Screen());
+            f.Host.Tap("Ver");
+            Assert.True(f.Host.WaitFor(s => On(s, "WasherMapPage") && s.Contains("route: 2 points")), f.Host.Screen());
+        }
+
         static int Status(AppFixture f, string oid) => (int)f.Get($"api/order/{oid}/detail")["status"];
 
         [Fact]
@@ -83,11 +93,7 @@ namespace AppClient002.Tests
         public void AWasherOnTheWayShowsOnTheMapPageWithARoute()
         {
             using var f = new AppFixture();
-            var oid = Paid(f);
-            f.Post($"washer/washer1/orders/{oid}/status/6");
-            Assert.True(f.Host.WaitFor("en camino"), f.Host.Screen());
-            f.Host.Tap("Ver");
-            Assert.True(f.Host.WaitFor(s => On(s, "WasherMapPage") && s.Contains("route: 2 points")), f.Host.Screen());
+            OnTheMap(f);
             var screen = f.Host.Screen();
             Assert.Contains("pin Washer: ", screen);
             Assert.Contains("pin My Car: ", screen);
@@ -98,11 +104,7 @@ namespace AppClient002.Tests
         public void TheMapPagesPositionButtonWithTheServiceUnreachableSaysSo()
         {
             using var f = new AppFixture();
-            var oid = Paid(f);
-            f.Post($"washer/washer1/orders/{oid}/status/6");
-            Assert.True(f.Host.WaitFor("en camino"), f.Host.Screen());
-            f.Host.Tap("Ver");
-            Assert.True(f.Host.WaitFor(s => On(s, "WasherMapPage") && s.Contains("route: 2 points")), f.Host.Screen());
+            OnTheMap(f);
             Environment.SetEnvironmentVariable("APPCLIENT_WASH_URL", "http://127.0.0.1:9/");
 
             f.Host.Tap("ic_position");
