@@ -63,6 +63,7 @@ namespace AppClient001.Tests
             using var f = new AppFixture();
             OpenChat(f);
             f.Host.Tap("btnFastReply");
+            Assert.True(f.Host.WaitFor("-- Mine\n  [0] One moment"), f.Host.Screen());   // the replies are loaded behind a wait popup
             f.Host.Tap("企业回复");
             f.Host.Type("searchBar", "Bye");
             Assert.True(f.Host.WaitFor("list replyList: 1 rows"), f.Host.Screen());
