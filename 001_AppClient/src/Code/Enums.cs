@@ -28,12 +28,11 @@ namespace AppClient.Code
     }
 
     /// <summary>
-    /// MessageItem.msgtype. The numbers that the app's own code names are kept: 1 visitor, 2
-    /// operator, 3 system (DialoguePage.ShowMessage), 4 the visitor's rating with content 1-3 and
-    /// other = remark (SystemMsgItem; the same fields SynchData stores as evaluate/evaluateremark),
-    /// 14 operator closed the chat (DialoguePage: 客服主动断开会话). Numbers the code gives other
-    /// meanings are left free (5 invitation, 6 online request, 7 and 9 time-outs, 18, 21, 22, 31,
-    /// 33, 34, 36-39, 41, 42); the other members take the next free numbers in order.
+    /// MessageItem.msgtype: 1 visitor, 2 operator, 3 system (DialoguePage.ShowMessage), 4 the
+    /// visitor's rating with content 1-3 and other = remark (SystemMsgItem; the same fields
+    /// SynchData stores as evaluate/evaluateremark), 14 operator closed the chat (DialoguePage:
+    /// 客服主动断开会话). Numbers used without a member: 5 invitation, 6 online request, 7 and 9
+    /// time-outs, 18, 21, 22, 31, 33, 34, 36-39, 41, 42.
     /// </summary>
     public enum EnumMsgType
     {
@@ -70,8 +69,8 @@ namespace AppClient.Code
     }
 
     /// <summary>
-    /// ReplyItem.contenttype (ReplyItem.contenttxt: 1 image, 3 link); CONTENT, sent as a card, takes
-    /// the next number after voice (4).
+    /// ReplyItem.contenttype (ReplyItem.contenttxt: 1 image, 3 link, 4 voice); CONTENT (5) is sent
+    /// as a card.
     /// </summary>
     public enum EnumInstantChatReplyContentType
     {
@@ -81,7 +80,7 @@ namespace AppClient.Code
     }
 
     /// <summary>
-    /// DummySessionItem.status values the code names: 0 is an ended chat.
+    /// DummySessionItem.status: 0 is an ended chat.
     /// </summary>
     public static class EnumStatus
     {

@@ -2,7 +2,7 @@ using System;
 
 namespace AppClient.Code
 {
-    // Device services the pages get from DependencyService; the phone head (or the host) implements them.
+    // Device services the pages get from DependencyService; the phone head implements them.
 
     public interface IToast
     {

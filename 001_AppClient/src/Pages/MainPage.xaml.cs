@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace AppClient.Pages
 {
     /// <summary>
-    /// The main page (missing from the first commit): the menu (MainPageMaster) and, as detail, a
+    /// The main page: the menu (MainPageMaster) and, as detail, a
     /// NavigationPage of the chosen menu item's page.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace AppClient.Test
 {
     /// <summary>
-    /// MasterDetailPage1's menu page (missing from the first commit): the public ListView of
+    /// MasterDetailPage1's menu page: the public ListView of
     /// MasterDetailPage1MenuItem rows that MasterDetailPage1 listens to.
     /// </summary>
     public class MasterDetailPage1Master : ContentPage

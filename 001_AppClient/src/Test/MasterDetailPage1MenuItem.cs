@@ -3,7 +3,7 @@ using System;
 namespace AppClient.Test
 {
     /// <summary>
-    /// A row of MasterDetailPage1's menu (missing from the first commit): Id 1 opens Page1, any
+    /// A row of MasterDetailPage1's menu: Id 1 opens Page1, any
     /// other opens a new TargetType.
     /// </summary>
     public class MasterDetailPage1MenuItem

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace AppClient.Test
 {
     /// <summary>
-    /// The page that MasterDetailPage1's first menu row opens (missing from the first commit).
+    /// The page that MasterDetailPage1's first menu row opens.
     /// </summary>
     public class Page1 : ContentPage
     {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace AppClient.ViewModels
 {
     /// <summary>
-    /// DialoguePage's view model (missing from the first commit): the visitor's name and the cached
+    /// DialoguePage's view model: the visitor's name and the cached
     /// messages of the session. Loading raises AppGlobal.CurrentSelectedMsgTicks to the newest
     /// message shown, so "chatupdate" brings only later ones.
     /// </summary>

@@ -9,7 +9,7 @@ using AppClient.Views;
 namespace AppClient.ViewModels
 {
     /// <summary>
-    /// MainPageMaster's view model (missing from the first commit): the menu of the main page and
+    /// MainPageMaster's view model: the menu of the main page and
     /// the operator's header (avatar, role, name and online state, from Config).
     /// </summary>
     public class MainPageMasterViewModel : INotifyPropertyChanged

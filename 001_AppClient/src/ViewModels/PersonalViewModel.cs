@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 namespace AppClient.ViewModels
 {
     /// <summary>
-    /// PersonalPage's view model (missing from the first commit): the operator's avatar and login
+    /// PersonalPage's view model: the operator's avatar and login
     /// name from Config, the nickname and signature from the operator cache.
     /// </summary>
     public class PersonalViewModel : INotifyPropertyChanged

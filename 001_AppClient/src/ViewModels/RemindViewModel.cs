@@ -3,7 +3,7 @@ using AppClient.Code;
 namespace AppClient.ViewModels
 {
     /// <summary>
-    /// RemindPage's view model (missing from the first commit): the four switches as Config holds
+    /// RemindPage's view model: the four switches as Config holds
     /// them (1 on, 0 off); the page's OnChanged handlers write changes back to Config.
     /// </summary>
     public class RemindViewModel

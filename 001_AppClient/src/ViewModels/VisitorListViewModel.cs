@@ -8,7 +8,7 @@ using System.Linq;
 namespace AppClient.ViewModels
 {
     /// <summary>
-    /// VisitorsPage's view model (missing from the first commit): the cached sessions as visitors
+    /// VisitorsPage's view model: the cached sessions as visitors
     /// waiting (status 2), browsing (1) and gone (0), newest first; ChatsPage's chats (3 and 4).
     /// </summary>
     public class VisitorListViewModel

@@ -11,8 +11,8 @@ using AppClient.Code.Models;
 namespace AppClient.Views
 {
     /// <summary>
-    /// The running chats (missing from the first commit; App's log tags name it): the cached sessions
-    /// of status 3 (chatting) and 4, as ColleagueChatItem rows; a tap opens the chat.
+    /// The running chats: the cached sessions of status 3 (chatting) and 4, as ColleagueChatItem
+    /// rows; a tap opens the chat.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatsPage : ContentPage

@@ -80,8 +80,9 @@ namespace AppClient.Views
             AppGlobal.CurrentSelectedMsgTicks = 0;
             AppGlobal.CurrentSelectedTrackTicks = 0;
 
-            // Marks this session as the one on screen, presumably so push notifications for it can
-            // be handled differently. The two tick counters above are reset at the same time.
+            // Marks this session as the one on screen: SynchData sends its new messages and tracks
+            // as "chatupdate" and reports typing for it. The two tick counters above are reset at
+            // the same time.
             AppGlobal.CurrentSelected = this.Session != null ? this.Session.sessionid.ToString() : string.Empty;
 
             // If the view model is already loading, the page returns here. It then shows no

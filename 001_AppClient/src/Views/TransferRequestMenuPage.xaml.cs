@@ -25,8 +25,7 @@ namespace AppClient.Views
 		}
 
 		/// <summary>
-		/// transferItem must be non-null here, since its sessionid is read even when no handler is
-		/// attached? No: only when a handler is attached.
+		/// transferItem.sessionid is read only when a handler is attached.
 		/// </summary>
 		void OnReject(object sender, EventArgs e)
 		{

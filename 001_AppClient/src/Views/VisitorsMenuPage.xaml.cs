@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace AppClient.Views
 {
     /// <summary>
-    /// The menu of a visitor tapped in VisitorsPage (missing from the first commit): opens the
+    /// The menu of a visitor tapped in VisitorsPage: opens the
     /// session's DialoguePage, where DialogueMenuPage offers what its status allows.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]

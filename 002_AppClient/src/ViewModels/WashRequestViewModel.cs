@@ -273,7 +273,7 @@ namespace AppClient.ViewModels
                 await GetNextService();
             });
 
-            // Subscriptions are never removed in the shown code, so each new instance keeps
+            // Subscriptions are never removed, so each new instance keeps
             // receiving these messages alongside earlier ones.
             MessagingCenter.Subscribe<PushOrderStatusMessage>(
               this, "PushOrderUpdated", (sender) => {

@@ -40,7 +40,7 @@ namespace AppClient.Code.Models
         /// </summary>
         public long ownerid { get; set; }
         /// <summary>
-        /// Carries a second id next to id; it has no summary of its own.
+        /// Carries a second id next to id.
         /// </summary>
         public long newid { get; set; }
         /// <summary>

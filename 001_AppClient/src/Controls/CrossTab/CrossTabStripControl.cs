@@ -13,7 +13,7 @@ namespace AppClient.Controls.CrossTab
     }
 
     /// <summary>
-    /// A strip of tab titles over the view of the chosen tab (missing from the first commit): a
+    /// A strip of tab titles over the view of the chosen tab: a
     /// tap on a title shows that tab's view; the chosen title is marked by the indicator colour.
     /// </summary>
     public class CrossTabStripControl : ContentView

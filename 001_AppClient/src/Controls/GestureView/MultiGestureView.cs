@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace AppClient.Controls.GestureView
 {
     /// <summary>
-    /// A view that takes a long press (missing from the first commit). The platform renderer calls
+    /// A view that takes a long press. The platform renderer calls
     /// LongPressedHandler on a long press and TappedHandler on a click; the first raises LongPressed.
     /// </summary>
     public class MultiGestureView : ContentView

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace AppClient.Pages.Subs
 {
     /// <summary>
-    /// A row of the main page's menu (missing from the first commit): a MainPageMenuItem's icon and
+    /// A row of the main page's menu: a MainPageMenuItem's icon and
     /// title on its background colour.
     /// </summary>
     public class MasterMenuItem : ViewCell

@@ -4,7 +4,7 @@ using Xamarin.Forms.Xaml;
 namespace AppClient.Views.Visitors
 {
     /// <summary>
-    /// A row of the waiting list (missing from the first commit): name, last message and time,
+    /// A row of the waiting list: name, last message and time,
     /// unread count and avatar of a VisitorItem.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
