@@ -317,15 +317,14 @@ namespace AppClient.Code
             // stored ID creates and persists one, and later calls return that same ID.
             get
             {
-                string uri = string.Empty;
-                uri = UserSettings.Get<string>(Consts.Param_Client_ClientID);
-                if (string.IsNullOrEmpty(uri))
+                string clientid = UserSettings.Get<string>(Consts.Param_Client_ClientID);
+                if (string.IsNullOrEmpty(clientid))
                 {
                     // Format "n" gives 32 lowercase hex digits with no dashes.
-                    uri = Guid.NewGuid().ToString("n");
-                    UserSettings.Set<string>(Consts.Param_Client_ClientID, uri);
+                    clientid = Guid.NewGuid().ToString("n");
+                    UserSettings.Set<string>(Consts.Param_Client_ClientID, clientid);
                 }
-                return uri;
+                return clientid;
             }
         }
         public static string EncryptKey = "ENC_KEY_";

@@ -77,8 +77,7 @@ namespace AppClient.Code
         /// <returns></returns>
         public static EnumOperatorPermission GetTarget(string name)
         {
-            var type = typeof(EnumOperatorPermission);
-            return (EnumOperatorPermission)Enum.Parse(type, name);
+            return (EnumOperatorPermission)Enum.Parse(typeof(EnumOperatorPermission), name);
         }
 
         public static EnumOperatorPermission GetTarget(long value)

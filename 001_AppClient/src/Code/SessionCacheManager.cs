@@ -396,8 +396,8 @@ namespace AppClient.Code
 
                 // Matching ids are materialized before removal, so the dictionary is not changed
                 // during enumeration.
-                var fakeids = SessionCache.Values.Where(whereFunc).Select(m => m.sessionid).ToList();
-                foreach (var sessionid in fakeids)
+                var sessionids = SessionCache.Values.Where(whereFunc).Select(m => m.sessionid).ToList();
+                foreach (var sessionid in sessionids)
                 {
                     if (SessionCache.ContainsKey(sessionid))
                         SessionCache.Remove(sessionid);
@@ -431,8 +431,8 @@ namespace AppClient.Code
                     return true;
                 }
 
-                var fakeids = MessageCache.Values.Where(whereFunc).Select(m => m.msgid).ToList();
-                foreach (string msgid in fakeids)
+                var msgids = MessageCache.Values.Where(whereFunc).Select(m => m.msgid).ToList();
+                foreach (string msgid in msgids)
                 {
                     if (MessageCache.ContainsKey(msgid))
                         MessageCache.Remove(msgid);

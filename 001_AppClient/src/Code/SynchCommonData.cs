@@ -468,8 +468,8 @@ namespace AppClient.Code
         /// <param name="maxcount"></param>
         public static List<WorkOrderItem> DownLoadWorkOrders(int maxcount = 1000)
         {
-            List<WorkOrderItem> stus = null;
-            return stus;
+            List<WorkOrderItem> workorders = null;
+            return workorders;
         }
         /// <summary>
         /// 拉取云端的任务数据

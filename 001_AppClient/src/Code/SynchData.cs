@@ -793,12 +793,12 @@ namespace AppClient.Code
                                 return;
                             }
 
-                            string results2 = CheckData.Check_String(results[1]);
-                            if (results.Length > 2) results2 += ";" + CheckData.Check_String(results[2]);
+                            string errordetail = CheckData.Check_String(results[1]);
+                            if (results.Length > 2) errordetail += ";" + CheckData.Check_String(results[2]);
 
                             if (string.Compare(results[0].ToString(), "err1") == 0)
                             {
-                                LogHelper.Log("SynchData-bgw_RunWorkerCompleted:" + results2);
+                                LogHelper.Log("SynchData-bgw_RunWorkerCompleted:" + errordetail);
                             }
 
                             if (string.Compare(results[1].ToString(), "repeat log") == 0)
@@ -1025,9 +1025,9 @@ namespace AppClient.Code
 
 
             }
-            catch (Exception E111)
+            catch (Exception ex)
             {
-                e.Result = new object[] { "err1", E111.Message };
+                e.Result = new object[] { "err1", ex.Message };
                 return;
             }
         }
@@ -1140,19 +1140,19 @@ namespace AppClient.Code
 
                 skipticks = 0;
                 maxticks = Config.LoginTicks;
-                List<TrackItem> items2 = SynchCommonData.SynchTracks(skipticks, maxticks, takecount);
+                List<TrackItem> tracks = SynchCommonData.SynchTracks(skipticks, maxticks, takecount);
 
-                while (items2 != null && items2.Count > 0)
+                while (tracks != null && tracks.Count > 0)
                 {
-                    foreach (TrackItem item in items2)
+                    foreach (TrackItem item in tracks)
                     {
                         SessionCacheManager.AddCacheModel<TrackItem>(item);
                     }
 
-                    if (items2.Count == takecount)
+                    if (tracks.Count == takecount)
                     {
-                        skipticks = items2[items2.Count - 1].ticks;
-                        items2 = SynchCommonData.SynchTracks(skipticks, maxticks, takecount);
+                        skipticks = tracks[tracks.Count - 1].ticks;
+                        tracks = SynchCommonData.SynchTracks(skipticks, maxticks, takecount);
                     }
                     else
                     {

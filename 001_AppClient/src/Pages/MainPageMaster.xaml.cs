@@ -95,7 +95,7 @@ namespace AppClient.Pages
                 string url = Config.ServerURL + "API/Client/login.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
 
                 string res = RequestCommon.HttpGetData(url, "changestatus", pr);
-                bool flag = false;
+                bool success = false;
                 // A connection failure comes back as this text; it skips parsing and yields -1.
                 if (string.Compare("connect err", res) != 0)
                 {
@@ -108,11 +108,11 @@ namespace AppClient.Pages
                     else
                     {
                         Config.LoginStatus = (int)status;
-                        flag = true;
+                        success = true;
                     }
                 }
 
-                if (flag)
+                if (success)
                 {
                     return (int)status;
                 }

@@ -72,12 +72,12 @@ namespace AppClient.Test
                         }
                     });
                 }
-                catch (Exception msg)
+                catch (Exception ex)
                 {
-                    LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + msg.ToString());
+                    LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + ex.ToString());
                     // The label can only be set on the main thread, so the error text is sent
                     // there.
-                    Device.BeginInvokeOnMainThread(() => lbError.Text = msg.Message);
+                    Device.BeginInvokeOnMainThread(() => lbError.Text = ex.Message);
                 }
             });
         }
@@ -88,9 +88,9 @@ namespace AppClient.Test
             {
 
             }
-            catch (Exception msg)
+            catch (Exception ex)
             {
-                LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + msg.ToString());
+                LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + ex.ToString());
 
             }
         }
@@ -122,10 +122,10 @@ namespace AppClient.Test
                         }
                     });
                 }
-                catch (Exception msg)
+                catch (Exception ex)
                 {
-                    LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + msg.ToString());
-                    Device.BeginInvokeOnMainThread(() => lbError.Text = msg.Message);
+                    LogHelper.Log("DialoguePage-VoiceMsg_OnPlayAudio:" + ex.ToString());
+                    Device.BeginInvokeOnMainThread(() => lbError.Text = ex.Message);
 
                 }
             });

@@ -44,8 +44,8 @@ namespace AppClient.Test
             {
                 List<CustomerItem> items = await CustomerDatabase.DB.GetItemsAsync();                
                 // An empty table serializes as "[]".
-                string ss=JsonConvert.SerializeObject(items);
-                await this.DisplayAlert("保存", ss, "ok");
+                string json=JsonConvert.SerializeObject(items);
+                await this.DisplayAlert("保存", json, "ok");
             };
 
 

@@ -24,9 +24,8 @@ namespace AppClient.Views
             try
             {
                 MessageItem msg = new MessageItem();
-                string content = reply.content;
                 msg.contenttype = EnumInstantChatMessageType.TEXT;
-                msg.content = content;
+                msg.content = reply.content;
                 if (reply.contenttype == (int)EnumInstantChatReplyContentType.IMAGE)
                 {
                     msg.contenttype = EnumInstantChatMessageType.IMAGE;

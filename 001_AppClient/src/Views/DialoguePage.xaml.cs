@@ -157,7 +157,7 @@ namespace AppClient.Views
         {
             try
             {
-                btnSend.Source = string.IsNullOrEmpty(entMessage.Text.Trim()) ? "btn_send_d.png" : "btn_send_n.png"; ;
+                btnSend.Source = string.IsNullOrEmpty(entMessage.Text.Trim()) ? "btn_send_d.png" : "btn_send_n.png";
             }
             catch (Exception ex)
             {
@@ -263,7 +263,7 @@ namespace AppClient.Views
 
                 // The message may arrive on a background thread, so controls are only changed on
                 // the main thread.
-                Device.BeginInvokeOnMainThread(new Action(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     if (data.Item2 != null && data.Item2.Count > 0)
                     {
@@ -280,7 +280,7 @@ namespace AppClient.Views
                             SetControlState();
                         }
                     }
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -502,7 +502,7 @@ namespace AppClient.Views
 
                         byte[] data = DownLoadFile.DownloadFile(url);
 
-                        Device.BeginInvokeOnMainThread(new Action(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             // A failed download (null data) plays nothing, but the bubble keeps
                             // its playing state until another clip starts or stops. A clip whose
@@ -520,7 +520,7 @@ namespace AppClient.Views
                                 AudioPlayer.Load(new MemoryStream(data));
                                 AudioPlayer.Play();
                             }
-                        }));
+                        });
                     }
                     catch (Exception ex)
                     {

@@ -57,15 +57,15 @@ namespace AppClient.Views
         }
 
 
-        private void Transfer(object Sender, EventArgs args)
+        private void Transfer(object sender, EventArgs args)
         {
             try
             {
 
-                Button menu = (Button)Sender;
+                Button button = (Button)sender;
 
                 // CommandParameter is bound to the row's operatorid in the XAML template.
-                long targetoperatorid = CheckData.Check_Long(menu.CommandParameter.ToString());
+                long targetoperatorid = CheckData.Check_Long(button.CommandParameter.ToString());
 
                 // The page is popped before the request is sent, so the operator leaves the screen
                 // whether or not the transfer later succeeds.
@@ -73,21 +73,21 @@ namespace AppClient.Views
 
                 // The request runs off the UI thread; the page has already been popped, so the
                 // only feedback left is the toast on failure.
-                Task.Run(new Action(() => {
+                Task.Run(() => {
 
                     try
                     {
 
 
-                        Dictionary<string, string> MailPar = new Dictionary<string, string>();
-                        MailPar.Add("sessionid", Session.sessionid.ToString());
-                        MailPar.Add("targetoperatorid", targetoperatorid.ToString());
+                        Dictionary<string, string> parameters = new Dictionary<string, string>();
+                        parameters.Add("sessionid", Session.sessionid.ToString());
+                        parameters.Add("targetoperatorid", targetoperatorid.ToString());
 
-                        MailPar.Add("remark", string.Empty);
+                        parameters.Add("remark", string.Empty);
 
                     string geturl = Config.ServerURL + "API/Client/oaction.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
 
-                        string txtResult = RequestCommon.HttpGetData(geturl, "transferchat", MailPar);
+                        string txtResult = RequestCommon.HttpGetData(geturl, "transferchat", parameters);
 
                         bool success = false;
 
@@ -103,21 +103,21 @@ namespace AppClient.Views
                             jo = JsonConvert.DeserializeObject(txtResult) as JObject;
                             // The transfer counts as done only when IsError reads as false; any
                             // other reply leaves success false and shows the notice.
-                            if (jo != null && !CheckData.Check_Bool((jo)["IsError"]))
+                            if (jo != null && !CheckData.Check_Bool(jo["IsError"]))
                             {
                                 success = true;
                             }               
                         }
 
                         // The toast touches the UI, so it is marshalled back to the main thread.
-                        Device.BeginInvokeOnMainThread(new Action(() => {
+                        Device.BeginInvokeOnMainThread(() => {
 
                             if (!success)
                             {
                                 DependencyService.Get<IToast>().ShortAlert(Res.Main.String59);
                             }
 
-                        }));
+                        });
 
                     }
                     catch (Exception ex)
@@ -125,7 +125,7 @@ namespace AppClient.Views
                         LogHelper.Log("TransferPage-Transfer:" + ex.ToString());
                     }
 
-                }));
+                });
 
             }
             catch (Exception ex)
@@ -140,12 +140,12 @@ namespace AppClient.Views
             try
             {
 
-                ListView item = sender as ListView;
+                ListView lv = sender as ListView;
 
-                if (item.SelectedItem == null)
+                if (lv.SelectedItem == null)
                     return;
 
-                selectedItem = item.SelectedItem as DummyOperatorItem;
+                selectedItem = lv.SelectedItem as DummyOperatorItem;
                 if (selectedItem == null)
                     return;
 

@@ -128,16 +128,16 @@ namespace AppClient.Views
                         var success = false;
                         Dictionary<string, string> d = new Dictionary<string, string>();
                         d.Add("sessionids", sessionid.ToString());
-                        string ss = Config.ServerURL + "API/Client/oaction.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
-                        string status = RequestCommon.HttpGetData(ss, "rejecttransferchat", d);
+                        string url = Config.ServerURL + "API/Client/oaction.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
+                        string result = RequestCommon.HttpGetData(url, "rejecttransferchat", d);
                         JObject jobj = null;
                         string msg = string.Empty;
                         // A "connect err" reply counts as failure without parsing; any other reply
                         // must be a JSON object, else (text that is not JSON too) it counts as
                         // failure as well.
-                        if (string.Compare("connect err", status) != 0)
+                        if (string.Compare("connect err", result) != 0)
                         {
-                            try { jobj = JsonConvert.DeserializeObject(status) as JObject; } catch (JsonException) { }
+                            try { jobj = JsonConvert.DeserializeObject(result) as JObject; } catch (JsonException) { }
                             if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;
@@ -186,13 +186,13 @@ namespace AppClient.Views
                         var success = false;
                         Dictionary<string, string> d = new Dictionary<string, string>();
                         d.Add("sessionids", sessionid.ToString());
-                        string ss = Config.ServerURL + "API/Client/oaction.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
-                        string status = RequestCommon.HttpGetData(ss, "accepttransferchat", d);
+                        string url = Config.ServerURL + "API/Client/oaction.ashx?accountid=" + Config.AccountID + "&_t=" + DateTime.Now.Ticks;
+                        string result = RequestCommon.HttpGetData(url, "accepttransferchat", d);
                         JObject jobj = null;
                         string msg = string.Empty;
-                        if (string.Compare("connect err", status) != 0)
+                        if (string.Compare("connect err", result) != 0)
                         {
-                            try { jobj = JsonConvert.DeserializeObject(status) as JObject; } catch (JsonException) { }
+                            try { jobj = JsonConvert.DeserializeObject(result) as JObject; } catch (JsonException) { }
                             if (jobj != null && !CheckData.Check_Bool(jobj["IsError"]))
                             {
                                 success = true;

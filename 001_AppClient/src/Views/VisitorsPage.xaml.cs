@@ -122,11 +122,11 @@ namespace AppClient.Views
         /// </summary>
         private void ReloadCallBack(SynchData sender)
         {
-            Device.BeginInvokeOnMainThread(new Action(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 ViewModel.LoadItems();
                 UpdateListVisiable();
-            }));
+            });
         }
 
         private void RemoveCallBack(SynchData sender, string[] data)
@@ -137,18 +137,18 @@ namespace AppClient.Views
 
                 // The list changes are marshalled to the main thread because the bound collections
                 // drive the ListViews.
-                Device.BeginInvokeOnMainThread(new Action(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     for (int i = 0; i < data.Length; i++)
                     {
                         // Each id is converted to a long so it matches the session ids used by
                         // RemoveFromList.
-                        var d = CheckData.Check_Long(data[i]);
-                        ViewModel.RemoveFromList(d);
+                        var sessionid = CheckData.Check_Long(data[i]);
+                        ViewModel.RemoveFromList(sessionid);
                     }
 
                     UpdateListVisiable();
-                }));
+                });
             }
             catch (Exception e)
             {
@@ -171,7 +171,7 @@ namespace AppClient.Views
                 Newtonsoft.Json.Linq.JObject jo = new Newtonsoft.Json.Linq.JObject();
                 jo.Add("sessions", data.Item1 == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(data.Item1));
 
-                Device.BeginInvokeOnMainThread(new Action(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     if (data.Item1 != null)
                     {
@@ -210,7 +210,7 @@ namespace AppClient.Views
                         // the sessions as they are after this update.
                         ViewModel.UpdateUnreadMsg(data.Item2);
                     }
-                }));
+                });
             }
             catch (Exception ex)
             {

@@ -94,7 +94,7 @@ namespace AppClient.Views.Dialogue
                     // A1".
                     int itype = CheckData.Check_Int(message.content);
                     string otherid = CheckData.Check_String(message.other);
-                    string suffix = "客人给出了评价 ";
+                    string prefix = "客人给出了评价 ";
                     string txt;
                     switch (itype)
                     {
@@ -111,7 +111,7 @@ namespace AppClient.Views.Dialogue
                             txt = "差评";
                             break;
                     }
-                    cont = suffix + txt+" "+ otherid;
+                    cont = prefix + txt+" "+ otherid;
                 }
                 else if (message.msgtype == 6)
                 {

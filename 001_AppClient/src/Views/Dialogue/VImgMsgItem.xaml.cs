@@ -1,10 +1,9 @@
 using System;
-using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace AppClient.Views.Dialogue
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute (global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VImgMsgItem : StackLayout
 	{
 		AppClient.Code.Models.MessageItem message;
@@ -32,10 +31,9 @@ namespace AppClient.Views.Dialogue
 				{
 					url = AppClient.Code.Config.UploadURL + url;
 				}
-				var stack = slContent.Children;
 				var img = new Image () { Source = url, Aspect = Aspect.AspectFit };
 				img.WidthRequest = 100;
-				stack.Add (img);
+				slContent.Children.Add (img);
 			}
 			catch (Exception ex)
 			{

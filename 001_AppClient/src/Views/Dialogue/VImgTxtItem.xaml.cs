@@ -1,10 +1,9 @@
 using System;
-using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace AppClient.Views.Dialogue
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute (global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VImgTxtItem : StackLayout
 	{
 		AppClient.Code.Models.MessageItem message;
@@ -33,8 +32,8 @@ namespace AppClient.Views.Dialogue
                 }
                 // Content must be a JSON array of article objects. Anything else, or an empty
                 // array, hides the whole bubble.
-                Newtonsoft.Json.Linq.JArray j = Newtonsoft.Json.JsonConvert.DeserializeObject(content) as Newtonsoft.Json.Linq.JArray;
-                if (j == null || j.Count == 0)
+                Newtonsoft.Json.Linq.JArray jarr = Newtonsoft.Json.JsonConvert.DeserializeObject(content) as Newtonsoft.Json.Linq.JArray;
+                if (jarr == null || jarr.Count == 0)
                 {
                     this.IsVisible = false;
                     return;
@@ -45,21 +44,20 @@ namespace AppClient.Views.Dialogue
                 string image_path ="http://"+AppClient.Code.Config.MPHost +"/account/"+AppClient.Code.Config.AccountID+"/";
                 // An array element that is not a JSON object throws on the cast. The catch below
                 // logs it, and the remaining articles are not drawn.
-                foreach (Newtonsoft.Json.Linq.JObject jj in j)
+                foreach (Newtonsoft.Json.Linq.JObject jObj in jarr)
                 {
                     // The first article becomes the 200x200 cover with its title laid over it;
                     // every later article becomes a smaller row.
                     if (index == 0)
                     {
-                        var stack = slImgTxt.Children;
                         var img = new Image()
                         {
-                            Source = image_path + AppClient.Code.Common.CheckData.Check_String(jj["appid"]) + "/image/" + AppClient.Code.Common.CheckData.Check_String(jj["filename"])
+                            Source = image_path + AppClient.Code.Common.CheckData.Check_String(jObj["appid"]) + "/image/" + AppClient.Code.Common.CheckData.Check_String(jObj["filename"])
                         };
                         img.BackgroundColor = Color.FromHex("#fff");
                         img.WidthRequest = 200;
                         img.HeightRequest = 200;
-                        stack.Add(img);
+                        slImgTxt.Children.Add(img);
                         var st =new StackLayout();
                         st.BackgroundColor = Color.FromHex("#000");
                         // The -41 top margin pulls this strip up over the bottom of the cover
@@ -68,7 +66,7 @@ namespace AppClient.Views.Dialogue
                         st.Opacity = 0.6;
                         st.Padding = new Thickness(5, 8);
                         st.WidthRequest = 190;
-                        st.Children.Add(new Label { Text = AppClient.Code.Common.CheckData.Check_String(jj["title"]), TextColor = Color.FromHex("#fff"), LineBreakMode = LineBreakMode.TailTruncation });
+                        st.Children.Add(new Label { Text = AppClient.Code.Common.CheckData.Check_String(jObj["title"]), TextColor = Color.FromHex("#fff"), LineBreakMode = LineBreakMode.TailTruncation });
                         slImgTxt.Children.Add(st);
                     }
                     else
@@ -83,17 +81,16 @@ namespace AppClient.Views.Dialogue
                         var sp = new StackLayout();
                         sp.Orientation = StackOrientation.Horizontal;
                         sp.Padding = new Thickness(5, 0, 5, 5);
-                        sp.Children.Add(new Label { Text = AppClient.Code.Common.CheckData.Check_String(jj["title"]), TextColor = Color.FromHex("#333"), LineBreakMode = LineBreakMode.TailTruncation ,VerticalTextAlignment=TextAlignment.Center});
-                        var stack = sp.Children;
+                        sp.Children.Add(new Label { Text = AppClient.Code.Common.CheckData.Check_String(jObj["title"]), TextColor = Color.FromHex("#333"), LineBreakMode = LineBreakMode.TailTruncation ,VerticalTextAlignment=TextAlignment.Center});
                         var img = new Image()
                         {
-                            Source = image_path + AppClient.Code.Common.CheckData.Check_String(jj["appid"]) + "/image/" + AppClient.Code.Common.CheckData.Check_String(jj["filename"])
+                            Source = image_path + AppClient.Code.Common.CheckData.Check_String(jObj["appid"]) + "/image/" + AppClient.Code.Common.CheckData.Check_String(jObj["filename"])
                         };
                         img.BackgroundColor = Color.FromHex("#fff");
                         img.HorizontalOptions = LayoutOptions.EndAndExpand;
                         img.WidthRequest = 50;
                         img.HeightRequest = 50;
-                        stack.Add(img);
+                        sp.Children.Add(img);
                         s.Children.Add(sp);
                         slImgTxt.Children.Add(s);
                     }

@@ -44,9 +44,10 @@ namespace AppClient.Views.Dialogue
                     this.IsVisible = false;
                     return;
                 }
-                this.locationLabel.Text = CheckData.Check_String(jobj["Label"]);                string lanX = CheckData.Check_String(jobj["Location_X"]);
+                this.locationLabel.Text = CheckData.Check_String(jobj["Label"]);
+                string lanX = CheckData.Check_String(jobj["Location_X"]);
                 string lanY = CheckData.Check_String(jobj["Location_Y"]);
-                this.locationImage.Source = this.locationImage.Source = CheckData.GetStaticMap(lanX, lanY);
+                this.locationImage.Source = CheckData.GetStaticMap(lanX, lanY);
             }
             catch (Exception ex)
             {

@@ -55,10 +55,10 @@ namespace AppClient.Views.Dialogue
                     return;
                 }
 
-                Label valueLabel1 = new Label();
-                valueLabel1.TextColor = Color.FromHex("#333");
-                valueLabel1.Text = contentJ["title"].ToString();
-                slContent.Children.Add(valueLabel1);
+                Label titleLabel = new Label();
+                titleLabel.TextColor = Color.FromHex("#333");
+                titleLabel.Text = contentJ["title"].ToString();
+                slContent.Children.Add(titleLabel);
 
                 string name = string.Empty;
                 string value = string.Empty;

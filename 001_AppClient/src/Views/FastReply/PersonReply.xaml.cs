@@ -110,7 +110,7 @@ namespace AppClient.Views.FastReply
         {
             waittingPopup = new WaittingPage("正在加载数据，请稍等...");
             Navigation.PushPopupAsync(waittingPopup);
-            Action asy = () =>
+            Action load = () =>
             {
                 try
                 {
@@ -140,7 +140,7 @@ namespace AppClient.Views.FastReply
             };
             // Nothing waits for this result, so any exception in the lambda is caught and logged
             // inside it.
-            System.Threading.Tasks.Task.Run(asy);
+            System.Threading.Tasks.Task.Run(load);
 
 
             

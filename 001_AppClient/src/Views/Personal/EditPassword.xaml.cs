@@ -93,7 +93,7 @@ namespace AppClient.Views.Personal
                 string URI = Code.Config.ServerURL + "API/Client/setting.ashx?accountid=" + Code.Config.AccountID + "&_t=" + DateTime.Now.Ticks;
                 var result = Code.RequestCommon.HttpGetData(URI, "editpwd", dic);
 
-                bool Flag = false;
+                bool success = false;
                 JObject model = null;
                 string info = string.Empty;
                 // "connect err" marks a transport failure; info stays empty, so the caller shows
@@ -103,13 +103,13 @@ namespace AppClient.Views.Personal
                     model = JsonConvert.DeserializeObject(result) as JObject;
                     if (!CheckData.Check_Bool(model["IsError"]))
                     {
-                        Flag = true;
+                        success = true;
                     }
                     else {
                         info = CheckData.Check_String(model["Msg"]);
                     }
                 }
-                if (Flag) {
+                if (success) {
                     return Tuple.Create<bool, string>(true, string.Empty);
                 }
                 return Tuple.Create<bool, string>(false, info);

@@ -31,34 +31,34 @@ namespace AppClient.Views.Visitors
                 // and any other value gets none.
                 if (mItem.Accessway == 0 || mItem.Accessway == 1)
                 {
-                    AppClient.Code.SearchEngine pEngine = CheckData.CheckSearchEngine(CheckData.GetDomain(mItem.PageRefer));
-                    string engine = string.Empty;
-                    if (pEngine == SearchEngine.baidu)
+                    AppClient.Code.SearchEngine engine = CheckData.CheckSearchEngine(CheckData.GetDomain(mItem.PageRefer));
+                    string icon = string.Empty;
+                    if (engine == SearchEngine.baidu)
                     {
-                        engine = "s_baidu.png";
+                        icon = "s_baidu.png";
                     }
-                    else if (pEngine == SearchEngine.google)
+                    else if (engine == SearchEngine.google)
                     {
-                        engine = "s_google.png";
+                        icon = "s_google.png";
                     }
-                    else if (pEngine == SearchEngine.bing)
+                    else if (engine == SearchEngine.bing)
                     {
-                        engine = "s_bing.png";
+                        icon = "s_bing.png";
                     }
-                    else if (pEngine == SearchEngine.sogou)
+                    else if (engine == SearchEngine.sogou)
                     {
-                        engine = "s_sogou.png";
+                        icon = "s_sogou.png";
                     }
-                    else if (pEngine == SearchEngine.so360)
+                    else if (engine == SearchEngine.so360)
                     {
-                        engine = "s_so.png";
+                        icon = "s_so.png";
                     }
                     // An unrecognised engine leaves the name empty, and then no icon is added.
-                    if (!string.IsNullOrEmpty(engine))
+                    if (!string.IsNullOrEmpty(icon))
                     {
                         this.imglist.Children.Add(new Image
                         {
-                            Source = engine,
+                            Source = icon,
                             HeightRequest = 13,
                             WidthRequest = 13
                         });
