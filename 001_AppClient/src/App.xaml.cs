@@ -13,7 +13,7 @@ namespace AppClient
        
         public App()
         {
-            MessagingCenter.Unsubscribe<SynchData, string>(this, "syncherror");
+            MessagingCenter.Unsubscribe<SynchData, string>(this, Consts.Message_Synch_Error);
 
             // This overwrites Config.EncryptKey with its decrypted form, so it must run only once
             // per loaded value, or the key is decrypted twice.
@@ -31,7 +31,7 @@ namespace AppClient
                 MainPage = new NavigationPage(new Pages.MainPage());
             }
 
-            MessagingCenter.Subscribe<SynchData, string>(this, "syncherror", Error_CallBack);
+            MessagingCenter.Subscribe<SynchData, string>(this, Consts.Message_Synch_Error, Error_CallBack);
         }
 
         void Error_CallBack(SynchData sender, string error)

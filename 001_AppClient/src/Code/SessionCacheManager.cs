@@ -956,7 +956,7 @@ namespace AppClient.Code
                     // When the session cannot be re-read, or for any other error, status is set to
                     // 0 on the cached entry.
                     dicData = new Dictionary<string, object>();
-                    dicData.Add("status", 0);
+                    dicData.Add("status", EnumStatus.IsFinished);
                     UpdateCacheModel<DummySessionItem>(dicData, sessionid);
                 }
                 else
@@ -967,7 +967,7 @@ namespace AppClient.Code
             else
             {
                 dicData = new Dictionary<string, object>();
-                dicData.Add("status", 0);
+                dicData.Add("status", EnumStatus.IsFinished);
                 UpdateCacheModel<DummySessionItem>(dicData, sessionid);
             }
         }

@@ -470,7 +470,7 @@ namespace AppClient.Code
                          //会话列表
                          if (changesessions != null || unreadmsgs.Count > 0 || operators != null)
                          {
-                             MessagingCenter.Send<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate", Tuple.Create(changesessions, unreadmsgs != null ? unreadmsgs.Values.ToList() : null, operators));
+                             MessagingCenter.Send<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, Consts.Message_Session_Update, Tuple.Create(changesessions, unreadmsgs != null ? unreadmsgs.Values.ToList() : null, operators));
                          }
 
                          //当前选中会话的消息
@@ -496,7 +496,7 @@ namespace AppClient.Code
                                  viewtracks = SessionCacheManager.GetDisplayTracks(m => m.sessionid == currentsessionid && m.ticks > AppGlobal.CurrentSelectedTrackTicks, ref AppGlobal.CurrentSelectedTrackTicks);
                              }
 
-                             MessagingCenter.Send<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, "chatupdate", Tuple.Create(sessionitem, viewmsgs, viewtracks));
+                             MessagingCenter.Send<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, Consts.Message_Chat_Update, Tuple.Create(sessionitem, viewmsgs, viewtracks));
                          }
 
                          //提醒
@@ -652,7 +652,7 @@ namespace AppClient.Code
                 SessionCacheManager.ClearTimeOutSessions(sessionids);
 
                 //相关会话删除
-                MessagingCenter.Send<SynchData, string[]>(this, "sessionremove", sessionids);
+                MessagingCenter.Send<SynchData, string[]>(this, Consts.Message_Session_Remove, sessionids);
             }
             catch (Exception E)
             {
@@ -676,7 +676,7 @@ namespace AppClient.Code
                     string[] sessionids = ids.Select(s => s.ToString()).ToArray();
 
                     //相关会话删除
-                    MessagingCenter.Send<SynchData, string[]>(this, "sessionremove", sessionids);
+                    MessagingCenter.Send<SynchData, string[]>(this, Consts.Message_Session_Remove, sessionids);
                 }
             }
             catch (Exception E)
@@ -715,7 +715,7 @@ namespace AppClient.Code
 
                 SessionCacheManager.AddCacheModel<TransferItem>(item);
 
-                MessagingCenter.Send<SynchData>(this, "sessiontransfer");
+                MessagingCenter.Send<SynchData>(this, Consts.Message_Session_Transfer);
             }
             catch (Exception E)
             {
@@ -733,7 +733,7 @@ namespace AppClient.Code
             {
                 if (this.Cancel) return;
 
-                MessagingCenter.Send<SynchData, string>(this, "syncherror", e.Error);
+                MessagingCenter.Send<SynchData, string>(this, Consts.Message_Synch_Error, e.Error);
             }
             catch (Exception E)
             {
@@ -1186,7 +1186,7 @@ namespace AppClient.Code
                 //清除HTML
                 txtmsg = StringHelper.HtmlToTxt(txtmsg);
 
-                if (item.contenttype == 1)
+                if (item.contenttype == EnumInstantChatMessageType.IMAGE)
                 {
                     txtmsg = Res.Main.String14;
                 }
@@ -1206,7 +1206,7 @@ namespace AppClient.Code
                 {
                     txtmsg = Res.Main.String38;
                 }
-                else if (item.contenttype == 6)
+                else if (item.contenttype == EnumInstantChatMessageType.LINK)
                 {
                     txtmsg = Res.Main.String39;
                 }
@@ -1214,7 +1214,7 @@ namespace AppClient.Code
                 {
                     txtmsg = Res.Main.String40;
                 }
-                else if (item.contenttype == 8)
+                else if (item.contenttype == EnumInstantChatMessageType.CARD)
                 {
                     txtmsg = Res.Main.String45;
                 }
@@ -1227,7 +1227,7 @@ namespace AppClient.Code
                     JObject jo = JsonConvert.DeserializeObject(HttpUtility.UrlDecode(item.content)) as JObject;
                     if (jo != null)
                     {
-                        if (item.msgtype == 2)
+                        if (item.msgtype == (int)EnumMsgType.operatormsg)
                         {
                             txtmsg = $"你推荐了{CheckData.HtmlToText(CheckData.Check_String(jo["NickName"]))}";
                         }
@@ -1277,7 +1277,7 @@ namespace AppClient.Code
                     int status = Config.LoginStatus;
                     if (status == 0)
                     {
-                        status = 1;//恢复为在线
+                        status = (int)EnumOperatorStatus.online;//恢复为在线
                     }
 
                     if (string.IsNullOrEmpty(Config.ClientPWD) || string.IsNullOrEmpty(Config.OperatorName) || Config.AccountID == 0)
@@ -1301,7 +1301,7 @@ namespace AppClient.Code
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 IsLogining = false;
-                                MessagingCenter.Send<SynchData, string>(this, "syncherror", "autologinfail");
+                                MessagingCenter.Send<SynchData, string>(this, Consts.Message_Synch_Error, "autologinfail");
                             });
                             return;
                         }
@@ -1312,7 +1312,7 @@ namespace AppClient.Code
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 IsLogining = false;
-                                MessagingCenter.Send<SynchData, string>(this, "syncherror", "autologinfail");
+                                MessagingCenter.Send<SynchData, string>(this, Consts.Message_Synch_Error, "autologinfail");
                             });
                             return;
                         }
@@ -1469,7 +1469,7 @@ namespace AppClient.Code
                                         SynchData.Instance.LoadServerCache();
 
                                         //刷新聊天界面
-                                        MessagingCenter.Send<SynchData>(this, "chatlistreload");
+                                        MessagingCenter.Send<SynchData>(this, Consts.Message_ChatList_Reload);
                                     }
                                     catch (Exception E)
                                     {
@@ -1492,7 +1492,7 @@ namespace AppClient.Code
                     if (!success)
                     {
                         AutoErrorCount++;
-                        MessagingCenter.Send<SynchData, string>(this, "syncherror", "autologinfail");
+                        MessagingCenter.Send<SynchData, string>(this, Consts.Message_Synch_Error, "autologinfail");
                     }
                     else
                     {

@@ -31,13 +31,13 @@ namespace AppClient.Pages
             base.OnAppearing();
             // Subscribed on appear and dropped on disappear, so each visible period has exactly
             // one handler and a hidden page gets no updates.
-            MessagingCenter.Subscribe<Views.Personal.EditDialog, Tuple<int, object>>(this, "personalupdate", (_sender, _arg) => MsgCallBack(_sender, _arg));
+            MessagingCenter.Subscribe<Views.Personal.EditDialog, Tuple<int, object>>(this, Consts.Message_Personal_Update, (_sender, _arg) => MsgCallBack(_sender, _arg));
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<Views.Personal.EditDialog, Tuple<int, object>>(this, "personalupdate");
+            MessagingCenter.Unsubscribe<Views.Personal.EditDialog, Tuple<int, object>>(this, Consts.Message_Personal_Update);
         }
 
         private void MsgCallBack(Views.Personal.EditDialog sender, Tuple<int, object> data)

@@ -33,7 +33,7 @@ namespace AppClient.ViewModels
                 {
                     if (session.status == 2) AddTopToWaitList(session);
                     else if (session.status == 1) AddTopToVisitList(session);
-                    else if (session.status == 0) AddTopToAwayList(session);
+                    else if (session.status == EnumStatus.IsFinished) AddTopToAwayList(session);
                     else if (session.status == 3 || session.status == 4) AddTopToChatList(session);
                 }
             }

@@ -57,8 +57,8 @@ namespace AppClient.Views
             base.OnAppearing();
 
             // The cache is updated before each message is sent, so every one reloads from it.
-            MessagingCenter.Subscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate", (s, d) => Device.BeginInvokeOnMainThread(LoadItems));
-            MessagingCenter.Subscribe<SynchData, string[]>(this, "sessionremove", (s, d) => Device.BeginInvokeOnMainThread(LoadItems));
+            MessagingCenter.Subscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, Consts.Message_Session_Update, (s, d) => Device.BeginInvokeOnMainThread(LoadItems));
+            MessagingCenter.Subscribe<SynchData, string[]>(this, Consts.Message_Session_Remove, (s, d) => Device.BeginInvokeOnMainThread(LoadItems));
             MessagingCenter.Subscribe<SynchData>(this, Consts.Message_ChatList_Reload, s => Device.BeginInvokeOnMainThread(LoadItems));
 
             if (ViewModel != null && !ViewModel.IsBusy) LoadItems();
@@ -67,8 +67,8 @@ namespace AppClient.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate");
-            MessagingCenter.Unsubscribe<SynchData, string[]>(this, "sessionremove");
+            MessagingCenter.Unsubscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, Consts.Message_Session_Update);
+            MessagingCenter.Unsubscribe<SynchData, string[]>(this, Consts.Message_Session_Remove);
             MessagingCenter.Unsubscribe<SynchData>(this, Consts.Message_ChatList_Reload);
         }
 

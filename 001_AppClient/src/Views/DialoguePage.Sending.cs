@@ -49,7 +49,7 @@ namespace AppClient.Views
                 // Stored URL-encoded, as the server's messages are and as the bubbles read them.
                 msg.content = System.Web.HttpUtility.UrlEncode(msg.content);
                 msg.sessionid = Session.sessionid;
-                msg.msgtype = 2;//客服
+                msg.msgtype = (int)EnumMsgType.operatormsg;//客服
                 msg.sender = Config.OperatorID.ToString();
                 msg.sendername = Config.OperatorName;
                 msg.state = 1;//正在发送
@@ -164,7 +164,7 @@ namespace AppClient.Views
                 MessageItem msg = new MessageItem();
                 msg.content = System.Web.HttpUtility.UrlEncode(content);
                 msg.sessionid = Session.sessionid;
-                msg.msgtype = 2;//客服
+                msg.msgtype = (int)EnumMsgType.operatormsg;//客服
                 msg.contenttype = EnumInstantChatMessageType.TEXT;
                 msg.sender = Config.OperatorID.ToString();
                 msg.sendername = Config.OperatorName;

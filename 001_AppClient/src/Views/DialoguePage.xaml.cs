@@ -102,8 +102,8 @@ namespace AppClient.Views
 
             // Unsubscribing first keeps a second subscription on this instance from running
             // MsgCallBack twice for every update.
-            MessagingCenter.Unsubscribe<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, "chatupdate");
-            MessagingCenter.Subscribe<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, "chatupdate", MsgCallBack);
+            MessagingCenter.Unsubscribe<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, Consts.Message_Chat_Update);
+            MessagingCenter.Subscribe<SynchData, Tuple<DummySessionItem, List<MessageItem>, List<TrackItem>>>(this, Consts.Message_Chat_Update, MsgCallBack);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace AppClient.Views
         {
             try
             {
-                if (Session.status == 0 || Session.status == 1)
+                if (Session.status == EnumStatus.IsFinished || Session.status == 1)
                 {
                     if (base.ToolbarItems.IndexOf(ToolBarMenu) > -1)
                         base.ToolbarItems.Remove(ToolBarMenu);
@@ -238,8 +238,8 @@ namespace AppClient.Views
                         base.ToolbarItems.Add(ToolBarMenu);
                 }
 
-                inputStack.IsVisible = Session.status != 0;
-                slEnd.IsVisible = Session.status == 0;
+                inputStack.IsVisible = Session.status != EnumStatus.IsFinished;
+                slEnd.IsVisible = Session.status == EnumStatus.IsFinished;
             }
             catch (Exception ex)
             {
@@ -327,15 +327,15 @@ namespace AppClient.Views
         {
             try
             {
-                if (msg.msgtype == 1)   //客户消息 
+                if (msg.msgtype == (int)EnumMsgType.visitormsg)   //客户消息 
                 {
                     AppendVisitorMsg(msg);
                 }
-                else if (msg.msgtype == 2 || msg.msgtype == 31)  //客服消息或者网页导航
+                else if (msg.msgtype == (int)EnumMsgType.operatormsg || msg.msgtype == 31)  //客服消息或者网页导航
                 {
                     AppendOperatorMsg(msg);
                 }
-                else if (msg.msgtype == 3)   //系统消息
+                else if (msg.msgtype == (int)EnumMsgType.systemmsg)   //系统消息
                 {
                     AppendSystemMsg(msg);
                 }
@@ -347,7 +347,7 @@ namespace AppClient.Views
                             msg.msgtype == 9) //访客等待队列时间过长超时
                 {
                 }
-                else if (msg.msgtype == 14 || //客服主动断开会话
+                else if (msg.msgtype == (int)EnumMsgType.operatorclosechat || //客服主动断开会话
                             msg.msgtype == 18 || //访客断开后30秒内断开客服
                             msg.msgtype == 21 || //访客发送静止
                             msg.msgtype == 22) //访客发恢复静止状态
@@ -384,11 +384,11 @@ namespace AppClient.Views
                 if (msg == null) return;
 
                 //0文本消息、1图片消息、2文件消息、3图文消息、4语音消息、5视频消息、6图文链接消息
-                if (msg.contenttype == 0)
+                if (msg.contenttype == EnumInstantChatMessageType.TEXT)
                 {
                     messageContent.Children.Add(new OTextMsgItem(msg, auto));
                 }
-                else if (msg.contenttype == 1)
+                else if (msg.contenttype == EnumInstantChatMessageType.IMAGE)
                 {
                     messageContent.Children.Add(new OImgMsgItem(msg,auto));
                 }
@@ -414,11 +414,11 @@ namespace AppClient.Views
                 {
                     messageContent.Children.Add(new OVideoMsgItem(msg, auto));
                 }
-                else if (msg.contenttype == 6)
+                else if (msg.contenttype == EnumInstantChatMessageType.LINK)
                 {
                     messageContent.Children.Add(new OImgTxtLinkMsgItem(msg, auto));
                 }
-                else if (msg.contenttype == 8)
+                else if (msg.contenttype == EnumInstantChatMessageType.CARD)
                 {
                     messageContent.Children.Add(new OCardMsgItem(msg, auto));
                 }
@@ -571,11 +571,11 @@ namespace AppClient.Views
                 if (msg == null) return;
 
                 //0文本消息、1图片消息、2文件消息、3图文消息、4语音消息、5视频消息、6图文链接消息
-                if (msg.contenttype == 0)
+                if (msg.contenttype == EnumInstantChatMessageType.TEXT)
                 {
                     messageContent.Children.Add(new VTextMsgItem(msg));
                 }
-                else if (msg.contenttype == 1)
+                else if (msg.contenttype == EnumInstantChatMessageType.IMAGE)
                 {
                     messageContent.Children.Add(new VImgMsgItem(msg));
                 }
@@ -599,11 +599,11 @@ namespace AppClient.Views
                 {
                     messageContent.Children.Add(new VVideoMsgItem(msg));
                 }
-                else if (msg.contenttype == 6)
+                else if (msg.contenttype == EnumInstantChatMessageType.LINK)
                 {
                     messageContent.Children.Add(new VImgTxtLinkMsgItem(msg));
                 }
-                else if (msg.contenttype == 8)
+                else if (msg.contenttype == EnumInstantChatMessageType.CARD)
                 {
                     messageContent.Children.Add(new VCardMsgItem(msg));
                 }

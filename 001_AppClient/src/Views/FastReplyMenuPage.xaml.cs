@@ -1,3 +1,4 @@
+using AppClient.Code;
 using AppClient.Code.Models;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -21,7 +22,7 @@ namespace AppClient.Views
         {
             // The message goes out before the popups close, so the subscribed FastReplyPage gets
             // the reply and returns to the conversation.
-            MessagingCenter.Send<FastReplyMenuPage, ReplyItem>(this, "fastreplysend", this.replyitem);
+            MessagingCenter.Send<FastReplyMenuPage, ReplyItem>(this, Consts.Message_FastReply_Send, this.replyitem);
             // Closes every open popup, not only this one.
             Navigation.PopAllPopupAsync();
         }

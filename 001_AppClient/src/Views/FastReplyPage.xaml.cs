@@ -21,13 +21,13 @@ namespace AppClient.Views
             base.OnAppearing();
             // Subscribed only while visible, so a hidden or removed page never handles a send;
             // OnDisappearing removes it.
-            MessagingCenter.Subscribe<FastReplyMenuPage, ReplyItem>(this, "fastreplysend", Msg_FastReplySend, null);
+            MessagingCenter.Subscribe<FastReplyMenuPage, ReplyItem>(this, Consts.Message_FastReply_Send, Msg_FastReplySend, null);
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<FastReplyMenuPage, ReplyItem>(this, "fastreplysend");
+            MessagingCenter.Unsubscribe<FastReplyMenuPage, ReplyItem>(this, Consts.Message_FastReply_Send);
         }
 
         void Msg_FastReplySend(FastReplyMenuPage sender, ReplyItem reply)

@@ -321,7 +321,7 @@ namespace AppClient.Views
                 Status = Config.LoginStatus;
                 // A stored status of 0 means no prior state, so the login reports online by
                 // default.
-                if (Status == 0) Status = 1; //默认为在线
+                if (Status == 0) Status = (int)EnumOperatorStatus.online; //默认为在线
             }
             catch (Exception ex)
             {

@@ -32,13 +32,13 @@ namespace AppClient.Views
             base.OnAppearing();
             // Subscribed only while the page is visible and removed in OnDisappearing, so edit
             // reports sent while the page is hidden are not applied.
-            MessagingCenter.Subscribe<Personal.EditDialog, Tuple<int,object>>(this, "personalupdate", MsgCallBack);
+            MessagingCenter.Subscribe<Personal.EditDialog, Tuple<int,object>>(this, Consts.Message_Personal_Update, MsgCallBack);
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<Personal.EditDialog, Tuple<int, object>>(this, "personalupdate");
+            MessagingCenter.Unsubscribe<Personal.EditDialog, Tuple<int, object>>(this, Consts.Message_Personal_Update);
         }
 
         private void MsgCallBack(Personal.EditDialog sender, Tuple<int, object> data)

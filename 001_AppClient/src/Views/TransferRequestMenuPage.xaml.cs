@@ -30,7 +30,7 @@ namespace AppClient.Views
 		void OnReject(object sender, EventArgs e)
 		{
             if (OnTransferAct != null)
-                OnTransferAct(0, transferItem.sessionid);
+                OnTransferAct((int)OpenTransferAct.Reject, transferItem.sessionid);
             // The handler runs before the popup is dismissed, and the pop is not awaited, so the
             // handler sees the popup still open.
             this.Navigation.PopPopupAsync();
@@ -39,14 +39,14 @@ namespace AppClient.Views
 		void OnAccept(object sender, EventArgs e)
 		{
             if (OnTransferAct != null)
-                OnTransferAct(1, transferItem.sessionid);
+                OnTransferAct((int)OpenTransferAct.Accept, transferItem.sessionid);
             this.Navigation.PopPopupAsync();
         }
 
 		void OnIgnore(object sender, EventArgs e)
 		{
             if (OnTransferAct != null)
-                OnTransferAct(2, transferItem.sessionid);
+                OnTransferAct((int)OpenTransferAct.Ignore, transferItem.sessionid);
             this.Navigation.PopPopupAsync();
         }
 

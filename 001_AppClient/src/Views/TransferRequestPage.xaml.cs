@@ -90,14 +90,14 @@ namespace AppClient.Views
         {
             base.OnAppearing();
             // A transfer arriving while the page shows is listed at once.
-            MessagingCenter.Subscribe<SynchData>(this, "sessiontransfer", s => Device.BeginInvokeOnMainThread(LoadItems));
+            MessagingCenter.Subscribe<SynchData>(this, Consts.Message_Session_Transfer, s => Device.BeginInvokeOnMainThread(LoadItems));
             LoadItems();
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<SynchData>(this, "sessiontransfer");
+            MessagingCenter.Unsubscribe<SynchData>(this, Consts.Message_Session_Transfer);
         }
 
         private void LoadItems()

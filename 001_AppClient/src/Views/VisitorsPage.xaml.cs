@@ -64,15 +64,15 @@ namespace AppClient.Views
 
         private void SubscribeToMessages()
         {
-            MessagingCenter.Subscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate", MsgCallBack);
-            MessagingCenter.Subscribe<SynchData, string[]>(this, "sessionremove", RemoveCallBack);
+            MessagingCenter.Subscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, Consts.Message_Session_Update, MsgCallBack);
+            MessagingCenter.Subscribe<SynchData, string[]>(this, Consts.Message_Session_Remove, RemoveCallBack);
             MessagingCenter.Subscribe<SynchData>(this, Consts.Message_ChatList_Reload, ReloadCallBack);
         }
 
         private void UnsubscribeToMessages()
         {
-            MessagingCenter.Unsubscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, "sessionupdate");
-            MessagingCenter.Unsubscribe<SynchData, string[]>(this, "sessionremove");
+            MessagingCenter.Unsubscribe<SynchData, Tuple<List<DummySessionItem>, List<UnreadMessage>, List<OperatorItem>>>(this, Consts.Message_Session_Update);
+            MessagingCenter.Unsubscribe<SynchData, string[]>(this, Consts.Message_Session_Remove);
             MessagingCenter.Unsubscribe<SynchData>(this, Consts.Message_ChatList_Reload);
         }
 
@@ -195,7 +195,7 @@ namespace AppClient.Views
                                 ViewModel.AddTopToVisitList(session);
                             }
 
-                            if (session.status == 0)
+                            if (session.status == EnumStatus.IsFinished)
                             {
                                 ViewModel.AddTopToAwayList(session);
                             }

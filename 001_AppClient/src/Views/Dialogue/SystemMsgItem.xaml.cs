@@ -87,7 +87,7 @@ namespace AppClient.Views.Dialogue
                         }
                     }
                 }
-                else if (message.msgtype == 4)
+                else if (message.msgtype == (int)EnumMsgType.operatorevaluatechat)
                 {
                     // Reads the raw content, not the decoded one. 1 gives good, 2 neutral, and
                     // every other value bad; e.g. content "2" with other "A1" shows "客人给出了评价 中评

@@ -55,7 +55,7 @@ namespace AppClient.Views.FastReply
         {
             // Listeners subscribed to "fastreplysend" from this page type receive the reply; the
             // page is then popped.
-            MessagingCenter.Send(this, "fastreplysend", item);
+            MessagingCenter.Send(this, Consts.Message_FastReply_Send, item);
             this.Navigation.PopAsync();
         }
 

@@ -58,7 +58,7 @@ namespace AppClient.Views.FastReply
 
         private void MenuPage_OnSendFastReply(ReplyItem item)
         {
-            MessagingCenter.Send<PersonReply, ReplyItem>(this, "fastreplysend", item);
+            MessagingCenter.Send<PersonReply, ReplyItem>(this, Consts.Message_FastReply_Send, item);
             this.Navigation.PopAsync();
         }
 

@@ -97,7 +97,7 @@ namespace AppClient.Views.Personal
                         {
                             // Subscribers to "personalupdate" get the Act code with the trimmed
                             // text. The text is read again after the popup has closed.
-                            MessagingCenter.Send(this, "personalupdate", Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
+                            MessagingCenter.Send(this, Consts.Message_Personal_Update, Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
                         }
                     }
                     else if (Act == 1)
@@ -109,7 +109,7 @@ namespace AppClient.Views.Personal
                         }
                         else
                         {
-                            MessagingCenter.Send(this, "personalupdate", Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
+                            MessagingCenter.Send(this, Consts.Message_Personal_Update, Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
                         }
                     }
                     else if (Act == 2)
@@ -121,7 +121,7 @@ namespace AppClient.Views.Personal
                         }
                         else
                         {
-                            MessagingCenter.Send(this, "personalupdate", Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
+                            MessagingCenter.Send(this, Consts.Message_Personal_Update, Tuple.Create<int, object>(Act, txtinput.Text.Trim()));
                         }
                     }
                     // Pops every popup, including the wait page. This runs after success, after a
