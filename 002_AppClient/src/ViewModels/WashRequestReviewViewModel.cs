@@ -301,7 +301,7 @@ namespace AppClient.ViewModels
                     directionType = Settings.DirectionTypeSelected, 
                     currency = Settings.Currency,
                     extra = Settings.Extra,
-                    geo = new i<double, double>(Settings.Latitude, Settings.Longitude),
+                    geo = new GeoPair<double, double>(Settings.Latitude, Settings.Longitude),
                     sendNow = Settings.SendNow,
                     service = Settings.Service,
                     serviceId = Settings.ServiceId,

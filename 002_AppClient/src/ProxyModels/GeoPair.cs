@@ -3,9 +3,9 @@ namespace AppClient.ProxyModels
     /// <summary>
     /// An order's position as create_order receives it: {latitude, longitude}.
     /// </summary>
-    public class i<T1, T2>
+    public class GeoPair<T1, T2>
     {
-        public i(T1 latitude, T2 longitude)
+        public GeoPair(T1 latitude, T2 longitude)
         {
             this.latitude = latitude;
             this.longitude = longitude;

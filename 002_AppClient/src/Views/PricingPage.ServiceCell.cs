@@ -10,7 +10,7 @@ namespace AppClient.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PricingPage : ContentPage
     {
-        // SecondaryTextColor and PriceColor are declared once, in PricingPage.3.xaml.cs.
+        // SecondaryTextColor and PriceColor are declared once, in PricingPage.PricingTemplate.cs.
         private static readonly Color DividerColor = Color.FromHex("#E8E8E8");
 
         /// <summary>
