@@ -4,7 +4,7 @@ namespace AppClient.Models
 {
     /// <summary>
     /// Menu ids. The menus and MainPage name the same entry differently, so those names share a
-    /// value; the FAQ links use 6 and 8, the car and address pages 2, the sub-menu 12, 14 and 15.
+    /// value.
     /// </summary>
     public enum MenuItemType
     {

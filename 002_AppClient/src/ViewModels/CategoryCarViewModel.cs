@@ -40,7 +40,7 @@ namespace AppClient.ViewModels
                 // A new brand reloads its models; clearing the brand empties the model list,
                 // leaving SelectedModel untouched.
                 if (_SelectedBrand != null)
-                    SaveSelectedBrand();
+                    LoadModelsOfSelectedBrand();
                 else
                     CarModelList.Clear();
 
@@ -200,7 +200,7 @@ namespace AppClient.ViewModels
             }
         }
 
-        public void SaveSelectedBrand()
+        public void LoadModelsOfSelectedBrand()
         {
             GetModelsByBrandsByType();
         }

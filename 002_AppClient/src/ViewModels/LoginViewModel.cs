@@ -134,7 +134,6 @@ namespace AppClient.ViewModels
             {
                 try
                 {
-                    var userModel = new UserModel();
                     var credential = CrossFirebaseAuth.Current.PhoneAuthProvider.GetCredential(CrossFirebaseAuth.Current.Instance, VerificationCodeId, VerificationCode);
                     var result = await CrossFirebaseAuth.Current.Instance.SignInWithCredentialAsync(credential);
                     if (result != null)

@@ -112,8 +112,8 @@ namespace AppClient.ViewModels
                         email = Settings.UserEmail
                     };
 
-                    var user = await userService.UpdateUser(userModel);
-                    if (!user)
+                    var saved = await userService.UpdateUser(userModel);
+                    if (!saved)
                     {
                         // Not saved: the page stays in edit mode, so the user can try again.
                         IsBusy = false;

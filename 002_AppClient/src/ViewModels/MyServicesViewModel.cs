@@ -75,9 +75,8 @@ namespace AppClient.ViewModels
 
                 if (ress.success)
                 {
-                    foreach (var add in ress.data.items)
+                    foreach (var service in ress.data.items)
                     {
-                        var service = add;
                         // One profile request per wash, made one after another, so load time grows
                         // with the number of washes.
                         var user = await _userService.UserInfo(service.washerId);
@@ -87,7 +86,7 @@ namespace AppClient.ViewModels
 
                         // For past washes status 11 marks a finished wash; in the upcoming list it
                         // maps the other way for isbefore.
-                        if (service.status == 11)
+                        if (service.status == (int)WashStatusEnum.WasherFinished)
                         {
                             service.isbefore = true;
                             service.isfinished = true;
@@ -102,14 +101,13 @@ namespace AppClient.ViewModels
                     // Newest wash first.
                     ServiceList.AddRange(ress.data.items.OrderByDescending(o => o.wash_time), NotifyCollectionChangedAction.Add);
 
-                    foreach (var add in ress.data.nextitems)
+                    foreach (var service in ress.data.nextitems)
                     {
-                        var service = add;
                         var user = await _userService.UserInfo(service.washerId);
                         service.washername = !string.IsNullOrEmpty(user.name) ? user.name + " " + user.lastname : "Sin nombre";
                         service.washerpicture = !string.IsNullOrEmpty(user.picture) ? user.picture : "lavador.png";
 
-                        if (service.status == 11)
+                        if (service.status == (int)WashStatusEnum.WasherFinished)
                         {
                             service.isbefore = false;
                             service.isfinished = true;
@@ -160,9 +158,9 @@ namespace AppClient.ViewModels
         /// </summary>
         private int GetTimezoneOffSet()
         {
-            var _original = TimeZone.CurrentTimeZone;
+            var timeZone = TimeZone.CurrentTimeZone;
 
-            return (int)_original.GetUtcOffset(DateTime.Now).TotalHours;
+            return (int)timeZone.GetUtcOffset(DateTime.Now).TotalHours;
         }
     }
 }

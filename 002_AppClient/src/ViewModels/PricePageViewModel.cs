@@ -122,13 +122,13 @@ namespace AppClient.ViewModels
                 // of the services.
                 AServiceList.Clear();
 
-                var cat5 = await _washService.GetServicesByCategoryId<ServiceModel>("phCi8vcH2nTN3gLN0UXu");
+                var services = await _washService.GetServicesByCategoryId<ServiceModel>("phCi8vcH2nTN3gLN0UXu");
                 // On an unsuccessful response the list stays empty, but the sort below still runs
                 // on it.
-                if (cat5.success)
+                if (services.success)
                 {
                     
-                    foreach (var item in cat5.data)
+                    foreach (var item in services.data)
                     {
                         // Only services whose type string equals the name of
                         // ServiceTypeEnum.primary are listed; any other type is skipped.
@@ -179,10 +179,10 @@ namespace AppClient.ViewModels
                 IsBusy = true;
                 BServiceList.Clear();
 
-                var cat5 = await _washService.GetServicesByCategoryId<ServiceModel>("fRaiVXe7BlGoS4qB9gd7");
-                if (cat5.success)
+                var services = await _washService.GetServicesByCategoryId<ServiceModel>("fRaiVXe7BlGoS4qB9gd7");
+                if (services.success)
                 {
-                    foreach (var item in cat5.data)
+                    foreach (var item in services.data)
                     {
                         if (item.serviceType == ServiceTypeEnum.primary.ToString())
                         {
@@ -225,10 +225,10 @@ namespace AppClient.ViewModels
                 IsBusy = true;
                 CServiceList.Clear();
 
-                var cat5 = await _washService.GetServicesByCategoryId<ServiceModel>("98Y72cU9rk81RpWpbEiM");
-                if (cat5.success)
+                var services = await _washService.GetServicesByCategoryId<ServiceModel>("98Y72cU9rk81RpWpbEiM");
+                if (services.success)
                 {
-                    foreach (var item in cat5.data)
+                    foreach (var item in services.data)
                     {
                         if (item.serviceType == ServiceTypeEnum.primary.ToString())
                         {

@@ -206,13 +206,13 @@ namespace AppClient.ViewModels
                  int block = time.AddHours(1).Hour;
                  var Blocks = GetBlocks();
 
-                 var LastBlock = Blocks.FirstOrDefault(d => d.Hour == block);
+                 var nextHourBlock = Blocks.FirstOrDefault(d => d.Hour == block);
                  bool currentDay = time.DayOfYear == DateTime.Now.DayOfYear;
 
                  // Today stays selectable when a slot starts in the next hour, or when it is still
                  // early in the day. Otherwise the earliest selectable day moves to tomorrow and
                  // all slots are shown.
-                 if (LastBlock != null || ((currentDay && block < 9 && time.Hour < 17)))
+                 if (nextHourBlock != null || ((currentDay && block < 9 && time.Hour < 17)))
                  {
                      MinDate = DateTime.Now;
                      if (block < 9)
@@ -223,9 +223,9 @@ namespace AppClient.ViewModels
                      {
                          // Keeps only slots that start at or after the next full hour. At 11:20
                          // that leaves the 12:00 slot and later ones.
-                         var remodedBlocks = Blocks.Where(b => b.Hour >= time.AddHours(1).Hour).ToList();
+                         var laterBlocks = Blocks.Where(b => b.Hour >= time.AddHours(1).Hour).ToList();
 
-                         ItemList.AddRange(remodedBlocks);
+                         ItemList.AddRange(laterBlocks);
                      }
                  }
                  else
@@ -331,10 +331,10 @@ namespace AppClient.ViewModels
                 TimeSpan currentOffset = localZone.GetUtcOffset(DateTime.Now);
                 Offset = currentOffset.TotalHours;
 
-                var service = await _userService.GetTime<UserModel>();
-                if (service != null && service.success)
+                var response = await _userService.GetTime<UserModel>();
+                if (response != null && response.success)
                 {
-                    var date = service.time;
+                    var date = response.time;
                     ServerDate = date;
                     FillList(date);
                 }

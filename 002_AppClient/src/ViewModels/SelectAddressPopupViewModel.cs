@@ -185,8 +185,8 @@ namespace AppClient.ViewModels
             {
                 // Addresses are compared by model id, not by reference, so a reloaded copy of the
                 // selected address keeps its mark.
-                var clickedItems = AddressList.Where(c => c.model._id != SelectedAddress.model._id).ToList();
-                clickedItems.ForEach(cc => cc.radio_selected = false);
+                var otherItems = AddressList.Where(c => c.model._id != SelectedAddress.model._id).ToList();
+                otherItems.ForEach(cc => cc.radio_selected = false);
             }
 
         }

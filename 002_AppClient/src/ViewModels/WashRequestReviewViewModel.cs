@@ -70,11 +70,11 @@ namespace AppClient.ViewModels
         {
             get
             {
-                var adddress = Settings.Direction;
+                var address = Settings.Direction;
                 // The apartment and parking parts are appended only when present.
-                var adddress1 = !string.IsNullOrWhiteSpace(Settings.DirectionDpto) ? " ," + Settings.DirectionDpto : "";
-                var adddress2 = !string.IsNullOrWhiteSpace(Settings.DirectionParking) ? " , est." + Settings.DirectionParking : "";
-                return adddress + adddress1 + adddress2;
+                var dptoPart = !string.IsNullOrWhiteSpace(Settings.DirectionDpto) ? " ," + Settings.DirectionDpto : "";
+                var parkingPart = !string.IsNullOrWhiteSpace(Settings.DirectionParking) ? " , est." + Settings.DirectionParking : "";
+                return address + dptoPart + parkingPart;
 
             }
         }

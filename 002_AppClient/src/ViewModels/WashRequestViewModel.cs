@@ -262,7 +262,7 @@ namespace AppClient.ViewModels
             IsFinished = false;
             nowWashername = Settings.UserName;
 
-            ServiceStateChangedCommand = new Command(OutputValue);
+            ServiceStateChangedCommand = new Command(OnServiceSelectedCommand);
             OnPhotosClickedCommand = new Command(()=> {
                 OnLoadImagesClicked();
             });
@@ -389,15 +389,14 @@ namespace AppClient.ViewModels
                     {
                         NextEvent = response.data.items.FirstOrDefault();
                         // Status 5 and above means a washer is assigned, so their name and photo
-                        // are fetched; a new local ServiceContext shadows the _washerService field
-                        // here.
+                        // are fetched.
                         if (NextEvent.status >= 5)
                         {
                             IsNotEmpty = true;
                             Settings.WasherId = NextEvent.washerId;
                             var apiWasher = ServiceUrls.GetWashergeo(Settings.WasherId);
-                            var _washerService = new ServiceContext<WasherModel>();
-                            var washerInfo = await _washerService.Get(apiWasher);
+                            var washerContext = new ServiceContext<WasherModel>();
+                            var washerInfo = await washerContext.Get(apiWasher);
                             WasherName = washerInfo.data.name + " " + washerInfo.data.lastname;
                             WasherPhoto = washerInfo.data.picture;
                         }
@@ -434,7 +433,7 @@ namespace AppClient.ViewModels
             IsIncoming = false;
             IsFinished = false;
             // IsIncoming and IsFinished are reset first so only their own case leaves them true.
-            if (status >= 6)
+            if (status >= (int)WashStatusEnum.WasherIncoming)
             {
                 IsInWashingProcess = true;
                 ShowTitle = false;
@@ -491,7 +490,7 @@ namespace AppClient.ViewModels
         /// Handles a tap on a service row; a repeat tap on the selected one is ignored, and any
         /// exception is swallowed.
         /// </summary>
-        void OutputValue(object service)
+        void OnServiceSelectedCommand(object service)
         {
             try
             {
@@ -597,8 +596,7 @@ namespace AppClient.ViewModels
             try { response = await _userService.GetTime<UserModel>(); } catch (Exception) { }
             if (response != null && response.success)
             {
-                var dateServer = response.time;
-                ServerDate = dateServer;
+                ServerDate = response.time;
             }
             else
             {

@@ -40,7 +40,7 @@ namespace AppClient.Views {
             {
                 // Expects Application.Current.MainPage to be a MainPage; otherwise RootPage is
                 // null here.
-                await RootPage.NavigateFromMenu((int)MenuItemType.SearchBrands);
+                await RootPage.NavigateFromMenu((int)MenuItemType.MyAddresses);
 
             }
             else

@@ -9,6 +9,7 @@ using Rg.Plugins.Popup.Services;
 
 using AppClient.ViewModels;
 using AppClient.Helpers;
+using AppClient.Models;
 
 namespace AppClient.Views
 {
@@ -28,9 +29,9 @@ namespace AppClient.Views
 
         private async void btn_close(object sender, EventArgs e)
         {
-            // Only status 11 offers the reset. Declining the dialog still closes the popups, and
+            // Only a finished wash offers the reset. Declining the dialog still closes the popups, and
             // the timer is stopped only in the other branch.
-            if (Settings.CurrentWashStatus == 11)
+            if (Settings.CurrentWashStatus == (int)WashStatusEnum.WasherFinished)
             {
                 if ( await ToastDialogsHelper.ShowConfirmDialog("Limpiar estados", "¿Limpiar barra de estados?") )
                 {

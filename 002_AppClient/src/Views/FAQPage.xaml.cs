@@ -1,3 +1,4 @@
+using AppClient.Models;
 using Rg.Plugins.Popup.Events;
 using System;
 using System.Windows.Input;
@@ -30,12 +31,12 @@ namespace AppClient.Views
 
         async void GoToCoverage()
         {
-           await RootPage.NavigateFromMenu(6);
+           await RootPage.NavigateFromMenu((int)MenuItemType.ServiceCoverage);
         }
 
         async void GoToPricing()
         {
-            await RootPage.NavigateFromMenu(8);
+            await RootPage.NavigateFromMenu((int)MenuItemType.Pricing);
         }
     }
 }

@@ -63,9 +63,9 @@ namespace AppClient.Views
 
                 int id = (int)((HomeMenuItem)e.SelectedItem).Id;
 
-                // The value 14 opens the submenu as a second popup on top of this one, so the menu
+                // MoreInformation opens the submenu as a second popup on top of this one, so the menu
                 // stays open underneath; any other id closes the menu before MainPage navigates.
-                if (id == 14)
+                if (id == (int)MenuItemType.MoreInformation)
                 {
                     await PopupNavigation.Instance.PushAsync(new SubMenuPage(), true);
                 }

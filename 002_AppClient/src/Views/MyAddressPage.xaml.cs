@@ -62,9 +62,8 @@ namespace AppClient.Views
       {
         _viewModel.SaveSelected();
       }
-      // Runs even when no address is selected, so the page always returns to the menu entry with
-      // index 2.
-      await RootPage.NavigateFromMenu(2);
+      // Runs even when no address is selected, so the page always returns to the wash request.
+      await RootPage.NavigateFromMenu((int)Models.MenuItemType.NewWashRequest);
     }
 
   }

@@ -66,8 +66,8 @@ namespace AppClient.Views
             // nothing is deleted.
             if (carBtn.BindingContext != null)
             {
-                var CarModelView = (CarModel)carBtn.BindingContext;
-                _viewModel.DeleteCarCommand.Execute(CarModelView);
+                var car = (CarModel)carBtn.BindingContext;
+                _viewModel.DeleteCarCommand.Execute(car);
             }
         }
 
@@ -77,8 +77,8 @@ namespace AppClient.Views
             {
                 _viewModel.SaveSelected();
             }
-            // Menu entry 2 is the section that follows; this runs even when no car is selected.
-            await RootPage.NavigateFromMenu(2);
+            // The wash request is the section that follows; this runs even when no car is selected.
+            await RootPage.NavigateFromMenu((int)MenuItemType.NewWashRequest);
         }
     }
 }

@@ -72,9 +72,9 @@ namespace AppClient.Views
         /// <param name="e">E.</param>
         async void btn_close (object sender, EventArgs e)
         {
-            // The clear-status prompt appears only when the stored wash status is 11. Declining
+            // The clear-status prompt appears only when the stored wash status is WasherFinished. Declining
             // leaves both the status and the main page as they are.
-            if (Settings.CurrentWashStatus == 11)
+            if (Settings.CurrentWashStatus == (int)WashStatusEnum.WasherFinished)
             {
                 bool answer = await ToastDialogsHelper.ShowConfirmDialog ("Limpiar estados", "¿Limpiar barra de estados?");
                 if (answer)

@@ -49,16 +49,14 @@ namespace AppClient.Views
                 if (e.SelectedItem == null)
                     return;
 
-                // The switch compares the numeric enum values, so renumbering MenuItemType changes
-                // which branch each item takes.
                 var id = (int)((HomeMenuItem)e.SelectedItem).Id;
 
                 switch (id)
                 {
-                    case 12://Whatsapp
+                    case (int)MenuItemType.Wasap://Whatsapp
                         Device.OpenUri(new Uri("whatsapp://send?phone=+56900000000"));
                         break;
-                    case 14:
+                    case (int)MenuItemType.MoreInformation:
                         break;
                     default:
                         // CloseAllPopup is not awaited, so navigation starts while the popups are
@@ -98,8 +96,8 @@ namespace AppClient.Views
         private async void btn_share(object sender, EventArgs e)
         {
             CloseAllPopup();
-            // Sharing goes through the same menu routing as the list, with id 15.
-            await RootPage.NavigateFromMenu(15);
+            // Sharing goes through the same menu routing as the list.
+            await RootPage.NavigateFromMenu((int)MenuItemType.Share);
         }
     }
 }

@@ -188,11 +188,11 @@ namespace AppClient.Views
 
             // Statuses 6 to 10 open the washer details; status 11 offers rating or photos; any
             // other status does nothing.
-            if (Settings.CurrentWashStatus >= 6 && Settings.CurrentWashStatus < 11)
+            if (Settings.CurrentWashStatus >= (int)WashStatusEnum.WasherIncoming && Settings.CurrentWashStatus < (int)WashStatusEnum.WasherFinished)
             {
                 await NavigationHelper.CheckAndGotoWasherDetailPage();
             }
-            else if (Settings.CurrentWashStatus >= 5 && Settings.CurrentWashStatus == 11)
+            else if (Settings.CurrentWashStatus >= 5 && Settings.CurrentWashStatus == (int)WashStatusEnum.WasherFinished)
             {
 
                 var option = await ToastDialogsHelper.ShowGalleryOrQualify();
