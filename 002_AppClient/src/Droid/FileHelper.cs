@@ -20,8 +20,8 @@ namespace AppClient.Droid
         {
             // Builds a "Pictures" folder under the external storage root and creates it when it
             // does not exist yet.
-            string externalStorageState = Android.OS.Environment.ExternalStorageDirectory.Path;
-            string path = Path.Combine(externalStorageState, "Pictures");
+            string externalStoragePath = Android.OS.Environment.ExternalStorageDirectory.Path;
+            string path = Path.Combine(externalStoragePath, "Pictures");
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

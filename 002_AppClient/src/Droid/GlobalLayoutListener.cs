@@ -70,11 +70,11 @@ namespace AppClient.Droid
             this._activity.Window.DecorView.GetWindowVisibleDisplayFrame(rect);
 
             //获取屏幕的高度
-            int statusBarHeight = screenHeight - rect.Bottom;
+            int hiddenHeight = screenHeight - rect.Bottom;
 
             // A gap of more than a quarter of the screen is the soft keyboard; a smaller one is an
             // on-screen navigation bar.
-            if (statusBarHeight > screenHeight / 4)
+            if (hiddenHeight > screenHeight / 4)
                 return true;
             else
                 return false;

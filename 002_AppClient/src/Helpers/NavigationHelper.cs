@@ -18,11 +18,9 @@ namespace AppClient.Helpers
     {
         public static void GoToServiceReviewPage()
         {
-            object mainPageAux = Application.Current.MainPage;
-            AppClient.Views.MainPage mainPage = mainPageAux as AppClient.Views.MainPage;
-            AppClient.Views.MainPage aux = mainPage;
+            AppClient.Views.MainPage mainPage = Application.Current.MainPage as AppClient.Views.MainPage;
             // Replacing Detail discards the existing navigation stack rather than pushing onto it.
-            aux.Detail = new NavigationPage(new ServiceReviewPage())
+            mainPage.Detail = new NavigationPage(new ServiceReviewPage())
             {
 
                 BarBackgroundColor = Color.FromHex("#2d2d2d")
@@ -108,23 +106,21 @@ namespace AppClient.Helpers
                         string url = ServiceUrls.GetOrderinfo(Settings.OrderId);
 
                         ServiceContext<OrderModel> serviceContext = new ServiceContext<OrderModel>();
-                        OrderModel request = await serviceContext.Get(url);
-                        OrderModel washerId = request;
+                        OrderModel order = await serviceContext.Get(url);
 
                         // The washer id is overwritten on every call, so a later empty id stops
                         // the position lookup.
-                        Settings.WasherId = washerId.washerId;
+                        Settings.WasherId = order.washerId;
                         if (Settings.WasherId != null & Settings.WasherId != "")
                         {
 
                             string urlw = ServiceUrls.GetWashergeo(Settings.WasherId);
                             ServiceContext<WasherModel> serviceContextw = new ServiceContext<WasherModel>();
-                            WasherModel requestw = await serviceContextw.Get(urlw);
-                            WasherModel washerGeo = requestw;
+                            WasherModel washerGeo = await serviceContextw.Get(urlw);
                             // These settings keep the last known position; if either lookup is
                             // skipped, the map opens at the previously stored coordinates.
-                            Settings.Washerlat = (double)washerGeo.data.geo.Latitude;
-                            Settings.Washerlong = (double)washerGeo.data.geo.Longitude;
+                            Settings.Washerlat = washerGeo.data.geo.Latitude;
+                            Settings.Washerlong = washerGeo.data.geo.Longitude;
                             Settings.WasherFullName = string.Concat(washerGeo.data.name, " ", washerGeo.data.lastname);
                             Settings.WasherUrlPicture = washerGeo.data.picture;
                         }
@@ -184,19 +180,17 @@ namespace AppClient.Helpers
                     // clears it instead.
                     ToastDialogsHelper.Loading(true);
                     ServiceContext<OrderModel> serviceContext = new ServiceContext<OrderModel>();
-                    OrderModel request = await serviceContext.Get(url);
-                    OrderModel washerId = request;
+                    OrderModel order = await serviceContext.Get(url);
                     ToastDialogsHelper.Loading(false);
-                    Settings.WasherId = washerId.washerId;
+                    Settings.WasherId = order.washerId;
                     if (Settings.WasherId != null & Settings.WasherId != "")
                     {
 
                         string urlw = ServiceUrls.GetWashergeo(Settings.WasherId);
                         ServiceContext<WasherModel> serviceContextw = new ServiceContext<WasherModel>();
-                        WasherModel requestw = await serviceContextw.Get(urlw);
-                        WasherModel washerGeo = requestw;
-                        Settings.Washerlat = (double)washerGeo.data.geo.Latitude;
-                        Settings.Washerlong = (double)washerGeo.data.geo.Longitude;
+                        WasherModel washerGeo = await serviceContextw.Get(urlw);
+                        Settings.Washerlat = washerGeo.data.geo.Latitude;
+                        Settings.Washerlong = washerGeo.data.geo.Longitude;
                         Settings.WasherFullName = string.Concat(washerGeo.data.name, " ", washerGeo.data.lastname);
                         Settings.WasherUrlPicture = washerGeo.data.picture;
                     }

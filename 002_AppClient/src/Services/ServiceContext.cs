@@ -106,7 +106,7 @@ namespace AppClient.Services
 
                 try
                 {
-                    return (List<T>)JsonConvert.DeserializeObject<List<T>>(fulltextstrring);
+                    return JsonConvert.DeserializeObject<List<T>>(fulltextstrring);
                 }
                 catch(Exception ex)
                 {
@@ -341,9 +341,9 @@ namespace AppClient.Services
         {
             return UrlBase() + "userinfo/" + uuid + "/add_car";
         }
-        public static string UserDeleteCar(string uuid, string cardId)
+        public static string UserDeleteCar(string uuid, string carId)
         {
-            return UrlBase() + "userinfo/" + uuid + "/car/"+ cardId;
+            return UrlBase() + "userinfo/" + uuid + "/car/"+ carId;
         }
 
         public static string UserAddress(string uuid)

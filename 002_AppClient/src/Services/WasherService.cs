@@ -11,14 +11,11 @@ namespace AppClient.Services
         {
         }
 
-        /// <summary>
-        /// The parameter is used as the washer id in the geo path.
-        /// </summary>
-        public async Task<ServiceRequest<T>> GetWasher<T>(string categoryId)
+        public async Task<ServiceRequest<T>> GetWasher<T>(string washerId)
         {
             var ctx = new ServiceContext<ServiceRequest<T>>();
 
-            var response = await ctx.Get(ServiceUrls.GetWashergeo(categoryId));
+            var response = await ctx.Get(ServiceUrls.GetWashergeo(washerId));
             return response;
         }
 
