@@ -108,8 +108,8 @@ namespace AppClient.Views
             map.Polygons.Clear();
             string url = ServiceUrls.GetPolygon();
             ServiceContext<CityModel> service = new ServiceContext<CityModel>();
-            var cl = await service.Get(url);
-            if (cl is CityModel mypolygon)
+            var response = await service.Get(url);
+            if (response is CityModel mypolygon)
             {
                 if (!(mypolygon.data is null) && mypolygon.data.Count != 0)
                 {
@@ -272,11 +272,11 @@ namespace AppClient.Views
             }
             IsBusy = true;
             ToastDialogsHelper.Loading(IsBusy);
-            var t = await CheckRange(latd, lond);
+            var isCovered = await CheckRange(latd, lond);
             IsBusy = false;
             ToastDialogsHelper.Loading(IsBusy);
-            _viewModel.showno = !t;
-            if (t)
+            _viewModel.showno = !isCovered;
+            if (isCovered)
             {
                 _viewModel.bottomtext = "¡Si tenemos cobertura!";
                 _viewModel.showyes = true;
@@ -302,8 +302,8 @@ namespace AppClient.Views
 
                 string url = ServiceUrls.GetAddressFromPlaceID(placeId);
                 ServiceContext<GetDataFromPlaceId> service = new ServiceContext<GetDataFromPlaceId>();
-                var cl = await service.Get(url);
-                if (cl is GetDataFromPlaceId address)
+                var response = await service.Get(url);
+                if (response is GetDataFromPlaceId address)
                 {
                     if (!(address.result is null))
                     {

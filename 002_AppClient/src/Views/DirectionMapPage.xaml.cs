@@ -117,9 +117,9 @@ namespace AppClient.Views
             try
             {
                 _viewModel.ResetAddresses();
-                var target = ServiceUrls.GetAddressFromPlaceID(placeId);
-                var data = new ServiceContext<GetDataFromPlaceId>();
-                var getDataFromPlaceId = await data.Get(target);
+                var url = ServiceUrls.GetAddressFromPlaceID(placeId);
+                var service = new ServiceContext<GetDataFromPlaceId>();
+                var getDataFromPlaceId = await service.Get(url);
                 Pin pin = null;
 
                 if (getDataFromPlaceId != null)
@@ -230,22 +230,22 @@ namespace AppClient.Views
                                 if (addresslist != null && addresslist.Any())
                                 {
 
-                                    var t1 = addresslist.FirstOrDefault().Thoroughfare;
-                                    var t2 = addresslist.FirstOrDefault().SubThoroughfare;
-                                    var t3 = addresslist.FirstOrDefault().SubAdminArea;
-                                    var t4 = addresslist.FirstOrDefault().Locality;
-                                    var t5 = addresslist.FirstOrDefault().CountryName;
+                                    var street = addresslist.FirstOrDefault().Thoroughfare;
+                                    var streetNumber = addresslist.FirstOrDefault().SubThoroughfare;
+                                    var state = addresslist.FirstOrDefault().SubAdminArea;
+                                    var city = addresslist.FirstOrDefault().Locality;
+                                    var country = addresslist.FirstOrDefault().CountryName;
                                     // The displayed text has "N°" before the number, but the saved
                                     // Direction does not. Missing parts concatenate as empty
                                     // strings, for example "Calle N°, , , ".
-                                    _viewModel.FullAddress = t1 + " N°" + t2 + ", " + t3 + ", " + t4 + ", " + t5;
-                                    Settings.Direction = t1 + " " + t2 + ", " + t3 + ", " + t4 + ", " + t5;
+                                    _viewModel.FullAddress = street + " N°" + streetNumber + ", " + state + ", " + city + ", " + country;
+                                    Settings.Direction = street + " " + streetNumber + ", " + state + ", " + city + ", " + country;
                                     map.Pins.Clear();
                                     pin = new Pin
                                     {
                                         Type = PinType.SearchResult,
-                                        Label = t1 + " N°" + t2,
-                                        Address = t4 + ", " + t5,
+                                        Label = street + " N°" + streetNumber,
+                                        Address = city + ", " + country,
                                         Position = new Position(location.Latitude, location.Longitude),
                                         Rotation = 0,
                                         Tag = "id_local",

@@ -29,7 +29,7 @@ namespace AppClient.Views
             var timeMinLabel = new Label
             {
                 TextColor = Color.FromRgb(120, 132, 158),
-                VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                VerticalTextAlignment = TextAlignment.Center
             };
             // Binds to the row item's time_min and time_max members by those exact names; a
             // renamed model property leaves the label empty without an error.
@@ -38,7 +38,7 @@ namespace AppClient.Views
             var timeMaxLabel = new Label
             {
                 TextColor = Color.FromRgb(120, 132, 158),
-                VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                VerticalTextAlignment = TextAlignment.Center
             };
             timeMaxLabel.SetBinding(Label.TextProperty, "time_max");
 
@@ -57,21 +57,21 @@ namespace AppClient.Views
                     {
                         TextColor = Color.FromRgb(120, 132, 158),
                         Text = "Tiempo aprox: ",
-                        VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                        VerticalTextAlignment = TextAlignment.Center
                     },
                     timeMinLabel,
                     new Label
                     {
                         TextColor = Color.FromRgb(120, 132, 158),
                         Text = " - ",
-                        VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                        VerticalTextAlignment = TextAlignment.Center
                     },
                     timeMaxLabel,
                     new Label
                     {
                         TextColor = Color.FromRgb(120, 132, 158),
                         Text = " Min.",
-                        VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                        VerticalTextAlignment = TextAlignment.Center
                     },
                 }
             };
@@ -83,9 +83,9 @@ namespace AppClient.Views
                 TextColor = Color.FromRgba(149.0 / 255.0, 214.0 / 255.0, 0, 1),
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 FontFamily = (string)Application.Current.Resources["MediumFont"],
-                FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"),
+                FontAttributes = FontAttributes.Bold,
                 FontSize = 14,
-                VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                VerticalTextAlignment = TextAlignment.Center
             };
             // Shows the model's preformatted price string as is, so any currency or number
             // formatting has to be done before binding.
@@ -103,7 +103,7 @@ namespace AppClient.Views
                     {
                         TextColor = Color.FromRgb(120, 132, 158),
                         Text = "Valor: ",
-                        VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString("Center")
+                        VerticalTextAlignment = TextAlignment.Center
                     },
                     priceLabel,
                 }
@@ -150,15 +150,15 @@ namespace AppClient.Views
                     Margin = new Thickness(0, 5),
                     RowDefinitions =
                     {
-                        new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20") },
-                        new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20") },
-                        new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("20") },
-                        new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") }
+                        new RowDefinition { Height = new GridLength(20) },
+                        new RowDefinition { Height = new GridLength(20) },
+                        new RowDefinition { Height = new GridLength(20) },
+                        new RowDefinition { Height = GridLength.Auto }
                     },
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("70*") },
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30*") },
+                        new ColumnDefinition { Width = new GridLength(70, GridUnitType.Star) },
+                        new ColumnDefinition { Width = new GridLength(30, GridUnitType.Star) },
                     },
                     Children =
                     {

@@ -30,7 +30,7 @@ namespace AppClient.Views
         {
 
             // Refreshes every 10 s. System.Timers raises Elapsed on a thread-pool thread, so
-            // runtime has to marshal its map work onto the main thread.
+            // RefreshMap has to marshal its map work onto the main thread.
             timer1 = new Timer(10000);
 
 
@@ -61,7 +61,7 @@ namespace AppClient.Views
             map.InitialCameraUpdate =  CameraUpdateFactory.NewCameraPosition(new CameraPosition(new Position(latitude, longtitude), 16, 0, 60));
 
             // Draws once straight away, so the first pins do not wait for the first 10 s tick.
-            runtime();
+            RefreshMap();
         }
 
         protected override void OnAppearing()
@@ -96,7 +96,7 @@ namespace AppClient.Views
         }
 
         /// <summary>
-        /// Handler for the position button. It runs one refresh like runtime, but only after
+        /// Handler for the position button. It runs one refresh like RefreshMap, but only after
         /// location permission is granted.
         /// </summary>
         void GetCurrentLocation(object sender, EventArgs e)
@@ -117,13 +117,12 @@ namespace AppClient.Views
                         {
                             var url_wa = ServiceUrls.GetWashergeo(washerid);
 
-                            var response_wa = new ServiceContext<AppClient.Models.WasherModel>();
-                            var get_agw = await response_wa.Get(url_wa);
+                            var washerService = new ServiceContext<AppClient.Models.WasherModel>();
+                            var washerInfo = await washerService.Get(url_wa);
 
-                            var agw = get_agw;
-                                Settings.Washerlat = agw.data.geo.Latitude;
-                                Settings.Washerlong = agw.data.geo.Longitude;
-                                Settings.WasherFullName = agw.data.name + " " + agw.data.lastname;
+                                Settings.Washerlat = washerInfo.data.geo.Latitude;
+                                Settings.Washerlong = washerInfo.data.geo.Longitude;
+                                Settings.WasherFullName = washerInfo.data.name + " " + washerInfo.data.lastname;
                         }
                         var position = new Position(Settings.Washerlat, Settings.Washerlong);
 
@@ -132,10 +131,9 @@ namespace AppClient.Views
 
                         var url_ord = ServiceUrls.GetOrderinfo(Settings.OrderId);
 
-                        var response_order = new ServiceContext<AppClient.Models.OrderModel>();
-                        var get_order = await response_order.Get(url_ord);
+                        var orderService = new ServiceContext<AppClient.Models.OrderModel>();
+                        var order = await orderService.Get(url_ord);
 
-                        var order = get_order;
 
                         map.Pins.Clear();
 
@@ -178,10 +176,9 @@ namespace AppClient.Views
                         var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
 
 
-                        var responce = new ServiceContext<PathModel>();
-                        var get_path = await responce.Get(urlroute);
+                        var pathService = new ServiceContext<PathModel>();
+                        var path = await pathService.Get(urlroute);
 
-                        var path = get_path;
 
 
                         map.Polylines.Clear();
@@ -228,8 +225,8 @@ namespace AppClient.Views
                 {
                     // The explanation is shown only when the platform reports that a rationale
                     // should be given.
-                    var message = await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.LocationWhenInUse);
-                    if (message)
+                    var shouldShowRationale = await CrossPermissions.Current.ShouldShowRequestPermissionRationaleAsync(Permission.LocationWhenInUse);
+                    if (shouldShowRationale)
                     {
                         await DisplayAlert("Permisos de Ubicación", "Es necesario activar los permisos para utilizar tu GPS", "OK");
                     }
@@ -293,7 +290,7 @@ namespace AppClient.Views
                 } while (chunk >= 32);
                 // The lowest bit holds the sign. An even result is halved, so 4 gives 2. An odd
                 // result is halved and inverted, so 3 gives ~1 = -2 and 1 gives ~0 = -1.
-                int deltaLat = ((result & 1) != 0) ? ((int)(~((uint)((long)result >> 1)))) : (result >> 1);
+                int deltaLat = ((result & 1) != 0) ? ~(result >> 1) : (result >> 1);
                 lat += deltaLat;
                 shift = 0;
                 result = 0;
@@ -303,11 +300,11 @@ namespace AppClient.Views
                     result |= (chunk & 0x1F) << shift;
                     shift += 5;
                 } while (chunk >= 32);
-                int deltaLng = ((result & 1) != 0) ? ((int)(~((uint)((long)result >> 1)))) : (result >> 1);
+                int deltaLng = ((result & 1) != 0) ? ~(result >> 1) : (result >> 1);
                 lng += deltaLng;
 
                 // Totals are in units of 1e-5 degrees, so 3850000 becomes 38.5.
-                var position = new Position((((double)lat / 1E5)), (((double)lng / 1E5)));
+                var position = new Position(lat / 1E5, lng / 1E5);
                 polyline.Add(position);
             }
             return polyline;
@@ -325,7 +322,7 @@ namespace AppClient.Views
             timer1.Start();
         }
 
-        private void runtime()
+        private void RefreshMap()
         {
             // Map, pins and view-model updates touch the UI, so the whole refresh runs on the main
             // thread.
@@ -340,21 +337,19 @@ namespace AppClient.Views
                         {
                             var url_wa = ServiceUrls.GetWashergeo(washerid);
 
-                            var response_wa = new ServiceContext<AppClient.Models.WasherModel>();
-                            var get_agw = await response_wa.Get(url_wa);
+                            var washerService = new ServiceContext<AppClient.Models.WasherModel>();
+                            var washerInfo = await washerService.Get(url_wa);
 
-                            var agw = get_agw;
-                            Settings.Washerlat = agw.data.geo.Latitude;
-                            Settings.Washerlong = agw.data.geo.Longitude;
-                            Settings.WasherFullName = agw.data.name + " " + agw.data.lastname;
+                            Settings.Washerlat = washerInfo.data.geo.Latitude;
+                            Settings.Washerlong = washerInfo.data.geo.Longitude;
+                            Settings.WasherFullName = washerInfo.data.name + " " + washerInfo.data.lastname;
                         }
                         _viewModel.washerfullname = Settings.WasherFullName;
 
                         var url_ord = ServiceUrls.GetOrderinfo(Settings.OrderId);
-                        var response_order = new ServiceContext<AppClient.Models.OrderModel>();
-                        var get_order = await response_order.Get(url_ord);
+                        var orderService = new ServiceContext<AppClient.Models.OrderModel>();
+                        var order = await orderService.Get(url_ord);
 
-                        var order = get_order;
 
 
 
@@ -410,10 +405,9 @@ namespace AppClient.Views
                         // The route runs from the washer's position to the order's address.
                         var urlroute = ServiceUrls.GetPath(Settings.Washerlat, Settings.Washerlong, order.geo._latitude, order.geo._longitude, "YOUR_GOOGLE_MAPS_API_KEY");
 
-                        var responce = new ServiceContext<PathModel>();
-                        var get_path = await responce.Get(urlroute);
+                        var pathService = new ServiceContext<PathModel>();
+                        var path = await pathService.Get(urlroute);
 
-                        var path = get_path;
                      
 
                         // Polylines are cleared every refresh, so an empty or failed route leaves
@@ -468,7 +462,7 @@ namespace AppClient.Views
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            runtime();
+            RefreshMap();
         }
     }
 }
